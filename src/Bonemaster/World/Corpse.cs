@@ -186,7 +186,8 @@ internal sealed class Corpse
         {
             Object.DestroyImmediate(pickup);
         }
-        thread.transform.position = here.transform.position + new Vector3(LieX - thread.transform.position.x, 0f, 0f);
+        // The copy is moved so that its thread lands at LieX; her own thread stays where it is.
+        entry.transform.position = here.transform.position + new Vector3(LieX - thread.transform.position.x, 0f, 0f);
         // The copy is unparented with its world position kept and moved into her room, and it is
         // activated only after that.
         entry.transform.SetParent(null, true);

@@ -1,6 +1,7 @@
 /*
  * Times code sections with a disposable struct and watches for slow frames, both only while On is
- * set.
+ * set. Each timed section reports its milliseconds to the kit's log, and a slow frame is reported
+ * with the last section that ran.
  */
 using System;
 using System.Diagnostics;
@@ -16,7 +17,7 @@ internal static class Clock
 
     /// <summary>Whether sections are timed.</summary>
     public static bool On;
-    public static Section Time([DevText] string what) => new Section("");
+    public static Section Time([DevText] string what) => new Section(what);
 
     public readonly struct Section : IDisposable
     {
@@ -30,6 +31,7 @@ internal static class Clock
             // give 25 ms.
             double ms = (Stopwatch.GetTimestamp() - start) * 1000.0 / Stopwatch.Frequency;
             last = what;
+            Kit.Log.LogInfo($"clock: {what} took {ms:0.00} ms");
         }
     }
 
@@ -41,7 +43,8 @@ internal static class Clock
             if (!On) return;
             // Uses unscaled time, so slowed or paused game time cannot hide a slow real frame. 50
             // ms is one frame at 20 fps.
-            if (UnityEngine.Time.unscaledDeltaTime * 1000 >= HitchMs) _ = UnityEngine.Time.frameCount;
+            float ms = UnityEngine.Time.unscaledDeltaTime * 1000;
+            if (ms >= HitchMs) Kit.Log.LogWarning($"clock: frame {UnityEngine.Time.frameCount} took {ms:0} ms (last timed: {last})");
         }
     }
 }
