@@ -7,7 +7,7 @@
 using BossKit.Core;
 using BossKit.Fight;
 using Silksong.FsmUtil;
-using static Bonemaster.Boss.BonemasterPlugin;
+using static Bonemaster.BonemasterPlugin;
 using BepInEx.Configuration;
 using HutongGames.PlayMaker;
 using UnityEngine;

@@ -3,7 +3,6 @@
 using BepInEx.Configuration;
 using BossKit.Core;
 using BossKit.Fight;
-using BossKit.FsmBrain;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using Silksong.FsmUtil;

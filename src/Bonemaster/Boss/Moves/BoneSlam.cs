@@ -1138,7 +1138,7 @@ internal sealed class BoneSlam : Move
 				{
 					continue;
 				}
-				float height = Bones.PointFrom(bone.Lean, back: false, bone.Scale).y - bone.Sunk;
+				float height = Bones.PointFrom(bone.Lean, faceRight: false, bone.Scale).y - bone.Sunk;
 				float x = middle + (float)side * bone.Crosses;
 				bool crest = height >= 3f;
 				Bones.Cover(chips, new Vector3(x, arena.Floor + height * 0.5f, 0.002f), new Vector2(1.1f, height), 0.7f, 0f, 4f, crest ? 22f : 13.200001f);
@@ -1222,7 +1222,7 @@ internal sealed class BoneSlam : Move
 				bool back = (side > 0) ^ flip;
 				float angle = (back ? (0f - lean) : lean) * ((float)Math.PI / 180f);
 				Vector2 up = new Vector2(0f - Mathf.Sin(angle), Mathf.Cos(angle));
-				float reach = (Bones.PointFrom(bone.Lean, back: false, bone.Scale).y - bone.Sunk - 0.9f) / Mathf.Max(0.1f, up.y);
+				float reach = (Bones.PointFrom(bone.Lean, faceRight: false, bone.Scale).y - bone.Sunk - 0.9f) / Mathf.Max(0.1f, up.y);
 				Vector2 at = new Vector2(middle + (float)side * bone.At - up.x * reach, arena.Floor - bone.Sunk - up.y * reach);
 				Prop.Raise(Bones.Spear.With(delegate(Prop.Spec s)
 				{
@@ -1271,7 +1271,7 @@ internal sealed class BoneSlam : Move
 
 	private static bool Shows(SlamPatterns.Bone b, float atLeast)
 	{
-		return Bones.PointFrom(b.Lean, back: false, b.Scale).y - b.Sunk >= atLeast;
+		return Bones.PointFrom(b.Lean, faceRight: false, b.Scale).y - b.Sunk >= atLeast;
 	}
 
 	private List<float> Crossings(Arena arena, bool crests)

@@ -16,7 +16,7 @@ using BossKit.Fight;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using Silksong.FsmUtil;
-using Bonemaster.Brain;
+using static Bonemaster.Boss.Brain;
 using UnityEngine;
 namespace Bonemaster.Boss.Moves;
 

@@ -1,0 +1,12 @@
+/*
+ * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.DecelerateXY.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace HutongGames.PlayMaker.Actions
+{
+    public class DecelerateXY : FsmStateAction
+    {
+    }
+}

@@ -1,0 +1,14 @@
+/*
+ * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.SendRandomEventV2.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace HutongGames.PlayMaker.Actions
+{
+    public class SendRandomEventV2 : FsmStateAction
+    {
+        public FsmEvent[] events;
+        public FsmFloat[] weights;
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.SendRandomEventV3.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace HutongGames.PlayMaker.Actions
+{
+    public class SendRandomEventV3 : FsmStateAction
+    {
+        public FsmEvent[] events;
+        public FsmInt[] missedMax;
+        public FsmFloat[] weights;
+    }
+}

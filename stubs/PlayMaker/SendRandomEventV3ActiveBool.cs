@@ -1,0 +1,15 @@
+/*
+ * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.SendRandomEventV3ActiveBool.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace HutongGames.PlayMaker.Actions
+{
+    public class SendRandomEventV3ActiveBool : FsmStateAction
+    {
+        public FsmEvent[] events;
+        public FsmInt[] missedMax;
+        public FsmFloat[] weights;
+    }
+}

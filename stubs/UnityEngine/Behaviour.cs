@@ -1,0 +1,13 @@
+/*
+ * Stand-in for the Unity engine: UnityEngine.Behaviour.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace UnityEngine
+{
+    public class Behaviour : Component
+    {
+        public bool enabled { get; set; }
+    }
+}

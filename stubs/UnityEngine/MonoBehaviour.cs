@@ -1,0 +1,13 @@
+/*
+ * Stand-in for the Unity engine: UnityEngine.MonoBehaviour.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        public Coroutine StartCoroutine(IEnumerator routine) => default;
+    }
+}

@@ -1,0 +1,14 @@
+/*
+ * Stand-in for the Unity engine: UnityEngine.TextureFormat.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace UnityEngine
+{
+    public enum TextureFormat
+    {
+        RGBA32,
+        RGBAHalf,
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * Stand-in for the Unity engine: UnityEngine.Events.UnityAction.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+}

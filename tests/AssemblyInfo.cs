@@ -1,0 +1,7 @@
+/*
+ * The engine stand-in, the loader's settings and the kit keep static state, so the tests run one
+ * at a time.
+ */
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
