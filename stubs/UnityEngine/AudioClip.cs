@@ -8,5 +8,7 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name };
+        public bool SetData(float[] data, int offsetSamples) => true;
     }
 }
