@@ -2,7 +2,7 @@
  * Sets the mod up when BepInEx loads it. Awake binds the main config and a separate tuning file
  * and hands the kit its settings as delegates. It then requests the fight's assets, state machine,
  * stun tracking, title and room, applies the Harmony patches and adds a clock component. Update
- * ticks Recipe every frame, and OnDestroy removes the patches.
+ * ticks Recipe every frame, and OnDestroy removes the patches and takes back what the kit put in.
  */
 using System;
 using System.IO;
@@ -96,6 +96,7 @@ namespace Bonemaster
         {
             // Removes every patch made under this plugin's Harmony Id.
             harmony.UnpatchSelf();
+            Kit.Teardown();
         }
     }
 }

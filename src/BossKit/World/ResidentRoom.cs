@@ -80,7 +80,7 @@ internal sealed class ResidentRoom {
         }
         bool beaten = Beaten();
         // Re-lends exactly the facts that were lent before, leaving the rest as they were.
-        foreach (var fact in returned) Lent.Lend(fact);
+        foreach (var fact in returned) Lent.Lend(fact, false);
         return beaten;
     }
 
@@ -182,7 +182,7 @@ internal sealed class ResidentRoom {
         if ((destination == Room || Array.IndexOf(LendIn, destination) >= 0)
             && IsLive && Lend.Length > 0 && Rematch() && RealBeaten()) {
             // The IsLent check keeps a fact from being lent twice.
-            foreach (var fact in Lend) if (!Lent.IsLent(fact)) Lent.Lend(fact);
+            foreach (var fact in Lend) if (!Lent.IsLent(fact)) Lent.Lend(fact, false);
         } else {
             foreach (var fact in Lend) if (Lent.IsLent(fact)) Lent.Return(fact);
         }
