@@ -2,7 +2,8 @@
  * Stand-in for the PlayMaker state machines: PlayMakerFSM — the component that runs a machine on its
  * object. Start (a real method, so a Harmony prefix can patch it) enters the start state; Update,
  * FixedUpdate and LateUpdate step the active state; SendEvent sends an event by name. A clone of the
- * component (Object.Instantiate) is given a machine of its own the first time its machine is read.
+ * component (Object.Instantiate shares the original's machine) is given a copy of its own the first
+ * time its machine is read.
  */
 using System;
 using System.Collections;
@@ -13,6 +14,9 @@ public class PlayMakerFSM : MonoBehaviour
 {
     private Fsm fsm = new();
 
+    /// <summary>A component with an empty machine of its own.</summary>
+    public PlayMakerFSM() { fsm.FsmComponent = this; }
+
     /// <summary>Sends the event of that name to the machine.</summary>
     public void SendEvent(string eventName) => Fsm.Event(FsmEvent.GetFsmEvent(eventName));
     /// <summary>The machine. One still belonging to another component (this one's original, when
@@ -21,8 +25,11 @@ public class PlayMakerFSM : MonoBehaviour
     {
         get
         {
-            if (fsm.FsmComponent is not null && (object)fsm.FsmComponent != this) fsm = fsm.Copy();
-            fsm.FsmComponent = this;
+            if ((object)fsm.FsmComponent != this)
+            {
+                fsm = fsm.Copy();
+                fsm.FsmComponent = this;
+            }
             return fsm;
         }
         set { fsm = value; fsm.FsmComponent = this; }
