@@ -1,8 +1,8 @@
 /*
  * Stand-in for Silksong.FsmUtil's helpers: Silksong.FsmUtil.FsmUtil — extension methods that rewrite
- * machines: add or insert actions (tied to their state), add transitions (registering their event
- * with the machine), repoint or find transitions, find states (MustGetState throws when one is
- * missing) and find actions by type.
+ * machines: add states, add or insert actions (tied to their state), add transitions and global
+ * transitions (registering their event with the machine), repoint or find transitions, find states
+ * (MustGetState throws when one is missing) and find actions by type.
  */
 using System;
 using System.Collections;
@@ -20,11 +20,36 @@ namespace Silksong.FsmUtil
         /// named state, after the state's own; returns the event.</summary>
         public static FsmEvent AddTransition(this FsmState state, string eventName, string toState)
         {
-            FsmEvent e = FsmEvent.GetFsmEvent(eventName);
             Fsm fsm = state.Fsm;
+            FsmEvent e = Known(fsm, eventName);
+            state.Transitions = [.. state.Transitions ?? [], new FsmTransition { FsmEvent = e, ToState = toState, ToFsmState = fsm?.GetState(toState) }];
+            return e;
+        }
+
+        /// <summary>Adds an empty state of that name to the machine and returns it.</summary>
+        public static FsmState AddState(this PlayMakerFSM fsm, string stateName)
+        {
+            var state = new FsmState(fsm.Fsm) { Name = stateName };
+            fsm.Fsm.States = [.. fsm.Fsm.States, state];
+            return state;
+        }
+
+        /// <summary>Adds a global transition on the event (made if new, and added to the machine's events)
+        /// to the named state; returns the event.</summary>
+        public static FsmEvent AddGlobalTransition(this PlayMakerFSM fsm, string globalEventName, string toState)
+        {
+            Fsm f = fsm.Fsm;
+            FsmEvent e = Known(f, globalEventName);
+            f.GlobalTransitions = [.. f.GlobalTransitions ?? [], new FsmTransition { FsmEvent = e, ToState = toState, ToFsmState = f.GetState(toState) }];
+            return e;
+        }
+
+        /// <summary>The event of that name, added to the machine's events if they lack it.</summary>
+        private static FsmEvent Known(Fsm fsm, string eventName)
+        {
+            FsmEvent e = FsmEvent.GetFsmEvent(eventName);
             if (fsm != null && !Array.Exists(fsm.Events ?? [], x => x != null && x.Name == eventName))
                 fsm.Events = [.. fsm.Events ?? [], e];
-            state.Transitions = [.. state.Transitions ?? [], new FsmTransition { FsmEvent = e, ToState = toState, ToFsmState = fsm?.GetState(toState) }];
             return e;
         }
 

@@ -61,11 +61,14 @@ namespace HutongGames.PlayMaker
             if (to != null) SwitchTo(to);
         }
 
-        /// <summary>Leaves the active state (if any) and enters the named one.</summary>
+        /// <summary>Leaves the active state (if any) and enters the named one; a machine not yet
+        /// started then counts as started.</summary>
         public void SetState(string stateName)
         {
             FsmState to = GetState(stateName);
-            if (to != null) SwitchTo(to);
+            if (to == null) return;
+            started = true;
+            SwitchTo(to);
         }
 
         private static FsmTransition Find(FsmTransition[] all, string eventName)
