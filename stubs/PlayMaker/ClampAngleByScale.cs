@@ -1,5 +1,6 @@
 /*
- * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.ClampAngleByScale.
+ * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.ClampAngleByScale —
+ * a plain action the plug-in finds by type; it does nothing when its state runs and never finishes.
  */
 using System;
 using System.Collections;

@@ -1,5 +1,6 @@
 /*
- * Stand-in for the PlayMaker state machines: PlayAudioEvent.
+ * Stand-in for the PlayMaker state machines: PlayAudioEvent —
+ * holds the fields the plug-in reads and writes; it does nothing when its state runs and never finishes.
  */
 using System;
 using System.Collections;

@@ -1,5 +1,6 @@
 /*
- * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.SendEventByName.
+ * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.SendEventByName —
+ * a plain action the plug-in finds by type; it does nothing when its state runs and never finishes.
  */
 using System;
 using System.Collections;

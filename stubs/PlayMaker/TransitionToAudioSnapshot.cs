@@ -1,5 +1,6 @@
 /*
- * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.TransitionToAudioSnapshot.
+ * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.TransitionToAudioSnapshot —
+ * holds the fields the plug-in reads and writes; it does nothing when its state runs and never finishes.
  */
 using System;
 using System.Collections;
