@@ -122,7 +122,7 @@ namespace HutongGames.PlayMaker
                 GlobalTransitions = Array.ConvertAll(GlobalTransitions ?? [], t => t?.Copy()),
                 Variables = Variables?.Copy(twins),
             };
-            copy.States = Array.ConvertAll(states, s => s?.Copy(twins));
+            copy.States = Array.ConvertAll(states, s => s?.Copy(copy, twins));
             return copy;
         }
 

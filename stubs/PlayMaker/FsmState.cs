@@ -76,12 +76,13 @@ namespace HutongGames.PlayMaker
             Fsm.Event(FsmEvent.Finished);
         }
 
-        /// <summary>This state for a machine copy (see <see cref="Fsm"/>).</summary>
-        internal FsmState Copy(Dictionary<NamedVariable, NamedVariable> twins) => new()
+        /// <summary>This state for a machine copy (see <see cref="Fsm"/>), its actions tied to it.</summary>
+        internal FsmState Copy(Fsm owner, Dictionary<NamedVariable, NamedVariable> twins)
         {
-            Name = Name,
-            Actions = Array.ConvertAll(Actions ?? [], a => a?.Copy(twins)),
-            Transitions = Array.ConvertAll(Transitions ?? [], t => t?.Copy()),
-        };
+            var copy = new FsmState(owner) { Name = Name, Transitions = Array.ConvertAll(Transitions ?? [], t => t?.Copy()) };
+            copy.Actions = Array.ConvertAll(Actions ?? [], a => a?.Copy(twins));
+            foreach (FsmStateAction a in copy.Actions) a?.Init(copy);
+            return copy;
+        }
     }
 }
