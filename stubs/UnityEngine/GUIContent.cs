@@ -1,13 +1,17 @@
 /*
- * Stand-in for the Unity engine: UnityEngine.GUIContent.
+ * Stand-in for the Unity engine: UnityEngine.GUIContent — a control's text and tooltip, held only.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
 namespace UnityEngine
 {
+    /// <summary>What a control shows.</summary>
     public class GUIContent
     {
-        public GUIContent(string text, string tooltip) {  }
+        private readonly string text, tooltip;
+
+        /// <summary>Holds the text and the tooltip.</summary>
+        public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
     }
 }
