@@ -11,7 +11,7 @@ namespace UnityEngine
     public static class GUI
     {
         /// <summary>The transform applied to GUI drawing; identity to begin with.</summary>
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.Scale(Vector3.one);
         /// <summary>Would let the window be dragged; there is no mouse here.</summary>
         public static void DragWindow() {  }
         /// <summary>Draws nothing.</summary>
