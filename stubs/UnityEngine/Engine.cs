@@ -1,0 +1,73 @@
+/*
+ * The host's handle on the engine stand-in (no engine type): it steps frames, resets the engine, loads
+ * scenes and presses keys. A frame step runs: pending Start calls, coroutines, one fixed step
+ * (FixedUpdate, then coroutines waiting for it), Update, LateUpdate, OnGUI, then the end-of-frame
+ * destroys.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+namespace UnityEngine
+{
+    /// <summary>Drives the engine stand-in from a host (a test or an example loader).</summary>
+    public static class Engine
+    {
+        /// <summary>Runs one frame of dt seconds.</summary>
+        public static void Step(float dt = 1f / 60)
+        {
+            Time.Advance(dt);
+            Input.NextFrame();
+            foreach (var mb in MonoBehaviour.Ordered())
+            {
+                if (mb.started || !mb.Running) continue;
+                mb.started = true;
+                mb.Send("Start");
+            }
+            Coroutine.ResumeDue(false);
+            Time.deltaTime = Time.fixedDeltaTime;
+            Time.fixedTime += Time.fixedDeltaTime;
+            Coroutine.FixedSteps++;
+            Send("FixedUpdate");
+            Coroutine.ResumeDue(true);
+            Time.deltaTime = dt;
+            Send("Update");
+            Send("LateUpdate");
+            Send("OnGUI");
+            Object.DestroyDue();
+        }
+
+        /// <summary>Runs n frames of dt seconds each.</summary>
+        public static void Steps(int n, float dt = 1f / 60)
+        {
+            for (var i = 0; i < n; i++) Step(dt);
+        }
+
+        /// <summary>Wipes every object (no messages), the scenes and their event handlers, coroutines, time and keys.</summary>
+        public static void Reset()
+        {
+            foreach (var o in new List<Object>(Object.Live.Values)) o.destroyed = true;
+            Object.Live.Clear();
+            Object.Doomed.Clear();
+            MonoBehaviour.All.Clear();
+            Coroutine.Running.Clear();
+            Coroutine.FixedSteps = 0;
+            Time.Reset();
+            Input.Reset();
+            SceneManager.Reset();
+        }
+
+        /// <summary>Unloads the current scene, makes a new active scene named name, lets lay put objects into it, then raises sceneLoaded.</summary>
+        public static void LoadScene(string name, Action<Scene> lay = null) => SceneManager.Load(name, lay);
+
+        /// <summary>Holds the key down during the next frame step.</summary>
+        public static void Press(KeyCode key) => Input.Press(key);
+
+        /// <summary>Sends a phase's message to the started, running scripts in execution order.</summary>
+        private static void Send(string message)
+        {
+            foreach (var mb in MonoBehaviour.Ordered())
+                if (mb.started && mb.Running) mb.Send(message);
+        }
+    }
+}
