@@ -1,15 +1,23 @@
 /*
- * Stand-in for the Unity engine: UnityEngine.AddressableAssets.Addressables.
+ * Stand-in for the Unity engine: UnityEngine.AddressableAssets.Addressables — no catalog: there are no
+ * locators, and a load finishes at once, failed.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
 namespace UnityEngine.AddressableAssets
 {
+    /// <summary>The addressable asset system, with an empty catalog.</summary>
     public static class Addressables
     {
-        public static IEnumerable<IResourceLocator> ResourceLocators { get; set; }
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location) => default;
-        public static ResourceManager ResourceManager { get; set; }
+        /// <summary>The catalog's locators: none.</summary>
+        public static IEnumerable<IResourceLocator> ResourceLocators => new IResourceLocator[0];
+
+        /// <summary>A load that is done and failed: nothing can be loaded.</summary>
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location) =>
+            new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed);
+
+        /// <summary>The resource manager.</summary>
+        public static ResourceManager ResourceManager { get; } = new ResourceManager();
     }
 }

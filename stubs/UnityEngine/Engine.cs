@@ -1,12 +1,13 @@
 /*
  * The host's handle on the engine stand-in (no engine type): it steps frames, resets the engine, loads
  * scenes and presses keys. A frame step runs: pending Start calls, coroutines, one fixed step
- * (FixedUpdate, then coroutines waiting for it), Update, LateUpdate, OnGUI, then the end-of-frame
- * destroys.
+ * (FixedUpdate, then coroutines waiting for it), Update, the animators, LateUpdate, OnGUI, then the
+ * end-of-frame destroys.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
@@ -32,6 +33,8 @@ namespace UnityEngine
             Coroutine.ResumeDue(true);
             Time.deltaTime = dt;
             Send("Update");
+            foreach (var animator in Object.Live.Values.OfType<Animator>().ToList())
+                if (animator.enabled && animator.gameObject.activeInHierarchy) animator.Update(dt);
             Send("LateUpdate");
             Send("OnGUI");
             Object.DestroyDue();
