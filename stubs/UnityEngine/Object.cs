@@ -209,7 +209,7 @@ namespace UnityEngine
         {
             for (var type = from.GetType(); type is not null && type != typeof(object); type = type.BaseType)
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.Attributes & FieldAttributes.NotSerialized) == 0) f.SetValue(to, CopyValue(f.GetValue(from), map, force: false));
+                    if (!f.IsDefined(typeof(NonSerializedAttribute), false)) f.SetValue(to, CopyValue(f.GetValue(from), map, force: false));
         }
 
         /// <summary>
