@@ -46,7 +46,8 @@ namespace UnityEngine
                 }
                 catch
                 {
-                    End();
+                    done = true;
+                    Running.Remove(this);
                     throw;
                 }
                 if (!more)

@@ -54,6 +54,7 @@ namespace UnityEngine
         /// <summary>Runs Awake the first time, then OnEnable if enabled; the object has just become active.</summary>
         internal void Wake()
         {
+            if (destroyed) return;
             if (!awoken)
             {
                 awoken = true;
