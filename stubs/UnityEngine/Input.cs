@@ -16,9 +16,6 @@ namespace UnityEngine
         /// <summary>True during the frame the key went down.</summary>
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
 
-        /// <summary>True while the key is held (the one frame a pressed key is down here).</summary>
-        public static bool GetKey(KeyCode k) => down.Contains(k);
-
         /// <summary>Presses a key for the next frame.</summary>
         internal static void Press(KeyCode key) => pressed.Add(key);
 
