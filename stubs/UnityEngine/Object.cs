@@ -112,7 +112,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Moves a root GameObject (or a component's root GameObject) to the scene kept across scene loads.</summary>
+        /// <summary>Moves a root GameObject (given itself or one of its components) to the scene kept across scene loads; a child stays where it is.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
