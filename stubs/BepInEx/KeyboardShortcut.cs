@@ -1,14 +1,44 @@
 /*
- * Stand-in for the BepInEx loader: BepInEx.Configuration.KeyboardShortcut.
+ * Stand-in for the BepInEx loader: BepInEx.Configuration.KeyboardShortcut — a key with optional
+ * modifier keys, read from the engine's Input, written in a .cfg file as key names joined by " + ".
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 namespace BepInEx.Configuration
 {
-    public struct KeyboardShortcut
+    /// <summary>A main key and the modifier keys held with it.</summary>
+    public struct KeyboardShortcut : IEquatable<KeyboardShortcut>
     {
-        public KeyboardShortcut(KeyCode mainKey, params KeyCode[] modifiers) {  }
-        public bool IsDown() => default;
+        /// <summary>The main key, with any modifiers to hold.</summary>
+        public KeyboardShortcut(KeyCode mainKey, params KeyCode[] modifiers)
+        {
+            this.mainKey = mainKey;
+            this.modifiers = modifiers ?? Array.Empty<KeyCode>();
+        }
+        private readonly KeyCode mainKey;
+        private readonly KeyCode[] modifiers;
+        private KeyCode[] Modifiers => modifiers ?? Array.Empty<KeyCode>();
+
+        /// <summary>Whether the main key went down this frame.</summary>
+        public bool IsDown() => Input.GetKeyDown(mainKey);
+
+        /// <summary>The key names, main key first, joined by " + ".</summary>
+        internal string Serialize() => string.Join(" + ", new[] { mainKey }.Concat(Modifiers));
+
+        /// <summary>Reads key names joined by "+", main key first.</summary>
+        internal static KeyboardShortcut Deserialize(string text)
+        {
+            var keys = text.Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k.Trim(), true)).ToArray();
+            return new KeyboardShortcut(keys[0], keys.Skip(1).ToArray());
+        }
+
+        /// <summary>Same main key and modifiers.</summary>
+        public bool Equals(KeyboardShortcut other) => mainKey == other.mainKey && Modifiers.SequenceEqual(other.Modifiers);
+        /// <inheritdoc/>
+        public override bool Equals(object obj) => obj is KeyboardShortcut k && Equals(k);
+        /// <inheritdoc/>
+        public override int GetHashCode() => HashCode.Combine(mainKey, Modifiers.Length);
     }
 }
