@@ -1,6 +1,6 @@
 /*
  * Stand-in for the BepInEx loader: BepInEx.BepInDependency — the attribute naming a plug-in
- * another one needs; the stand-in loader only records it.
+ * another one needs; the stand-in loader loads no other plug-ins and ignores it.
  */
 using System;
 using System.Collections;
@@ -11,16 +11,8 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        /// <summary>Records the dependency's id and how strongly it is needed.</summary>
-        public BepInDependency(string DependencyGUID, BepInDependency.DependencyFlags Flags = BepInDependency.DependencyFlags.HardDependency)
-        {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
-        }
-        /// <summary>The id of the plug-in depended on.</summary>
-        public string DependencyGUID { get; }
-        /// <summary>How strongly it is needed.</summary>
-        public DependencyFlags Flags { get; }
+        /// <summary>Names the dependency and how strongly it is needed; the stand-in loader checks neither.</summary>
+        public BepInDependency(string DependencyGUID, BepInDependency.DependencyFlags Flags = BepInDependency.DependencyFlags.HardDependency) {  }
         /// <summary>How strongly a dependency is needed.</summary>
         public enum DependencyFlags
         {

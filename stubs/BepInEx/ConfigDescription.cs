@@ -15,9 +15,7 @@ namespace BepInEx.Configuration
         {
             Description = description;
             AcceptableValues = acceptableValues;
-            this.tags = tags;
         }
-        private readonly object[] tags;
         /// <summary>The values the setting takes, or null for any.</summary>
         public AcceptableValueBase AcceptableValues { get; }
         /// <summary>The description text.</summary>

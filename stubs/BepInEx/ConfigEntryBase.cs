@@ -14,7 +14,7 @@ namespace BepInEx.Configuration
     public abstract class ConfigEntryBase
     {
         /// <summary>Made by a config file binding a setting.</summary>
-        protected internal ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription description)
+        internal ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription description)
         {
             ConfigFile = configFile;
             Definition = definition;
@@ -40,7 +40,7 @@ namespace BepInEx.Configuration
         public Type SettingType { get; }
 
         /// <summary>The value passed through the description's acceptable values, if any.</summary>
-        protected object ClampValue(object value) =>
+        private protected object ClampValue(object value) =>
             Description?.AcceptableValues != null ? Description.AcceptableValues.Clamp(value) : value;
 
         /// <summary>A value as .cfg text.</summary>
