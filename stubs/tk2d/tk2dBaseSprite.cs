@@ -13,8 +13,8 @@ public class tk2dBaseSprite : MonoBehaviour
     private tk2dSpriteCollectionData collection;
     private int id;
     private Vector3 size = Vector3.one;
-    /// <summary>The mesh this sprite built, so a copy (whose fields were copied) builds its own.</summary>
-    private Mesh mesh;
+    /// <summary>The mesh this sprite built; a copy of the sprite builds its own.</summary>
+    [NonSerialized] private Mesh mesh;
     /// <summary>The material last handed to the renderer.</summary>
     private Material shownMaterial;
     /// <summary>The tint the drawing is shown with.</summary>
@@ -43,12 +43,8 @@ public class tk2dBaseSprite : MonoBehaviour
         return defs != null && id >= 0 && id < defs.Length ? defs[id] : null;
     }
 
-    /// <summary>A new sprite, or a copy of one, starts on a mesh of its own.</summary>
-    private void Awake()
-    {
-        mesh = null;
-        Build();
-    }
+    /// <summary>A copy of a sprite builds its own mesh as it wakes.</summary>
+    private void Awake() => Build();
 
     /// <summary>Shows a drawing of a collection.</summary>
     internal void SetSprite(tk2dSpriteCollectionData spriteCollection, int spriteId)
