@@ -1,6 +1,8 @@
 /*
  * Stand-in for the BepInEx loader: BepInEx.Configuration.KeyboardShortcut — a key with optional
- * modifier keys, read from the engine's Input, written in a .cfg file as key names joined by " + ".
+ * modifier keys, written in a .cfg file as key names joined by " + ". IsDown reads the main key
+ * from the engine's Input; the modifiers are kept but not read, since the engine stand-in has no
+ * reading of held keys.
  */
 using System;
 using System.Collections;
@@ -21,7 +23,7 @@ namespace BepInEx.Configuration
         private readonly KeyCode[] modifiers;
         private KeyCode[] Modifiers => modifiers ?? Array.Empty<KeyCode>();
 
-        /// <summary>Whether the main key went down this frame.</summary>
+        /// <summary>Whether the main key went down this frame (the modifiers are not read).</summary>
         public bool IsDown() => Input.GetKeyDown(mainKey);
 
         /// <summary>The key names, main key first, joined by " + ".</summary>
