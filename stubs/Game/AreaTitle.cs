@@ -1,9 +1,10 @@
 /*
- * Stand-in for the game's own types: AreaTitle.
+ * Stand-in for the game's own types: AreaTitle — the area title presenter, one at a time.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
-public class AreaTitle : MonoBehaviour
+/// <summary>The area title presenter; its machine shows the title.</summary>
+public class AreaTitle : ManagerSingleton<AreaTitle>
 {
 }
