@@ -9,10 +9,12 @@ using System.Collections.Generic;
 public class EnemyDeathEffects : MonoBehaviour
 {
     /// <summary>Raised with each corpse the death leaves.</summary>
+    [field: NonSerialized]
     public event Action<GameObject> CorpseEmitted;
     private DeathShake deathCameraShake;
 
     /// <summary>The camera shake of a death: its profile and whether it freezes the moment.</summary>
+    [Serializable]
     private class DeathShake
     {
         public CameraShakeProfile profile;

@@ -12,11 +12,13 @@ public class HealthManager : MonoBehaviour
     /// <summary>The health left.</summary>
     public int hp;
     /// <summary>Raised once, when a hit brings hp to 0 or below.</summary>
+    [field: NonSerialized]
     public event HealthManager.DeathEvent OnDeath;
     /// <summary>While set, hits are turned away whole: no damage and no stun.</summary>
     public bool IsInvincible { get; set; }
     /// <summary>Held only; hits are not told apart by direction here.</summary>
     public int InvincibleFromDirection { get; set; }
+    [NonSerialized]
     private bool isDead;
 
     /// <summary>

@@ -13,6 +13,7 @@ public class RandomAudioClipTable : ScriptableObject
     private float pitchMax = 1f;
 
     /// <summary>One clip of the table.</summary>
+    [Serializable]
     private class Entry
     {
         public AudioClip Clip;
