@@ -137,8 +137,22 @@ namespace UnityEngine
         /// <summary>The world direction of its local y axis.</summary>
         public Vector3 up => WorldRotation().Apply(new Vector3(0f, 1f, 0f));
 
-        /// <summary>The local-to-world matrix.</summary>
-        public Matrix4x4 localToWorldMatrix => default;
+        /// <summary>The local-to-world matrix: the world rotation and scale, then the world position.</summary>
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                var m = WorldLinear();
+                var p = position;
+                return new Matrix4x4
+                {
+                    m00 = m.m00, m01 = m.m01, m02 = m.m02, m03 = p.x,
+                    m10 = m.m10, m11 = m.m11, m12 = m.m12, m13 = p.y,
+                    m20 = m.m20, m21 = m.m21, m22 = m.m22, m23 = p.z,
+                    m33 = 1f,
+                };
+            }
+        }
 
         /// <summary>Sets the world position and rotation.</summary>
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
