@@ -10,7 +10,12 @@ using Bonemaster;
 using BepInEx.Configuration;
 using BossKit;
 using BossKit.Core;
+using BossKit.World;
+using Bonemaster.World;
+using HarmonyLib;
+using HutongGames.PlayMaker;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Bonemaster.Tests;
@@ -27,6 +32,7 @@ public sealed class WorldTests : IDisposable
         Kit.Teardown();
         Engine.Reset();
         Directory.CreateDirectory(dir);
+        BonemasterPlugin.Log = BepInEx.Logging.Logger.CreateLogSource("Bonemaster");
         Settings.Bind(new ConfigFile(Path.Combine(dir, "main.cfg"), false), new ConfigFile(Path.Combine(dir, "tuning.cfg"), false));
         Console.SetOut(log);
     }
@@ -38,6 +44,67 @@ public sealed class WorldTests : IDisposable
         Clock.On = false;
         Kit.Teardown();
         Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void HisCorpseAndACopyOfHerEntryLieInHerRoomOnceSheIsBeaten()
+    {
+        PlayerData.instance = new PlayerData { defeatedAntQueen = true, hasNeedolinMemoryPowerup = true };
+        var harmony = new Harmony("test.world.words");
+        harmony.PatchAll(typeof(Words));
+        try
+        {
+            ShelveHim();
+            var corpse = new Bonemaster.World.Corpse();
+            corpse.Init();
+            GameObject hers = null;
+            Engine.LoadScene(Bonemaster.World.Corpse.RealRoom, _ =>
+            {
+                var here = new GameObject("here");
+                here.transform.SetParent(new GameObject("Memory Group").transform, false);
+                here.transform.position = new Vector3(10f, 5f, 0f);
+                hers = new GameObject("thread_memory");
+                hers.transform.SetParent(here.transform, false);
+                hers.transform.localPosition = new Vector3(2f, 0f, 0f);
+                var fsm = hers.AddComponent<PlayMakerFSM>();
+                fsm.FsmName = "FSM";
+                fsm.Fsm.States = new[] { new FsmState { Name = "Idle" }, new FsmState { Name = "Deep Memory Enter" } };
+                fsm.FsmVariables.StringVariables = new[] { new FsmString { Name = "Song Cell" } };
+                fsm.FsmVariables.BoolVariables = new[] { new FsmBool { Name = "Allow Memory Enter" } };
+            });
+            Engine.Steps(2);
+
+            Assert.NotNull(At("Bonemaster Corpse").GetComponent<tk2dSprite>());
+            Assert.Equal("withered", At("Bonemaster Corpse").GetComponent<Repaint>().Look);
+            var copy = At("Bonemaster Entry/thread_memory");
+            Assert.Equal(35f, copy.transform.position.x, 3);
+            Assert.Equal(12f, hers.transform.position.x, 3);
+            var machine = PlayMakerFSM.FindFsmOnGameObject(copy, "FSM");
+            Assert.Equal("THREAD_MEMORY_BONEMASTER", machine.FsmVariables.FindFsmString("Song Cell").Value);
+            Assert.True(machine.FsmVariables.FindFsmBool("Allow Memory Enter").Value);
+            Assert.Equal("A hunter is easy prey", TeamCherry.Localization.Language.Get("THREAD_MEMORY_BONEMASTER", "Song"));
+
+            PlayMakerFSM.FindFsmOnGameObject(hers, "FSM").Fsm.SetState("Deep Memory Enter");
+            Engine.Step();
+            Assert.False(corpse.ByCorpse);
+            machine.Fsm.SetState("Deep Memory Enter");
+            Engine.Step();
+            Assert.True(corpse.ByCorpse);
+        }
+        finally { harmony.UnpatchSelf(); }
+    }
+
+    [Fact]
+    public void WitheringChangesOnlyTheDrawnPixelsInsideTheBox()
+    {
+        var px = new Color32[4 * 2];
+        for (var i = 0; i < px.Length; i++) px[i] = new Color32(200, 60, 40, 255);
+        px[1].a = 0;
+        Withered.Paint(px, 4, 2, -5, 2, 1, 9);
+        Assert.Equal(new Color32(200, 60, 40, 255), px[0]);
+        Assert.Equal(new Color32(200, 60, 40, 255), px[6]);
+        Assert.Equal(new Color32(84, 60, 49, 255), px[4]);
+        Assert.Equal(new Color32(84, 60, 49, 255), px[5]);
     }
 
     [Fact]
@@ -67,5 +134,46 @@ public sealed class WorldTests : IDisposable
         Engine.Step(0.1f);
         Assert.Contains("probe section took", log.ToString());
         Assert.Contains("ms (last timed: probe section)", log.ToString());
+    }
+
+    /// <summary>
+    /// Bone Hunter laid out in a room of his, which the shelf is asked to take him from; his
+    /// sheet is an asset, so it outlives the room.
+    /// </summary>
+    private static void ShelveHim()
+    {
+        Shelf.Want("Bone Hunter", "Hunter Room");
+        Engine.LoadScene("Hunter Room", _ =>
+        {
+            var sheet = new GameObject("Bone Hunter Sheet");
+            UnityEngine.Object.DontDestroyOnLoad(sheet);
+            var collection = sheet.AddComponent<tk2dSpriteCollectionData>();
+            collection.spriteDefinitions = new[]
+            {
+                new tk2dSpriteDefinition
+                {
+                    name = "BH_rest_front000",
+                    positions = new[] { new Vector3(-1f, 0f), new Vector3(1f, 0f), new Vector3(-1f, 2f), new Vector3(1f, 2f) },
+                    uvs = new[] { new Vector2(0.25f, 0f), new Vector2(0.5f, 0f), new Vector2(0.25f, 0.5f), new Vector2(0.5f, 0.5f) },
+                    indices = new[] { 0, 2, 1, 2, 3, 1 },
+                    material = new Material(Shader.Find("Sprites/Default")) { mainTexture = new Texture2D(64, 64, TextureFormat.RGBA32, false) },
+                },
+            };
+            tk2dBaseSprite.AddComponent<tk2dSprite>(new GameObject("Bone Hunter"), collection, 0);
+        });
+    }
+
+    /// <summary>An object of the active scene by its path: a root's name, then children.</summary>
+    private static GameObject At(string path)
+    {
+        var slash = path.IndexOf('/');
+        foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
+        {
+            if (root.name != (slash < 0 ? path : path[..slash])) continue;
+            if (slash < 0) return root;
+            var child = root.transform.Find(path[(slash + 1)..]);
+            if (child != null) return child.gameObject;
+        }
+        return null;
     }
 }
