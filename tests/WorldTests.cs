@@ -95,6 +95,40 @@ public sealed class WorldTests : IDisposable
     }
 
     [Fact]
+    public void TheMessageBeforeHisSeatIsAPickupThatReadsAsTwoPages()
+    {
+        PlayerData.instance = new PlayerData { defeatedAntQueen = true };
+        var pickup = new GameObject("Collectable Item Pickup Instant");
+        UnityEngine.Object.DontDestroyOnLoad(pickup);
+        pickup.AddComponent<SpriteRenderer>();
+        pickup.AddComponent<Rigidbody2D>();
+        pickup.AddComponent<PersistentBoolItem>();
+        new GameObject("Shine").transform.SetParent(pickup.transform, false);
+        var harmony = new Harmony("test.world.message");
+        harmony.Patch(AccessTools.Method(typeof(DialogueBox), nameof(DialogueBox.StartConversation)), prefix: new HarmonyMethod(typeof(WorldTests), nameof(Heard)));
+        try
+        {
+            Message.Want();
+            new Bonemaster.World.Corpse().Init();
+            Engine.LoadScene(Bonemaster.World.Corpse.RealRoom);
+            Engine.Steps(2);
+
+            var item = At("Bonemaster Message");
+            Assert.Equal(new Vector3(31f, 20.17f, 0f), item.transform.position);
+            Assert.Equal(0, item.transform.childCount);
+            Assert.Null(item.GetComponent<Rigidbody2D>());
+            Assert.Null(item.GetComponent<PersistentBoolItem>());
+            At("Bonemaster Message Prompt").GetComponent<NPCControlBase>().OnStartDialogue();
+            Assert.Equal(2, heard.Split("<page>").Length);
+        }
+        finally { harmony.UnpatchSelf(); }
+    }
+
+    private static string heard = "";
+
+    private static void Heard(string text) => heard = text;
+
+    [Fact]
     public void WitheringChangesOnlyTheDrawnPixelsInsideTheBox()
     {
         var px = new Color32[4 * 2];
