@@ -129,6 +129,89 @@ public sealed class WorldTests : IDisposable
     private static void Heard(string text) => heard = text;
 
     [Fact]
+    public void HisDeathPlaysTheHeartDeathAndWakesHerInAntQueen()
+    {
+        var harmony = Stage(abandoned: false);
+        try
+        {
+            var him = At("Boss Scene/Arena Bonemaster/Bonemaster").GetComponent<HealthManager>();
+            him.Hit(new HitInstance { DamageDealt = 1, Multiplier = 1f });
+            Engine.Steps(60 * 8);
+            Assert.Null(GameManager.instance.entryGateName);
+            Engine.Steps(60 * 2);
+            Assert.Equal("door_wakeOnGround", GameManager.instance.entryGateName);
+        }
+        finally { harmony.UnpatchSelf(); }
+    }
+
+    [Fact]
+    public void TheAbandonedTheatreIsDarkAndPlaysHisRecording()
+    {
+        var harmony = Stage(abandoned: true);
+        try
+        {
+            Assert.False(At("Boss Scene/ant_lamp_cluster_large/shop_lamp_bug").activeSelf);
+            Assert.False(At("Boss Scene/ant_lamp_cluster_large/haze2").activeSelf);
+            Assert.False(At("Boss Scene/white_light_donut").activeSelf);
+            Assert.False(At("Boss Scene/ant_theatre_crowd_1").activeSelf);
+            Assert.False(At("Boss Scene/Glow").activeSelf);
+            Assert.False(At("Boss Scene/Audio Loop Carmelita Singing").activeSelf);
+            Assert.False(At("Boss Scene/Hunter Queen Boss").activeSelf);
+            var record = At("Boss Scene/Audio Loop Bonemaster Recording").GetComponent<AudioSource>();
+            Assert.True(record.loop && record.isPlaying);
+            Assert.NotNull(record.GetComponent<Cylinder>());
+        }
+        finally { harmony.UnpatchSelf(); }
+    }
+
+    [Fact]
+    public void NothingIsStagedUntilTheShelfHoldsHim()
+    {
+        var harmony = Stage(abandoned: false, shelved: false);
+        try { Assert.Null(At("Boss Scene/Arena Bonemaster")); }
+        finally { harmony.UnpatchSelf(); }
+    }
+
+    /// <summary>
+    /// Her memory laid out and staged as the plug-in joins it, with him put in by a plain spawner
+    /// (his own spawning is the fight's, not the room's), once Karmelita is beaten.
+    /// </summary>
+    private static Harmony Stage(bool abandoned, bool shelved = true)
+    {
+        PlayerData.instance = new PlayerData { defeatedAntQueen = true };
+        new GameObject("Game Manager").AddComponent<GameManager>();
+        Kit.Init(BonemasterPlugin.Log, "Bonemaster");
+        Settings.AlwaysHis.Value = true;
+        Settings.Abandoned.Value = abandoned;
+        if (shelved) ShelveHim();
+        var harmony = new Harmony("test.world.room");
+        ResidentRoom.Init(harmony);
+        var room = Room.Make(new Bonemaster.World.Corpse());
+        room.Spawn = a =>
+        {
+            var him = new GameObject("Bonemaster");
+            him.transform.SetParent(a.Wave, false);
+            him.AddComponent<HealthManager>().hp = 1;
+        };
+        ResidentRoom.Add(room);
+        Engine.LoadScene(Room.Name, _ =>
+        {
+            var stage = new GameObject(Room.BossScene).transform;
+            foreach (var name in new[] { "Hunter Queen Boss", "Battle Scene", "Gates", "CamLock Boss", "Challenge Region", "Glow", "white_light_donut", "ant_theatre_crowd_1" })
+                new GameObject(name).transform.SetParent(stage, false);
+            var singing = new GameObject("Audio Loop Carmelita Singing");
+            singing.transform.SetParent(stage, false);
+            singing.AddComponent<AudioSource>().clip = AudioClip.Create("carmelita singing", 1, 1, 48000, false);
+            var lamp = new GameObject("ant_lamp_cluster_large").transform;
+            lamp.SetParent(stage, false);
+            new GameObject("shop_lamp_bug").transform.SetParent(lamp, false);
+            new GameObject("haze2").transform.SetParent(lamp, false);
+        });
+        Engine.Step();
+        return harmony;
+    }
+
+    [Fact]
     public void WitheringChangesOnlyTheDrawnPixelsInsideTheBox()
     {
         var px = new Color32[4 * 2];
