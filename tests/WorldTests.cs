@@ -212,6 +212,19 @@ public sealed class WorldTests : IDisposable
     }
 
     [Fact]
+    public void TheSoundsShippedBesideThePlugInHoldHisPogoBuzzAndOtherCuesFallBack()
+    {
+        var beside = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(beside, "src", "Bonemaster", "Beside"))) beside = Path.GetDirectoryName(beside);
+        Recipe.Load(Path.Combine(beside, "src", "Bonemaster", "Beside"));
+        AudioClip.Create("bone_hunter_land", 1, 1, 48000, false);
+
+        Assert.Equal("pogo-buzz", Picks.Start("pogo-buzz", Vector3.zero, 1f, null, 1f, 0f).Player.clip.name);
+        Assert.False(Picks.Has("slam-land"));
+        Assert.Equal("bone_hunter_land", Picks.Start("slam-land", Vector3.zero, 1f, "bone_hunter_land", 1f, 0f).Player.clip.name);
+    }
+
+    [Fact]
     public void WitheringChangesOnlyTheDrawnPixelsInsideTheBox()
     {
         var px = new Color32[4 * 2];
