@@ -20,7 +20,7 @@ namespace BossKit.Core;
 internal static class Picks
 {
     /// <summary>The cue file, beside the plug-in.</summary>
-    private const string File = "picks.json";
+    private const string CueFile = "picks.json";
 
     /// <summary>Each cue's clip names, as the file lists them.</summary>
     private static readonly Dictionary<string, string[]> cues = new();
@@ -35,11 +35,11 @@ internal static class Picks
     public static void Load(string dir)
     {
         cues.Clear();
-        var path = Path.Combine(dir, File);
-        if (!System.IO.File.Exists(path)) { Kit.Log.LogWarning($"picks: no {File} in {dir}; every cue plays the game's own sound"); return; }
+        var path = Path.Combine(dir, CueFile);
+        if (!File.Exists(path)) { Kit.Log.LogWarning($"picks: no {CueFile} in {dir}; every cue plays the game's own sound"); return; }
         try
         {
-            foreach (var cue in JObject.Parse(System.IO.File.ReadAllText(path)).Properties())
+            foreach (var cue in JObject.Parse(File.ReadAllText(path)).Properties())
             {
                 // A cue that lists no clip names is left out, so Has says no and its fallback plays.
                 var names = (cue.Value as JArray ?? new JArray()).Select(x => (string)x).Where(x => !string.IsNullOrEmpty(x)).ToArray();
@@ -47,7 +47,7 @@ internal static class Picks
                 else Kit.Log.LogWarning($"picks: {cue.Name} names no clips; left out");
             }
         }
-        catch (Exception e) { cues.Clear(); Kit.Log.LogWarning($"picks: {File} unreadable ({e.Message}); every cue plays the game's own sound"); }
+        catch (Exception e) { cues.Clear(); Kit.Log.LogWarning($"picks: {CueFile} unreadable ({e.Message}); every cue plays the game's own sound"); }
     }
 
     /// <summary>Whether this cue is held.</summary>

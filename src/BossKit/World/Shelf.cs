@@ -36,7 +36,7 @@ internal static class Shelf
 
     /// <summary>
     /// Want an object by its name, found anywhere in the first of these scenes to load, inactive
-    /// objects included. The same name asked for twice adds the new scenes to the first request.
+    /// objects included.
     /// </summary>
     public static void Want(string name, params string[] rooms) => Add(name, rooms, false);
 
@@ -52,6 +52,7 @@ internal static class Shelf
     /// <summary>The held copy, inactive under the shelf's holder; null until its scene has loaded.</summary>
     public static GameObject? Get(string key)
     {
+        // A copy destroyed with the holder reads as null here, not as a dead object.
         foreach (var w in wants)
             if (w.Key == key) return w.Copy != null ? w.Copy : null;
         return null;
@@ -59,11 +60,7 @@ internal static class Shelf
 
     private static void Add(string key, string[] rooms, bool byPath)
     {
-        var w = wants.Find(x => x.Key == key);
-        if (w == null) wants.Add(w = new Wanted { Key = key, ByPath = byPath });
-        var all = new List<string>(w.Rooms);
-        foreach (var room in rooms) if (!all.Contains(room)) all.Add(room);
-        w.Rooms = all.ToArray();
+        wants.Add(new Wanted { Key = key, Rooms = rooms, ByPath = byPath });
         if (hooked) return;
         hooked = true;
         Kit.OnSceneLoaded(Loaded);
