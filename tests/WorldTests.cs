@@ -125,6 +125,9 @@ public sealed class WorldTests : IDisposable
     }
 
     private static string heard = "";
+    private static GameManager.SceneLoadInfo travelled;
+
+    private static void Travelling(GameManager.SceneLoadInfo info) => travelled = info;
 
     private static void Heard(string text) => heard = text;
 
@@ -132,14 +135,15 @@ public sealed class WorldTests : IDisposable
     public void HisDeathPlaysTheHeartDeathAndWakesHerInAntQueen()
     {
         var harmony = Stage(abandoned: false);
+        harmony.Patch(AccessTools.Method(typeof(GameManager), nameof(GameManager.BeginSceneTransition)), prefix: new HarmonyMethod(typeof(WorldTests), nameof(Travelling)));
         try
         {
             var him = At("Boss Scene/Arena Bonemaster/Bonemaster").GetComponent<HealthManager>();
             him.Hit(new HitInstance { DamageDealt = 1, Multiplier = 1f });
             Engine.Steps(60 * 8);
-            Assert.Null(GameManager.instance.entryGateName);
+            Assert.Null(travelled);
             Engine.Steps(60 * 2);
-            Assert.Equal("door_wakeOnGround", GameManager.instance.entryGateName);
+            Assert.Equal(("Ant_Queen", "door_wakeOnGround"), (travelled.SceneName, travelled.EntryGateName));
         }
         finally { harmony.UnpatchSelf(); }
     }
@@ -178,6 +182,7 @@ public sealed class WorldTests : IDisposable
     /// </summary>
     private static Harmony Stage(bool abandoned, bool shelved = true)
     {
+        travelled = null;
         PlayerData.instance = new PlayerData { defeatedAntQueen = true };
         new GameObject("Game Manager").AddComponent<GameManager>();
         Kit.Init(BonemasterPlugin.Log, "Bonemaster");
