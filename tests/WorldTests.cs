@@ -42,6 +42,8 @@ public sealed class WorldTests : IDisposable
         Console.SetOut(console);
         Kit.LiveRecipes = () => false;
         Clock.On = false;
+        Kit.Tag = "BossKit";
+        PlayerData.instance = null;
         Kit.Teardown();
         Directory.Delete(dir, true);
     }
