@@ -252,6 +252,7 @@ internal sealed class Practice(string section, params (string name, string move)
         private void Update()
         {
             var t = Tool;
+            Keys(t);
             // the configured recipe, played on the boss every RecipeEvery seconds while it lives
             if (!string.IsNullOrEmpty(t.playRecipe.Value) && Rig.Health != null && Rig.Health.hp > 0)
             {
