@@ -6,6 +6,8 @@ using System.Collections;
 using System.Collections.Generic;
 public class HeroControllerStates
 {
+    public bool wallSliding;
+    public bool wallClinging;
     public bool invulnerable;
     public bool dead;
     public bool isSprinting;
