@@ -1,0 +1,83 @@
+/*
+ * Lays out what the fight is built on and the project does not hold: the game's boss, as an object
+ * named "Bonemaster" with his health, his sprite animator and his "Control" machine of stock states,
+ * and a hero to fight him. Each stock state waits until it is sent on; the few whose stock actions
+ * the parts read or rewrite carry those actions. His range check sends him to "Close Range" with
+ * the hero within CloseWithin, else to "Far Range", as his stock check does.
+ */
+using System;
+using System.Linq;
+using BossKit.Core;
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
+using Silksong.FsmUtil;
+using UnityEngine;
+
+namespace Bonemaster.Tests;
+
+/// <summary>The game's boss and a hero, laid out for the fight to be built on.</summary>
+internal static class BossLayout
+{
+    public const float CloseWithin = 5f;
+
+    /// <summary>A stock action that never finishes: its state waits there.</summary>
+    internal sealed class Hold : FsmStateAction
+    {
+    }
+
+    /// <summary>His stock states that the parts adopt, copy or lead into.</summary>
+    private static readonly string[] Stock =
+    [
+        "Init", "Startle", "Idle", "Check Range", "Close Range", "Far Range", "Above Range", "Recover",
+        "Sing", "Sing End", "Evade Antic", "Evade", "Evade Skid", "Evade End", "Evade Edge", "Chase",
+        "Block", "Block Hit", "Block End", "T Slash Antic", "Triple Slash 1", "Triple Slash 2",
+        "Triple Slash 3", "Triple Slash 4", "Triple Slash 5", "Triple Slash Recover", "End Slash?",
+        "GDash Antic", "GDash", "GDash Away", "DashSlash Antic", "GDash Slash", "Dash Slash",
+        "Dash Slash Recover", "Long Slash Recover?", "Skid", "Dive Antic", "Air Dive", "Dive Slash 1",
+        "Dive Slash 2", "Dive Slash Recover", "Land", "Jump Antic", "Jump Launch", "Jump Rise",
+        "Jump Fall", "Jump Dir", "Wall L", "Wall R", "ADash?",
+    ];
+
+    /// <summary>Him, at x 0 on the floor, with his machine not yet started.</summary>
+    public static PlayMakerFSM Boss(int hp = 300)
+    {
+        var boss = new GameObject("Bonemaster");
+        boss.AddComponent<HealthManager>().hp = hp;
+        var library = new GameObject("Library").AddComponent<tk2dSpriteAnimation>();
+        library.clips = [];
+        boss.AddComponent<tk2dSpriteAnimator>().Library = library;
+        var fsm = boss.AddComponent<PlayMakerFSM>();
+        fsm.FsmName = "Control";
+        fsm.Fsm.States = Stock.Select(name => new FsmState(fsm.Fsm)
+        {
+            Name = name,
+            Actions = name switch
+            {
+                "Idle" => [new WaitRandom { timeMin = 0.1f, timeMax = 0.1f }],
+                "Evade" => [new SetVelocityByScale { speed = 10f }, new Wait { time = 0.2f }],
+                "Close Range" or "Far Range" or "Above Range" => [new SendRandomEventV4(), new Hold()],
+                _ => [new Hold()],
+            },
+        }).ToArray();
+        fsm.Fsm.StartState = "Init";
+        fsm.Fsm.GetState("Init").AddTransition("FINISHED", "Idle");
+        fsm.Fsm.GetState("Idle").AddTransition("FINISHED", "Check Range");
+        var check = fsm.Fsm.GetState("Check Range");
+        check.AddTransition("CLOSE", "Close Range");
+        check.AddTransition("FAR", "Far Range");
+        check.Actions = [new Do { Enter = () => fsm.SendEvent(Mathf.Abs(HeroX() - boss.transform.position.x) < CloseWithin ? "CLOSE" : "FAR") }];
+        return fsm;
+    }
+
+    /// <summary>The hero, standing at <paramref name="x"/>.</summary>
+    public static HeroController Hero(float x)
+    {
+        var hero = new GameObject("Hero").AddComponent<HeroController>();
+        hero.cState = new HeroControllerStates();
+        hero.transform.position = new Vector3(x, 0f, 0f);
+        HeroController.instance = hero;
+        return hero;
+    }
+
+    private static float HeroX() => HeroController.instance.transform.position.x;
+}

@@ -1,0 +1,184 @@
+/*
+ * The fight's rig: Brain.Build on the laid-out "Control" machine adds every part's states and
+ * menus that pick by range, by weight in his phase (which a crossed health gate moves on), at most
+ * so many times in a row and forced after so many misses; his stagger counts the stun put into him. Beside them, the rig's own rules: a route's gates before its forced outcome,
+ * its conditions and its roll; every interrupt handler run; a copied state's own variables.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BepInEx.Configuration;
+using Bonemaster.Boss;
+using Bonemaster.Boss.Moves;
+using BossKit.Core;
+using BossKit.Fight;
+using HarmonyLib;
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
+using Silksong.FsmUtil;
+using UnityEngine;
+using Xunit;
+
+namespace Bonemaster.Tests;
+
+[Collection("Engine")]
+public sealed class RigTests
+{
+    /// <summary>The moves and guards a test may switch on; every other one stays off.</summary>
+    private static readonly string[] Switched =
+    [
+        "Triple Slash", "Lunge", "Jump", "Beast Pogo", "Bone Bite", "Bone Homerun", "Bone Wave",
+        "Wall Ride", "Bone Surf", "Bone Slam", "Block", "Bone Counter",
+    ];
+
+    private static ConfigFile tuning;
+
+    /// <summary>Settings bound, the hero at <paramref name="heroX"/>, him built with only the named moves on.</summary>
+    private static PlayMakerFSM Fight(float heroX, params string[] on)
+    {
+        Engine.Reset();
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        tuning = new ConfigFile(Path.Combine(dir, "tuning.cfg"), false);
+        Settings.Bind(new ConfigFile(Path.Combine(dir, "main.cfg"), false), tuning);
+        Brain.Bind(tuning);
+        foreach (var move in Switched) tuning.Bind($"Move: {move}", "Enabled", true).Value = on.Contains(move);
+        BossLayout.Hero(heroX);
+        var fsm = BossLayout.Boss();
+        Brain.Build(fsm);
+        Rig.Relink(fsm);
+        // His first frame: the machine starts, and his health then counts as full.
+        Engine.Step();
+        return fsm;
+    }
+
+    /// <summary>Back at his move end, then straight into a menu: the state his pick leads to.</summary>
+    private static string Pick(PlayMakerFSM fsm, string menu)
+    {
+        fsm.Fsm.SetState(Brain.Idle);
+        fsm.Fsm.SetState(menu);
+        return fsm.ActiveStateName;
+    }
+
+    [Fact]
+    public void Build_adds_the_parts_states_and_his_menus_pick_by_range()
+    {
+        var fsm = Fight(heroX: 2f);
+
+        foreach (var added in new[] { "Backstep Back Off", "Retreat Way?", "Phase Roar", "Stun Start" })
+            Assert.NotNull(fsm.Fsm.GetState(added));
+        // Close, only the backstep is on offer, and far only the chase.
+        Assert.Equal("Evade Antic", Pick(fsm, "Close Range"));
+        Assert.Equal("Chase", Pick(fsm, "Far Range"));
+    }
+
+    [Fact]
+    public void His_menus_weigh_by_phase_cap_a_run_and_force_a_move_passed_over()
+    {
+        var fsm = Fight(2f, "Triple Slash", "Lunge");
+        tuning.Bind("Move: Triple Slash", "Weights", "").Value = "0, 1000";
+        tuning.Bind("Move: Lunge", "Weights", "").Value = "0, 1000";
+        tuning.Bind("5. Brain", "BackstepWeight", 1f).Value = 0.1f;
+
+        // Phase 1 weighs both attacks at nothing.
+        Assert.Equal("Evade Antic", Pick(fsm, "Close Range"));
+
+        // Crossing the 40% gate makes it phase 2, where they outweigh the backstep ten thousand
+        // to one, but neither comes three times running, and the backstep, passed over fourteen
+        // times, is forced on the fifteenth.
+        fsm.GetComponent<HealthManager>().hp = 100;
+        Engine.Step();
+        var picks = Enumerable.Range(0, 15).Select(_ => Pick(fsm, "Close Range")).ToList();
+        Assert.All(picks.Take(14), p => Assert.Contains(p, new[] { TripleSlash.FirstState, "GDash Antic" }));
+        Assert.DoesNotContain(Enumerable.Range(0, 12), i => picks[i] == picks[i + 1] && picks[i] == picks[i + 2]);
+        Assert.Equal("Evade Antic", picks[14]);
+    }
+
+    [Fact]
+    public void His_stagger_comes_once_the_stun_passes_its_limit()
+    {
+        var fsm = Fight(2f);
+        var harmony = new Harmony(nameof(RigTests));
+        harmony.PatchAll(typeof(StunCounter));
+        try
+        {
+            StunCounter.Track("Bonemaster", () => Brain.Stagger.HitMax, () => Brain.Stagger.On);
+            fsm.Fsm.SetState(Brain.Idle);
+            var health = fsm.GetComponent<HealthManager>();
+
+            for (var hit = 0; hit < Brain.Stagger.HitMax; hit++) health.ApplyStunDamage(1f);
+            Assert.Equal(Brain.Idle, fsm.ActiveStateName);
+            health.ApplyStunDamage(1f);
+
+            Assert.Equal("Stun Start", fsm.ActiveStateName);
+        }
+        finally { harmony.UnpatchSelf(); }
+    }
+
+    /// <summary>A machine with the named states, each waiting, started in the first.</summary>
+    private static Rig Machine(params string[] states)
+    {
+        Engine.Reset();
+        var fsm = new GameObject("Boss").AddComponent<PlayMakerFSM>();
+        fsm.Fsm.States = states.Select(s => new FsmState(fsm.Fsm) { Name = s, Actions = [new BossLayout.Hold()] }).ToArray();
+        return new Rig(fsm);
+    }
+
+    [Fact]
+    public void A_route_takes_its_gates_before_a_forced_way_and_skips_a_forced_way_it_cannot_take()
+    {
+        var k = Machine("Start", "Gated", "Rolled", "Continued");
+        bool gate = true;
+        string forced = "ROLL";
+        var route = Route.Start(k, "Test", "Test?")
+            .Gate("GATE", "Gated", () => gate)
+            .Roll("ROLL", "Rolled", () => 0f)
+            .Roll("AWAY", "Nowhere", () => 0f)
+            .Continue("Continued", () => 1f)
+            .Build();
+        route.Forced = _ => forced;
+        k.Fsm.Fsm.GetState("Start").AddTransition("GO", route.BranchState);
+        k.Relink();
+        k.Relink();
+        string Go()
+        {
+            k.Fsm.Fsm.SetState("Start");
+            k.Fsm.SendEvent("GO");
+            return k.Fsm.ActiveStateName;
+        }
+
+        Assert.Equal("Gated", Go());
+        gate = false;
+        Assert.Equal("Rolled", Go());
+        forced = "AWAY";
+        Assert.Equal("Continued", Go());
+    }
+
+    [Fact]
+    public void Interrupt_runs_every_handler_though_one_throws()
+    {
+        var k = Machine("Start");
+        var ran = new List<int>();
+        k.OnInterrupt(() => ran.Add(1));
+        k.OnInterrupt(() => throw new InvalidOperationException("cut short"));
+        k.OnInterrupt(() => ran.Add(3));
+
+        k.Interrupt();
+
+        Assert.Equal([1, 3], ran);
+    }
+
+    [Fact]
+    public void A_copied_state_has_variables_of_its_own()
+    {
+        var fsm = Machine("Start").Fsm;
+        fsm.Fsm.GetState("Start").Actions = [new Wait { time = 0.5f }];
+        var k = new Kit(fsm);
+
+        var copy = k.Copy("Test", "Start", "Copy");
+        copy.GetFirstActionOfType<Wait>().time.Value = 2f;
+
+        Assert.Equal(0.5f, fsm.Fsm.GetState("Start").GetFirstActionOfType<Wait>().time.Value);
+        Assert.Equal("Test", k.MoveOf["Copy"]);
+    }
+}
