@@ -38,6 +38,7 @@ public sealed class RigTests
     private static PlayMakerFSM Fight(float heroX, params string[] on)
     {
         Engine.Reset();
+        BonemasterPlugin.Log ??= BepInEx.Logging.Logger.CreateLogSource("Bonemaster");
         var dir = Directory.CreateTempSubdirectory().FullName;
         tuning = new ConfigFile(Path.Combine(dir, "tuning.cfg"), false);
         Settings.Bind(new ConfigFile(Path.Combine(dir, "main.cfg"), false), tuning);
@@ -105,10 +106,11 @@ public sealed class RigTests
             StunCounter.Track("Bonemaster", () => Brain.Stagger.HitMax, () => Brain.Stagger.On);
             fsm.Fsm.SetState(Brain.Idle);
             var health = fsm.GetComponent<HealthManager>();
+            var stun = new HitInstance { StunDamage = 1f, Multiplier = 1f };
 
-            for (var hit = 0; hit < Brain.Stagger.HitMax; hit++) health.ApplyStunDamage(1f);
+            for (var hit = 0; hit < Brain.Stagger.HitMax; hit++) health.Hit(stun);
             Assert.Equal(Brain.Idle, fsm.ActiveStateName);
-            health.ApplyStunDamage(1f);
+            health.Hit(stun);
 
             Assert.Equal("Stun Start", fsm.ActiveStateName);
         }
@@ -125,16 +127,16 @@ public sealed class RigTests
     }
 
     [Fact]
-    public void A_route_takes_its_gates_before_a_forced_way_and_skips_a_forced_way_it_cannot_take()
+    public void A_route_takes_its_gates_then_a_forced_way_it_can_take_then_its_conditions_then_its_roll()
     {
-        var k = Machine("Start", "Gated", "Rolled", "Continued");
-        bool gate = true;
+        var k = Machine("Start", "Gated", "Rolled", "Held");
+        bool gate = true, hold = true;
         string forced = "ROLL";
         var route = Route.Start(k, "Test", "Test?")
             .Gate("GATE", "Gated", () => gate)
-            .Roll("ROLL", "Rolled", () => 0f)
+            .When("HOLD", "Held", () => hold)
+            .Roll("ROLL", "Rolled", () => 1f)
             .Roll("AWAY", "Nowhere", () => 0f)
-            .Continue("Continued", () => 1f)
             .Build();
         route.Forced = _ => forced;
         k.Fsm.Fsm.GetState("Start").AddTransition("GO", route.BranchState);
@@ -151,7 +153,10 @@ public sealed class RigTests
         gate = false;
         Assert.Equal("Rolled", Go());
         forced = "AWAY";
-        Assert.Equal("Continued", Go());
+        Assert.Equal("Held", Go());
+        forced = null;
+        hold = false;
+        Assert.Equal("Rolled", Go());
     }
 
     [Fact]
