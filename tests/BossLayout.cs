@@ -1,7 +1,7 @@
 /*
  * Lays out what the fight is built on and the project does not hold: the game's boss, as an object
- * named "Bonemaster" with his health, his sprite animator and his "Control" machine of stock states,
- * and a hero to fight him. Each stock state waits until it is sent on; the few whose stock actions
+ * named "Bonemaster" with his health, his sheet of drawings, his stock clips and his "Control"
+ * machine of stock states, and a hero to fight him. Each stock state waits until it is sent on; the few whose stock actions
  * the parts read or rewrite carry those actions. His range check sends him to "Close Range" with
  * the hero within CloseWithin, else to "Far Range", as his stock check does.
  */
@@ -38,13 +38,43 @@ internal static class BossLayout
         "Jump Fall", "Jump Dir", "Wall L", "Wall R", "ADash?",
     ];
 
+    /// <summary>His sheet: each drawing's name, numbered from 0 to the last given.</summary>
+    private static readonly (string Name, int Last, int Digits)[] Sheet =
+    [
+        ("BH_BG_crowd", 3, 4), ("BH_air_antic", 3, 4), ("BH_antic", 2, 4), ("BH_attack_ground", 6, 4),
+        ("BH_block_deflect", 3, 4), ("BH_dig_appear", 6, 4), ("BH_dig_away", 8, 4), ("BH_evade", 1, 4),
+        ("BH_jump", 7, 4), ("BH_rest_front", 0, 3), ("BH_rest_sentry", 0, 4), ("BH_rest_side", 3, 3),
+        ("BH_run", 1, 4), ("BH_skid_to_idle", 3, 4), ("BH_triple_slash", 12, 4), ("BH_turn", 0, 4),
+        ("BH_up_slash", 0, 4), ("BH_up_slash_antic", 3, 4), ("BH_wall_grab", 1, 4),
+    ];
+
+    /// <summary>His stock clips that the parts splice from or play, each over drawings of one name.</summary>
+    private static readonly (string Clip, string Drawings)[] Clips =
+    [
+        ("Idle", "BH_rest_side"), ("Camp Idle Side", "BH_rest_side"), ("Antic", "BH_antic"),
+        ("Startle Sign", "BH_antic"), ("Evade", "BH_evade"), ("Skid", "BH_skid_to_idle"),
+        ("Recover", "BH_skid_to_idle"), ("Camp Startle", "BH_skid_to_idle"), ("Jump Up", "BH_jump"),
+        ("Triple Slash", "BH_triple_slash"),
+    ];
+
     /// <summary>Him, at x 0 on the floor, with his machine not yet started.</summary>
     public static PlayMakerFSM Boss(int hp = 300)
     {
         var boss = new GameObject("Bonemaster");
         boss.AddComponent<HealthManager>().hp = hp;
+        var sheet = new GameObject("Sheet").AddComponent<tk2dSpriteCollectionData>();
+        sheet.spriteDefinitions = Sheet.SelectMany(d => Enumerable.Range(0, d.Last + 1)
+            .Select(i => new tk2dSpriteDefinition { name = d.Name + i.ToString().PadLeft(d.Digits, '0') })).ToArray();
         var library = new GameObject("Library").AddComponent<tk2dSpriteAnimation>();
-        library.clips = [];
+        library.clips = Clips.Select(c => new tk2dSpriteAnimationClip
+        {
+            name = c.Clip,
+            fps = 12,
+            frames = Enumerable.Range(0, sheet.spriteDefinitions.Length)
+                .Where(i => sheet.spriteDefinitions[i].name.StartsWith(c.Drawings + "0"))
+                .Select(i => new tk2dSpriteAnimationFrame { spriteCollection = sheet, spriteId = i }).ToArray(),
+        }).ToArray();
+        boss.AddComponent<tk2dSprite>().Collection = sheet;
         boss.AddComponent<tk2dSpriteAnimator>().Library = library;
         var fsm = boss.AddComponent<PlayMakerFSM>();
         fsm.FsmName = "Control";
@@ -55,6 +85,9 @@ internal static class BossLayout
             {
                 "Idle" => [new WaitRandom { timeMin = 0.1f, timeMax = 0.1f }],
                 "Evade" => [new SetVelocityByScale { speed = 10f }, new Wait { time = 0.2f }],
+                "T Slash Antic" or "GDash Antic" => [new Tk2dPlayAnimationWithEvents { clipName = "Antic" }, new Hold()],
+                "Triple Slash 1" or "Triple Slash 3" or "Triple Slash 5" =>
+                    [new Tk2dPlayAnimationWithEvents { clipName = "Triple Slash" }, new SetVelocityByScale { speed = 62f }],
                 "Close Range" or "Far Range" or "Above Range" => [new SendRandomEventV4(), new Hold()],
                 _ => [new Hold()],
             },
