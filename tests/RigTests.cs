@@ -1,8 +1,10 @@
 /*
  * The fight's rig: Brain.Build on the laid-out "Control" machine adds every part's states and
  * menus that pick by range, by weight in his phase (which a crossed health gate moves on), at most
- * so many times in a row and forced after so many misses; his stagger counts the stun put into him. Beside them, the rig's own rules: a route's gates before its forced outcome,
- * its conditions and its roll; every interrupt handler run; a copied state's own variables.
+ * so many times in a row and forced after so many misses; his stagger counts the stun put into
+ * him. Beside them, the rig's own rules: a route's gates before its forced outcome, its conditions
+ * and its roll; every interrupt handler run; a copied state's own variables; backing off judged by
+ * the retreat while retreats are on, else by his band dashes.
  */
 using System;
 using System.Collections.Generic;
@@ -185,5 +187,17 @@ public sealed class RigTests
 
         Assert.Equal(0.5f, fsm.Fsm.GetState("Start").GetFirstActionOfType<Wait>().time.Value);
         Assert.Equal("Test", k.MoveOf["Copy"]);
+    }
+
+    [Fact]
+    public void Backing_off_asks_the_retreat_while_retreats_are_on_else_his_band_dashes()
+    {
+        var k = new Kit(Machine("Start").Fsm) { BandDash = 2f, BandDashes = 2 };
+
+        // Two dashes of 2, with room behind him, open the gap to 4 and no further.
+        Assert.True(k.CanBackOut(4f));
+        Assert.False(k.CanBackOut(5f));
+        k.RetreatClears = _ => false;
+        Assert.False(k.CanBackOut(4f));
     }
 }
