@@ -2,9 +2,10 @@
  * The fight's rig: Brain.Build on the laid-out "Control" machine adds every part's states and
  * menus that pick by range, by weight in his phase (which a crossed health gate moves on), at most
  * so many times in a row and forced after so many misses; his stagger counts the stun put into
- * him. Beside them, the rig's own rules: a route's gates before its forced outcome, its conditions
- * and its roll; every interrupt handler run; a copied state's own variables; backing off judged by
- * the retreat while retreats are on, else by his band dashes.
+ * him; the practice keys answer while he fights. Beside them, the rig's own rules: a route's gates
+ * before its forced outcome, its conditions and its roll; every interrupt handler run; a copied
+ * state's own variables; backing off judged by the retreat while retreats are on, else by his band
+ * dashes.
  */
 using System;
 using System.Collections.Generic;
@@ -117,6 +118,17 @@ public sealed class RigTests
             Assert.Equal("Stun Start", fsm.ActiveStateName);
         }
         finally { harmony.UnpatchSelf(); }
+    }
+
+    [Fact]
+    public void Practice_keys_work_from_his_driver_each_frame()
+    {
+        Fight(2f);
+
+        Engine.Press(KeyCode.F7);
+        Engine.Step();
+
+        Assert.Equal("Triple Slash", Brain.Practice.Spamming);
     }
 
     /// <summary>A machine with the named states, each waiting, started in the first.</summary>
