@@ -27,6 +27,7 @@ public class GameManager : MonoBehaviour
     public void BeginSceneTransition(GameManager.SceneLoadInfo info)
     {
         entryGateName = info.EntryGateName;
+        Engine.LoadScene(info.SceneName);
     }
 
     /// <summary>The door the hero last came in by.</summary>
