@@ -11,6 +11,7 @@
 using BepInEx.Configuration;
 using BossKit.Core;
 using BossKit.Fight;
+using Silksong.FsmUtil;
 using UnityEngine;
 
 namespace Bonemaster.Boss.Moves;
