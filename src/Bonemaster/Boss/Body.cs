@@ -1,6 +1,6 @@
 /*
- * Stages his body in the arena. Spawn copies the shelved hunter, inactive as the shelf keeps it,
- * names the copy "Bonemaster" (the name his machine's builder and the stun count answer to), puts
+ * Stages his body in the arena. Spawn copies the shelved hunter under an inactive holder, names
+ * the copy "Bonemaster" (the name his machine's builder and the stun count answer to), puts
  * it straight under the arena's wave and stands it on the floor at the arena's place for him. The
  * copy carries the hunter's HealthManager, "Control" machine and death effects. Before it wakes,
  * the player's settings are put on it: his health, his blade's damage, the needle's damage by
@@ -34,13 +34,17 @@ internal static class Body
     public static void Spawn(Arena a)
     {
         var source = Shelf.Get(Source) ?? throw new InvalidOperationException($"no {Source} on the shelf");
-        // The copy is as inactive as the shelf's master, so nothing on it wakes before it is set.
-        var him = Object.Instantiate(source, a.Wave);
+        // Made under an inactive holder, so nothing on the copy wakes before it is set up.
+        var holder = new GameObject(Name + " (setting up)");
+        holder.SetActive(false);
+        var him = Object.Instantiate(source, holder.transform);
         him.name = Name;
         var health = him.GetComponent<HealthManager>();
-        // The room destroys its wave, and him with it, on the throw.
         if (health == null || PlayMakerFSM.FindFsmOnGameObject(him, "Control") == null)
+        {
+            Object.Destroy(holder);
             throw new InvalidOperationException($"the {Source} has no HealthManager or no Control machine");
+        }
 
         // His feet, the bottom of his box, on the floor: a box 4.4 high centred on his pivot
         // stands him 2.2 above it.
@@ -56,6 +60,9 @@ internal static class Body
 
         Shade.Apply(him, Settings.Shade.Value, Settings.Sharp.Value);
         if (Settings.Sharp.Value) him.AddComponent<SharpDrawing>();
+        // Out of the holder and awake, where the room looks for him.
+        him.transform.SetParent(a.Wave, true);
+        Object.Destroy(holder);
         him.SetActive(true);
     }
 
