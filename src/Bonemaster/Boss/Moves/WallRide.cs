@@ -113,7 +113,8 @@ internal sealed class WallRide : Move
         ride.AddTransition("NO BONE", k.MoveEnd.Name);
         off.AddTransition("FINISHED", Dive.First);
 
-        k.MarkBegin(Name, First);
+        // The antic faces her itself.
+        k.MarkBegin(Name, First, false);
         k.OnInterrupt(Interrupted);
         return true;
 
