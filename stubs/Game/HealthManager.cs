@@ -47,7 +47,9 @@ public class HealthManager : MonoBehaviour
 
     /// <summary>The handler of OnDeath.</summary>
     public delegate void DeathEvent();
+    /// <summary>The share of a hit's damage taken at each needle level (a tool's, at its own level).</summary>
     public HealthManager.DamageScalingConfig damageScaling = new HealthManager.DamageScalingConfig();
+    /// <summary>One factor on the damage taken for each of the five levels.</summary>
     public class DamageScalingConfig
     {
         public float Level1Mult = 1f, Level2Mult = 1f, Level3Mult = 1f, Level4Mult = 1f, Level5Mult = 1f;
