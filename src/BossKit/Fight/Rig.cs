@@ -122,7 +122,7 @@ internal class Rig
     public void Relink() => Relink(Fsm);
 
     /// <summary>
-    /// Makes what was added to a running machine live: every state and action knows its machine,
+    /// Makes what was added to a running machine live: every action knows its state and machine,
     /// every transition, global ones included, points at its state object, and every event they
     /// name is among the machine's events. Running it again changes nothing.
     /// </summary>
@@ -132,7 +132,6 @@ internal class Rig
         var events = new List<FsmEvent>(f.Events ?? Array.Empty<FsmEvent>());
         foreach (var s in f.States)
         {
-            s.Fsm = f;
             foreach (var a in s.Actions)
             {
                 a.Fsm = f;
