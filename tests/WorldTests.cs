@@ -141,7 +141,7 @@ public sealed class WorldTests : IDisposable
         try
         {
             var him = At("Boss Scene/Arena Bonemaster/Bonemaster").GetComponent<HealthManager>();
-            him.Hit(new HitInstance { DamageDealt = 1, Multiplier = 1f });
+            him.Hit(new HitInstance { DamageDealt = him.hp, Multiplier = 1f });
             Engine.Steps(60 * 8);
             Assert.Null(travelled);
             Engine.Steps(60 * 2);
@@ -179,8 +179,7 @@ public sealed class WorldTests : IDisposable
     }
 
     /// <summary>
-    /// Her memory laid out and staged as the plug-in joins it, with him put in by a plain spawner
-    /// (his own spawning is the fight's, not the room's), once Karmelita is beaten.
+    /// Her memory laid out and staged as the plug-in joins it, once Karmelita is beaten.
     /// </summary>
     private static Harmony Stage(bool abandoned, bool shelved = true)
     {
@@ -193,14 +192,7 @@ public sealed class WorldTests : IDisposable
         if (shelved) ShelveHim();
         var harmony = new Harmony("test.world.room");
         ResidentRoom.Init(harmony);
-        var room = Room.Make(new Bonemaster.World.Corpse());
-        room.Spawn = a =>
-        {
-            var him = new GameObject("Bonemaster");
-            him.transform.SetParent(a.Wave, false);
-            him.AddComponent<HealthManager>().hp = 1;
-        };
-        ResidentRoom.Add(room);
+        ResidentRoom.Add(Room.Make(new Bonemaster.World.Corpse()));
         Engine.LoadScene(Room.Name, _ =>
         {
             var stage = new GameObject(Room.BossScene).transform;
@@ -274,13 +266,14 @@ public sealed class WorldTests : IDisposable
     }
 
     /// <summary>
-    /// Bone Hunter laid out in a room of his, which the shelf is asked to take him from; his
-    /// sheet is an asset, so it outlives the room.
+    /// Bone Hunter, with his health, his machine and his seated drawing, laid out in a room of
+    /// his, which the shelf is asked to take him from as the plug-in asks; his sheet is an asset,
+    /// so it outlives the room.
     /// </summary>
     private static void ShelveHim()
     {
-        Shelf.Want("Bone Hunter", "Hunter Room");
-        Engine.LoadScene("Hunter Room", _ =>
+        Shelf.Want("Bone Hunter", Bonemaster.Boss.Body.SourceRooms);
+        Engine.LoadScene(Bonemaster.Boss.Body.SourceRooms[0], _ =>
         {
             var sheet = new GameObject("Bone Hunter Sheet");
             UnityEngine.Object.DontDestroyOnLoad(sheet);
@@ -296,7 +289,10 @@ public sealed class WorldTests : IDisposable
                     material = new Material(Shader.Find("Sprites/Default")) { mainTexture = new Texture2D(64, 64, TextureFormat.RGBA32, false) },
                 },
             };
-            tk2dBaseSprite.AddComponent<tk2dSprite>(new GameObject("Bone Hunter"), collection, 0);
+            var hunter = new GameObject("Bone Hunter");
+            tk2dBaseSprite.AddComponent<tk2dSprite>(hunter, collection, 0);
+            hunter.AddComponent<HealthManager>();
+            hunter.AddComponent<PlayMakerFSM>().FsmName = "Control";
         });
     }
 
