@@ -5,11 +5,13 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Bonemaster;
 using BepInEx.Configuration;
 using BossKit;
 using BossKit.Core;
+using BossKit.Fight;
 using BossKit.World;
 using Bonemaster.World;
 using HarmonyLib;
@@ -221,6 +223,50 @@ public sealed class WorldTests : IDisposable
         Assert.Equal("pogo-buzz", Picks.Start("pogo-buzz", Vector3.zero, 1f, null, 1f, 0f).Player.clip.name);
         Assert.False(Picks.Has("slam-land"));
         Assert.Equal("bone_hunter_land", Picks.Start("slam-land", Vector3.zero, 1f, "bone_hunter_land", 1f, 0f).Player.clip.name);
+    }
+
+    [Fact]
+    public void ARowLeavesOutPlacesPastTheWallMarginAndKeepsSoundsToEveryThirdBone()
+    {
+        var owner = SpearSet();
+        var row = new PropRow.Spec { Name = "row", Count = 5, Spacing = 2f, At = i => i, WallMargin = 1f, SoundEvery = 3, ShakeEvery = 9 };
+
+        PropRow.Raise(Bonemaster.Boss.Bones.Spear, row, 100f, 18f, 1, owner, 90f, 107f);
+
+        var bones = Prop.Of(owner);
+        Assert.Equal(new[] { 100f, 102f, 104f, 106f }, bones.Select(b => b.transform.position.x));
+        Assert.Equal(new[] { false, true, true, false }, bones.Select(b => b.S.Quiet));
+        Assert.Equal(new[] { true, false, false, false }, bones.Select(b => b.S.KeepShakes));
+    }
+
+    [Fact]
+    public void APacedRowStopsRaisingWhenItsOwnerIsCleared()
+    {
+        var owner = SpearSet();
+        PropRow.Raise(Bonemaster.Boss.Bones.Spear, new PropRow.Spec { Name = "row", Count = 3, Delay = 0.5f }, 100f, 18f, -1, owner, 90f, 110f);
+        Engine.Step();
+        Assert.Equal(1, Prop.Count(owner));
+
+        Prop.ClearAll(owner);
+        Engine.Steps(90);
+
+        Assert.Equal(0, Prop.Count(owner));
+    }
+
+    /// <summary>The spear set in her memory's pool, a bone with its hurt box and its foot; the row's owner.</summary>
+    private static GameObject SpearSet()
+    {
+        Engine.LoadScene(Room.Name);
+        var set = new GameObject("Hunter_Queen_ground_spear_set");
+        var single = new GameObject("Hunter_Queen_ground_spear_single");
+        single.transform.SetParent(set.transform, false);
+        new GameObject("Ground Check").transform.SetParent(single.transform, false);
+        var spear = new GameObject("spear");
+        spear.transform.SetParent(single.transform, false);
+        spear.AddComponent<DamageHero>().damageDealt = 1;
+        set.SetActive(false);
+        UnityEngine.Object.Destroy(ObjectPool.Spawn(set, Vector3.zero));
+        return new GameObject("Owner");
     }
 
     [Fact]
