@@ -1,7 +1,8 @@
 /*
  * Tests of the world's jobs and the kit's: the corpse, the message, the heart death, the theatre,
- * live recipes and the hitch clock, each through the project's own code on a scene laid out here
- * with the game's objects it looks up by name.
+ * live recipes and the hitch clock, then the kit's own sounds, rows of props and the withered
+ * look, each through the project's own code on a scene laid out here with the game's objects it
+ * looks up by name.
  */
 using System;
 using System.IO;
