@@ -1,8 +1,8 @@
 /*
  * The host's handle on the engine stand-in (no engine type): it steps frames, resets the engine, loads
- * scenes and presses keys. A frame step runs: pending Start calls, coroutines, one fixed step
- * (FixedUpdate, then coroutines waiting for it), Update, the animators, LateUpdate, OnGUI, then the
- * end-of-frame destroys.
+ * scenes, presses keys, clicks GUI controls and reads the labels the GUI drew. A frame step runs:
+ * pending Start calls, coroutines, one fixed step (FixedUpdate, then coroutines waiting for it),
+ * Update, the animators, LateUpdate, OnGUI, then the end-of-frame destroys.
  */
 using System;
 using System.Collections;
@@ -19,6 +19,7 @@ namespace UnityEngine
         {
             Time.Advance(dt);
             Input.NextFrame();
+            GUILayout.NextFrame();
             foreach (var mb in MonoBehaviour.Ordered())
             {
                 if (mb.started || !mb.Running) continue;
@@ -36,6 +37,7 @@ namespace UnityEngine
             foreach (var animator in Object.Live.Values.OfType<Animator>().ToList())
                 if (animator.enabled && animator.gameObject.activeInHierarchy) animator.Update(dt);
             Send("LateUpdate");
+            GUI.Labels.Clear();
             Send("OnGUI");
             Object.DestroyDue();
         }
@@ -46,7 +48,7 @@ namespace UnityEngine
             for (var i = 0; i < n; i++) Step(dt);
         }
 
-        /// <summary>Wipes every object (no messages), the scenes and their event handlers, coroutines, time and keys.</summary>
+        /// <summary>Wipes every object (no messages), the scenes and their event handlers, coroutines, time, keys, clicks and labels.</summary>
         public static void Reset()
         {
             foreach (var o in new List<Object>(Object.Live.Values)) o.destroyed = true;
@@ -57,6 +59,8 @@ namespace UnityEngine
             Coroutine.FixedSteps = 0;
             Time.Reset();
             Input.Reset();
+            GUILayout.Reset();
+            GUI.Labels.Clear();
             SceneManager.Reset();
         }
 
@@ -65,6 +69,12 @@ namespace UnityEngine
 
         /// <summary>Holds the key down during the next frame step.</summary>
         public static void Press(KeyCode key) => Input.Press(key);
+
+        /// <summary>Clicks the GUI toggles and buttons showing this text during the next frame step.</summary>
+        public static void Click(string text) => GUILayout.Click(text);
+
+        /// <summary>The texts of the labels GUI.Label drew in the last frame.</summary>
+        public static IReadOnlyList<string> Labels => GUI.Labels;
 
         /// <summary>Sends a phase's message to the started, running scripts in execution order.</summary>
         private static void Send(string message)

@@ -13,5 +13,8 @@ namespace UnityEngine
 
         /// <summary>Holds the text and the tooltip.</summary>
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
+
+        /// <summary>The text shown.</summary>
+        internal string Text => text;
     }
 }
