@@ -131,6 +131,7 @@ public sealed class PracticeTests : IDisposable
         fsm.Fsm.States = new[] { "Menu", "Near", "Far", "Attack", "Dodge" }
             .Select(s => new FsmState(fsm.Fsm) { Name = s, Actions = [new BossLayout.Hold()] }).ToArray();
         fsm.Fsm.StartState = "Near";
+        // GO leads to Attack twice and to Dodge once; Menu has no way for it.
         fsm.Fsm.GetState("Near").AddTransition("GO", "Attack");
         fsm.Fsm.GetState("Far").AddTransition("GO", "Attack");
         fsm.Fsm.GetState("Attack").AddTransition("GO", "Dodge");
@@ -146,6 +147,7 @@ public sealed class PracticeTests : IDisposable
 
         fsm.Fsm.SetState("Menu");
         Assert.Equal("Attack", fsm.ActiveStateName);
+        // Back in the same frame: nothing more is sent.
         fsm.Fsm.SetState("Menu");
         Assert.Equal("Menu", fsm.ActiveStateName);
         Assert.Equal(1, practice.Forced);
