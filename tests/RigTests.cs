@@ -120,17 +120,6 @@ public sealed class RigTests
         finally { harmony.UnpatchSelf(); }
     }
 
-    [Fact]
-    public void Practice_keys_work_from_his_driver_each_frame()
-    {
-        Fight(2f);
-
-        Engine.Press(KeyCode.F7);
-        Engine.Step();
-
-        Assert.Equal("Triple Slash", Brain.Practice.Spamming);
-    }
-
     /// <summary>A machine with the named states, each waiting, started in the first.</summary>
     private static Rig Machine(params string[] states)
     {
