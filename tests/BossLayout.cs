@@ -1,7 +1,7 @@
 /*
  * Lays out what the fight is built on and the project does not hold: the game's boss, as an object
  * named "Bonemaster" with his health, his sheet of drawings, his stock clips and his "Control"
- * machine of stock states, and a hero to fight him. Each stock state waits until it is sent on; the few whose stock actions
+ * machine of stock states, and a hero to fight him, with her crest's clips loaded. Each stock state waits until it is sent on; the few whose stock actions
  * the parts read or rewrite carry those actions. His range check sends him to "Close Range" with
  * the hero within CloseWithin, else to "Far Range", as his stock check does.
  */
@@ -45,7 +45,7 @@ internal static class BossLayout
         ("BH_block_deflect", 3, 4), ("BH_dig_appear", 6, 4), ("BH_dig_away", 8, 4), ("BH_evade", 1, 4),
         ("BH_jump", 7, 4), ("BH_rest_front", 0, 3), ("BH_rest_sentry", 0, 4), ("BH_rest_side", 3, 3),
         ("BH_run", 1, 4), ("BH_skid_to_idle", 3, 4), ("BH_triple_slash", 12, 4), ("BH_turn", 0, 4),
-        ("BH_up_slash", 0, 4), ("BH_up_slash_antic", 3, 4), ("BH_wall_grab", 1, 4),
+        ("BH_up_slash", 0, 4), ("BH_up_slash_antic", 3, 4), ("BH_wall_grab", 1, 4), ("air_attack", 3, 4),
     ];
 
     /// <summary>His stock clips that the parts splice from or play, each over drawings of one name.</summary>
@@ -54,7 +54,8 @@ internal static class BossLayout
         ("Idle", "BH_rest_side"), ("Camp Idle Side", "BH_rest_side"), ("Antic", "BH_antic"),
         ("Startle Sign", "BH_antic"), ("Evade", "BH_evade"), ("Skid", "BH_skid_to_idle"),
         ("Recover", "BH_skid_to_idle"), ("Camp Startle", "BH_skid_to_idle"), ("Jump Up", "BH_jump"),
-        ("Triple Slash", "BH_triple_slash"),
+        ("Triple Slash", "BH_triple_slash"), ("Crowd Stamp", "BH_BG_crowd"), ("Guard", "BH_block_deflect"),
+        ("Dig Out", "BH_dig_appear"),
     ];
 
     /// <summary>Him, at x 0 on the floor, with his machine not yet started.</summary>
@@ -102,9 +103,26 @@ internal static class BossLayout
         return fsm;
     }
 
-    /// <summary>The hero, standing at <paramref name="x"/>.</summary>
+    /// <summary>Her crest's effect clips that his moves cut from, each of so many frames.</summary>
+    private static readonly (string Clip, int Frames)[] Crest =
+    [
+        ("SpinBall Effect", 5), ("SpinBall Rebound Effect", 3), ("SpinBall Grind Effect", 2),
+    ];
+
+    /// <summary>The hero, standing at <paramref name="x"/>, with her crest's library loaded.</summary>
     public static HeroController Hero(float x)
     {
+        var sheet = new GameObject("Crest Sheet").AddComponent<tk2dSpriteCollectionData>();
+        sheet.spriteDefinitions = Crest.SelectMany(c => Enumerable.Range(0, c.Frames)
+            .Select(i => new tk2dSpriteDefinition { name = $"{c.Clip} {i}" })).ToArray();
+        new GameObject("Hornet CrestWeapon Warrior Anim").AddComponent<tk2dSpriteAnimation>().clips = Crest
+            .Select(c => new tk2dSpriteAnimationClip
+            {
+                name = c.Clip,
+                fps = 12,
+                frames = Enumerable.Range(0, c.Frames).Select(i => new tk2dSpriteAnimationFrame
+                    { spriteCollection = sheet, spriteId = sheet.GetSpriteIdByName($"{c.Clip} {i}") }).ToArray(),
+            }).ToArray();
         var hero = new GameObject("Hero").AddComponent<HeroController>();
         hero.cState = new HeroControllerStates();
         hero.transform.position = new Vector3(x, 0f, 0f);

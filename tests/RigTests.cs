@@ -67,11 +67,16 @@ public sealed class RigTests
     [Fact]
     public void Build_adds_the_parts_states_and_his_menus_pick_by_range()
     {
-        var fsm = Fight(heroX: 2f);
+        var fsm = Fight(2f, Switched);
 
         foreach (var added in new[] { "Backstep Back Off", "Retreat Way?", "Phase Roar", "Stun Start" })
             Assert.NotNull(fsm.Fsm.GetState(added));
-        // Close, only the backstep is on offer, and far only the chase.
+        // Every move builds: its event leads from his menu to its first state on the machine.
+        var menu = fsm.Fsm.GetState("Close Range");
+        foreach (var evt in new[] { "SLASH", "GDASH", "JUMP", "BITE", "HOMERUN", "WAVE", "RIDE", "COUNTER", "SLAM", "SURF", "POGO", "EVADE" })
+            Assert.NotNull(fsm.Fsm.GetState(Array.Find(menu.Transitions, t => t.EventName == evt)?.ToState));
+        // With every attack weighing nothing, close only the backstep is on offer, and far only the chase.
+        foreach (var move in Switched) tuning.Bind($"Move: {move}", "Weights", "").Value = "0";
         Assert.Equal("Evade Antic", Pick(fsm, "Close Range"));
         Assert.Equal("Chase", Pick(fsm, "Far Range"));
     }
