@@ -84,7 +84,7 @@ internal static class BossLayout
             Name = name,
             Actions = name switch
             {
-                "Idle" => [new WaitRandom { timeMin = 0.1f, timeMax = 0.1f }],
+                "Idle" => [new WaitRandom { timeMin = 0.1f, timeMax = 0.1f, finishEvent = FsmEvent.Finished }],
                 "Evade" => [new SetVelocityByScale { speed = 10f }, new Wait { time = 0.2f }],
                 "T Slash Antic" or "GDash Antic" => [new Tk2dPlayAnimationWithEvents { clipName = "Antic" }, new Hold()],
                 "Triple Slash 1" or "Triple Slash 3" or "Triple Slash 5" =>

@@ -1,7 +1,8 @@
 /*
- * The fight's rig: Brain.Build on the laid-out "Control" machine adds every part's states and
- * menus that pick by range, by weight in his phase (which a crossed health gate moves on), at most
- * so many times in a row and forced after so many misses; his stagger counts the stun put into
+ * The fight's rig: Brain.Build on the laid-out "Control" machine adds every part's states, every
+ * move led to from his menus, and menus that pick by range, by weight in his phase (which a crossed
+ * health gate moves on), at most so many times in a row and forced after so many misses; a crossed
+ * gate takes him through the roar, the stamp and his opener; his stagger counts the stun put into
  * him; the practice keys answer while he fights. Beside them, the rig's own rules: a route's gates
  * before its forced outcome, its conditions and its roll; every interrupt handler run; a copied
  * state's own variables; backing off judged by the retreat while retreats are on, else by his band
@@ -101,6 +102,23 @@ public sealed class RigTests
         Assert.All(picks.Take(14), p => Assert.Contains(p, new[] { TripleSlash.FirstState, "GDash Antic" }));
         Assert.DoesNotContain(Enumerable.Range(0, 12), i => picks[i] == picks[i + 1] && picks[i] == picks[i + 2]);
         Assert.Equal("Evade Antic", picks[14]);
+    }
+
+    [Fact]
+    public void A_crossed_gate_takes_him_through_the_roar_the_stamp_and_his_opener()
+    {
+        var fsm = Fight(20f, "Bone Slam");
+        fsm.Fsm.SetState(Brain.Idle);
+        fsm.GetComponent<HealthManager>().hp = 100;
+
+        // Below the 40% gate, his next decision roars, plants the stamp, rests and opens with the slam.
+        var seen = new List<string>();
+        for (var frame = 0; frame < 150 && fsm.ActiveStateName != BoneSlam.FirstState; frame++)
+        {
+            Engine.Step();
+            if (seen.LastOrDefault() != fsm.ActiveStateName) seen.Add(fsm.ActiveStateName);
+        }
+        Assert.Equal(["Phase Roar", "Phase Plant", "Phase Rest", BoneSlam.FirstState], seen.SkipWhile(s => s != "Phase Roar"));
     }
 
     [Fact]
