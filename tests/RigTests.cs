@@ -70,13 +70,16 @@ public sealed class RigTests
     {
         var fsm = Fight(2f, Switched);
 
-        foreach (var added in new[] { "Backstep Back Off", "Retreat Way?", "Phase Roar", "Stun Start" })
+        foreach (var added in new[]
+                 { "Start Scream", "Backstep Back Off", "Retreat Way?", "Dive Land?", "After Block", "Phase Roar", "Stun Start" })
             Assert.NotNull(fsm.Fsm.GetState(added));
         // Every move builds: its event leads from his menu to its first state on the machine.
         var menu = fsm.Fsm.GetState("Close Range");
-        foreach (var evt in new[] { "SLASH", "GDASH", "JUMP", "BITE", "HOMERUN", "WAVE", "RIDE", "COUNTER", "SLAM", "SURF", "POGO", "EVADE" })
+        foreach (var evt in new[]
+                 { "SLASH", "GDASH", "JUMP", "BITE", "HOMERUN", "WAVE", "RIDE", "COUNTER", "SLAM", "SURF", "POGO", "EVADE" })
             Assert.NotNull(fsm.Fsm.GetState(Array.Find(menu.Transitions, t => t.EventName == evt)?.ToState));
-        // With every attack weighing nothing, close only the backstep is on offer, and far only the chase.
+        // With every attack weighing nothing, close only the backstep is on offer, and far only the
+        // chase.
         foreach (var move in Switched) tuning.Bind($"Move: {move}", "Weights", "").Value = "0";
         Assert.Equal("Evade Antic", Pick(fsm, "Close Range"));
         Assert.Equal("Chase", Pick(fsm, "Far Range"));
@@ -111,14 +114,16 @@ public sealed class RigTests
         fsm.Fsm.SetState(Brain.Idle);
         fsm.GetComponent<HealthManager>().hp = 100;
 
-        // Below the 40% gate, his next decision roars, plants the stamp, rests and opens with the slam.
+        // Below the 40% gate, his next decision roars, plants the stamp, rests and opens with the
+        // slam.
         var seen = new List<string>();
         for (var frame = 0; frame < 150 && fsm.ActiveStateName != BoneSlam.FirstState; frame++)
         {
             Engine.Step();
             if (seen.LastOrDefault() != fsm.ActiveStateName) seen.Add(fsm.ActiveStateName);
         }
-        Assert.Equal(["Phase Roar", "Phase Plant", "Phase Rest", BoneSlam.FirstState], seen.SkipWhile(s => s != "Phase Roar"));
+        Assert.Equal(["Phase Roar", "Phase Plant", "Phase Rest", BoneSlam.FirstState],
+            seen.SkipWhile(s => s != "Phase Roar"));
     }
 
     [Fact]
