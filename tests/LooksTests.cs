@@ -109,7 +109,8 @@ public sealed class LooksTests : IDisposable
         var recipe = JObject.Parse("{ \"layers\": [ { \"id\": \"probe\", \"kind\": \"jitter\", \"at\": [2, 1], \"until\": 0.1 } ] }");
 
         Recipe.PlayData(recipe, anchor.transform, false, "probe");
-        Engine.Step();
+        // The marks' host, made during this frame, places its crosses from its first LateUpdate.
+        Engine.Steps(2);
 
         var cross = Assert.Single(Resources.FindObjectsOfTypeAll<Marks>()).transform.Find("Mark recipe probe");
         Assert.True(cross.gameObject.activeSelf);

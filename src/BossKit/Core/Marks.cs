@@ -47,12 +47,7 @@ sealed class Marks : MonoBehaviour
     void Put(string name, Vector3 at)
     {
         if (!shown.TryGetValue(name, out var mark))
-        {
             mark = (at, 0, Cross(name, Colours[shown.Count % Colours.Length]));
-            // A host made this frame gets no LateUpdate until the next, so a new cross is placed
-            // at once rather than standing at the origin for a frame.
-            mark.tr.position = new Vector3(at.x, at.y, at.z - 1f);
-        }
         // The middle field holds the report time, which LateUpdate reads.
         shown[name] = (at, Time.time, mark.tr);
     }
