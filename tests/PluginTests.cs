@@ -1,6 +1,6 @@
 /*
  * Jobs 1 and 2: the plug-in started as the loader starts it. Awake binds the player's settings
- * file and the tuning file, patches the game and registers its builders; the player's file is
+ * file and the tuning file, patches the game and registers the builder of his machine; the player's file is
  * written and read back within its ranges and lists; OnDestroy takes the patches back.
  */
 using System;
@@ -10,6 +10,8 @@ using Bonemaster;
 using HarmonyLib;
 using UnityEngine;
 using Xunit;
+
+namespace Bonemaster.Tests;
 
 [Collection("Engine")]
 public class PluginTests : IDisposable
@@ -53,6 +55,10 @@ public class PluginTests : IDisposable
         Assert.DoesNotContain("[9. Development]", written);
         Assert.True(BossKit.Kit.LiveRecipes());
         Assert.Equal(tuning, File.ReadAllText(TuningFile));
+        // His "Control" machine is built by the registered builder when it starts.
+        var boss = BossLayout.Boss();
+        Engine.Step();
+        Assert.NotNull(boss.Fsm.GetState("Phase Roar"));
 
         var start = AccessTools.Method(typeof(PlayMakerFSM), nameof(PlayMakerFSM.Start));
         Assert.Contains(BonemasterPlugin.Id, Harmony.GetPatchInfo(start).Owners);
