@@ -131,4 +131,20 @@ internal static class BossLayout
     }
 
     private static float HeroX() => HeroController.instance.transform.position.x;
+
+    /// <summary>The spear set in the room's pool, a bone with its hurt box and its foot.</summary>
+    internal static void SpearSet()
+    {
+        var set = new GameObject("Hunter_Queen_ground_spear_set");
+        var single = new GameObject("Hunter_Queen_ground_spear_single");
+        single.transform.SetParent(set.transform, false);
+        var foot = new GameObject("Ground Check");
+        foot.transform.SetParent(single.transform, false);
+        foot.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+        var spear = new GameObject("spear");
+        spear.transform.SetParent(single.transform, false);
+        spear.AddComponent<DamageHero>().damageDealt = 1;
+        set.SetActive(false);
+        UnityEngine.Object.Destroy(ObjectPool.Spawn(set, Vector3.zero));
+    }
 }

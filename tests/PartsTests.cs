@@ -78,11 +78,6 @@ public class PartsTests
         return new Kit(PlayMakerFSM.FindFsmOnGameObject(him, "Control"));
     }
 
-    /// <summary>A stock action that never finishes: its state waits there.</summary>
-    private sealed class Hold : FsmStateAction
-    {
-    }
-
     /// <summary>
     /// Him with his wall-grab drawings and a machine waiting in "Idle" and in the dive's "Dive
     /// Antic", the wall ride built on it from the tuning file; the machine started.
@@ -97,7 +92,7 @@ public class PartsTests
         var library = new GameObject("Library").AddComponent<tk2dSpriteAnimation>();
         library.clips = [];
         k.Self.AddComponent<tk2dSpriteAnimator>().Library = library;
-        foreach (var name in new[] { "Idle", "Dive Antic" }) k.Fsm.AddState(name).AddAction(new Hold());
+        foreach (var name in new[] { "Idle", "Dive Antic" }) k.Fsm.AddState(name).AddAction(new BossLayout.Hold());
         k.Fsm.Fsm.StartState = "Idle";
         k.MoveEnd = k.Fsm.Fsm.GetState("Idle");
         var ride = new WallRide();
@@ -107,22 +102,6 @@ public class PartsTests
         Rig.Relink(k.Fsm);
         Engine.Step();
         return (k, ride);
-    }
-
-    /// <summary>The spear set in the room's pool, a bone with its hurt box and its foot.</summary>
-    private static void SpearSet()
-    {
-        var set = new GameObject("Hunter_Queen_ground_spear_set");
-        var single = new GameObject("Hunter_Queen_ground_spear_single");
-        single.transform.SetParent(set.transform, false);
-        var foot = new GameObject("Ground Check");
-        foot.transform.SetParent(single.transform, false);
-        foot.transform.localPosition = new Vector3(0f, -0.5f, 0f);
-        var spear = new GameObject("spear");
-        spear.transform.SetParent(single.transform, false);
-        spear.AddComponent<DamageHero>().damageDealt = 1;
-        set.SetActive(false);
-        UnityEngine.Object.Destroy(ObjectPool.Spawn(set, Vector3.zero));
     }
 
     [Fact]
@@ -185,7 +164,7 @@ public class PartsTests
     {
         Fresh();
         var k = Him(Memory(), 150f);
-        SpearSet();
+        BossLayout.SpearSet();
 
         var maw = Jaws.Open(k, 145f, 18f, 0.2f, 3, null);
 
@@ -211,7 +190,7 @@ public class PartsTests
     {
         Fresh();
         var k = Him(Memory(), 150f);
-        SpearSet();
+        BossLayout.SpearSet();
         var maw = Jaws.Open(k, 145f, 18f, 0.2f, 3, null);
 
         maw.Close();
@@ -226,7 +205,7 @@ public class PartsTests
     {
         var tuning = Fresh();
         var (k, ride) = Rider(tuning, 150f);
-        SpearSet();
+        BossLayout.SpearSet();
         var gravity = k.Body.gravityScale;
 
         k.Fsm.Fsm.SetState("Ride Antic");
@@ -253,7 +232,7 @@ public class PartsTests
     {
         var tuning = Fresh();
         var (k, _) = Rider(tuning, 150f);
-        SpearSet();
+        BossLayout.SpearSet();
         var gravity = k.Body.gravityScale;
         k.Fsm.Fsm.SetState("Ride Antic");
         Engine.Steps(24);

@@ -163,6 +163,7 @@ public sealed class PracticeTests : IDisposable
         Load("[0. Practice]\nSpamMove = Triple Slash\nTunerOpen = true\n");
         Engine.Step();
         Assert.True(Cursor.visible);
+        Assert.Contains("Tuner (F6 closes)", Engine.Labels);
 
         // Triple Slash brings Wall Ride's section; its one tickbox is Enabled.
         Engine.Click("Wall Ride");

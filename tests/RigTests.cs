@@ -6,7 +6,8 @@
  * him; the practice keys answer while he fights. Beside them, the rig's own rules: a route's gates
  * before its forced outcome, its conditions and its roll; every interrupt handler run; a copied
  * state's own variables; backing off judged by the retreat while retreats are on, else by his band
- * dashes.
+ * dashes. A hit on his guard takes him into its answer, and a move his shared counts force is sent
+ * even at its in-a-row cap.
  */
 using System;
 using System.Collections.Generic;
@@ -108,6 +109,23 @@ public sealed class RigTests
     }
 
     [Fact]
+    public void A_move_his_shared_counts_force_is_sent_even_at_its_cap()
+    {
+        var fsm = Fight(2f, "Triple Slash");
+        tuning.Bind("5. Brain", "BackstepWeight", 1f).Value = 0f;
+        // Two slashes up close bring it to its cap of two in a row.
+        Assert.Equal(TripleSlash.FirstState, Pick(fsm, "Close Range"));
+        Assert.Equal(TripleSlash.FirstState, Pick(fsm, "Close Range"));
+
+        // Out of its reach for fourteen of his picks it is owed, and back in reach it is forced.
+        HeroController.instance.transform.position = new Vector3(20f, 0f, 0f);
+        for (var i = 0; i < 14; i++) Assert.NotEqual(TripleSlash.FirstState, Pick(fsm, "Far Range"));
+        HeroController.instance.transform.position = new Vector3(2f, 0f, 0f);
+
+        Assert.Equal(TripleSlash.FirstState, Pick(fsm, "Close Range"));
+    }
+
+    [Fact]
     public void A_crossed_gate_takes_him_through_the_roar_the_stamp_and_his_opener()
     {
         var fsm = Fight(20f, "Bone Slam");
@@ -146,6 +164,17 @@ public sealed class RigTests
             Assert.Equal("Stun Start", fsm.ActiveStateName);
         }
         finally { harmony.UnpatchSelf(); }
+    }
+
+    [Fact]
+    public void A_hit_on_his_guard_takes_him_into_Block_Hit()
+    {
+        var fsm = Fight(2f, "Block");
+        fsm.Fsm.SetState("T Slash Antic");
+
+        fsm.GetComponent<HealthManager>().Hit(new HitInstance { DamageDealt = 5, Multiplier = 1f });
+
+        Assert.Equal("Block Hit", fsm.ActiveStateName);
     }
 
     /// <summary>A machine with the named states, each waiting, started in the first.</summary>

@@ -229,7 +229,7 @@ public sealed class WorldTests : IDisposable
     [Fact]
     public void ARowLeavesOutPlacesPastTheWallMarginAndKeepsSoundsToEveryThirdBone()
     {
-        var owner = SpearSet();
+        var owner = RowOwner();
         var row = new PropRow.Spec { Name = "row", Count = 5, Spacing = 2f, At = i => i, WallMargin = 1f, SoundEvery = 3, ShakeEvery = 9 };
 
         PropRow.Raise(Bonemaster.Boss.Bones.Spear, row, 100f, 18f, 1, owner, 90f, 107f);
@@ -243,7 +243,7 @@ public sealed class WorldTests : IDisposable
     [Fact]
     public void APacedRowStopsRaisingWhenItsOwnerIsCleared()
     {
-        var owner = SpearSet();
+        var owner = RowOwner();
         PropRow.Raise(Bonemaster.Boss.Bones.Spear, new PropRow.Spec { Name = "row", Count = 3, Delay = 0.5f }, 100f, 18f, -1, owner, 90f, 110f);
         Engine.Step();
         Assert.Equal(1, Prop.Count(owner));
@@ -254,19 +254,11 @@ public sealed class WorldTests : IDisposable
         Assert.Equal(0, Prop.Count(owner));
     }
 
-    /// <summary>The spear set in her memory's pool, a bone with its hurt box and its foot; the row's owner.</summary>
-    private static GameObject SpearSet()
+    /// <summary>Her memory loaded, the spear set in its pool; the row's owner.</summary>
+    private static GameObject RowOwner()
     {
         Engine.LoadScene(Room.Name);
-        var set = new GameObject("Hunter_Queen_ground_spear_set");
-        var single = new GameObject("Hunter_Queen_ground_spear_single");
-        single.transform.SetParent(set.transform, false);
-        new GameObject("Ground Check").transform.SetParent(single.transform, false);
-        var spear = new GameObject("spear");
-        spear.transform.SetParent(single.transform, false);
-        spear.AddComponent<DamageHero>().damageDealt = 1;
-        set.SetActive(false);
-        UnityEngine.Object.Destroy(ObjectPool.Spawn(set, Vector3.zero));
+        BossLayout.SpearSet();
         return new GameObject("Owner");
     }
 

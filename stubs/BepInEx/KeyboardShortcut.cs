@@ -29,6 +29,9 @@ namespace BepInEx.Configuration
         /// <summary>The key names, main key first, joined by " + ".</summary>
         internal string Serialize() => string.Join(" + ", new[] { mainKey }.Concat(Modifiers));
 
+        /// <summary>The key names, as Serialize writes them.</summary>
+        public override string ToString() => Serialize();
+
         /// <summary>Reads key names joined by "+", main key first.</summary>
         internal static KeyboardShortcut Deserialize(string text)
         {

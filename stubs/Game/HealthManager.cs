@@ -1,6 +1,7 @@
 /*
  * Stand-in for the game's own types: HealthManager — an enemy's health: a hit takes its damage
- * off hp and hands its stun on, and the enemy dies once hp reaches 0.
+ * off hp and hands its stun on, and the enemy dies once hp reaches 0. It tells the object's machines
+ * of each hit: "BLOCKED HIT" when it turns one away, "TOOK DAMAGE" when one lands.
  */
 using System;
 using System.Collections;
@@ -24,14 +25,17 @@ public class HealthManager : MonoBehaviour
     /// <summary>
     /// Deals a hit: its stun goes to ApplyStunDamage (zero included), then DamageDealt × Multiplier
     /// (rounded) comes off hp. At 0 or below the enemy dies: OnDeath is raised, then its
-    /// EnemyDeathEffects emit a corpse. A dead or invincible enemy takes nothing.
+    /// EnemyDeathEffects emit a corpse. A dead enemy takes nothing; an invincible one takes nothing
+    /// and sends "BLOCKED HIT" to its machines; a hit that lands sends them "TOOK DAMAGE".
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Hit(HitInstance hitInstance)
     {
-        if (isDead || IsInvincible) return;
+        if (isDead) return;
+        if (IsInvincible) { FSMUtility.SendEventToGameObject(gameObject, "BLOCKED HIT"); return; }
         ApplyStunDamage(hitInstance.StunDamage);
         hp -= Mathf.RoundToInt(hitInstance.DamageDealt * hitInstance.Multiplier);
+        FSMUtility.SendEventToGameObject(gameObject, "TOOK DAMAGE");
         if (hp > 0) return;
         isDead = true;
         OnDeath?.Invoke();

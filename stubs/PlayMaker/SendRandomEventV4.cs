@@ -2,8 +2,8 @@
  * Stand-in for the PlayMaker state machines: HutongGames.PlayMaker.Actions.SendRandomEventV4 — on
  * entering, sends one of its events and finishes. An event missed as many times in a row as its
  * missedMax is sent for sure; otherwise one is drawn by weight among those with weight above zero,
- * leaving out the last one sent once it has come eventMax times in a row. A set activeBool that
- * reads false sends nothing.
+ * leaving out the last one sent once it has come eventMax times in a row, unless nothing else has
+ * weight then. A set activeBool that reads false sends nothing.
  */
 using System;
 using System.Collections;
@@ -36,13 +36,13 @@ namespace HutongGames.PlayMaker.Actions
                 if (missed[i] >= Cap(missedMax, i)) pick = i;
             if (pick < 0)
             {
-                float total = 0;
-                for (int i = 0; i < n; i++) if (Open(i)) total += weights[i].Value;
+                bool cap = Total(n, true) > 0;
+                float total = Total(n, cap);
                 if (total <= 0) return;
                 float r = Random.Range(0f, total);
                 for (int i = 0; i < n; i++)
                 {
-                    if (!Open(i)) continue;
+                    if (!Open(i, cap)) continue;
                     pick = i;
                     if ((r -= weights[i].Value) < 0) break;
                 }
@@ -53,7 +53,15 @@ namespace HutongGames.PlayMaker.Actions
             Fsm.Event(events[pick]);
         }
 
-        private bool Open(int i) => weights != null && i < weights.Length && weights[i] != null && weights[i].Value > 0 && !(i == last && inARow >= Cap(eventMax, i));
+        /// <summary>The weight of the events open to the draw, with or without the in-a-row cap.</summary>
+        private float Total(int n, bool cap)
+        {
+            float total = 0;
+            for (int i = 0; i < n; i++) if (Open(i, cap)) total += weights[i].Value;
+            return total;
+        }
+
+        private bool Open(int i, bool cap) => weights != null && i < weights.Length && weights[i] != null && weights[i].Value > 0 && !(cap && i == last && inARow >= Cap(eventMax, i));
 
         /// <summary>The limit at that index; none when it is missing.</summary>
         private static int Cap(FsmInt[] limits, int i) => limits != null && i < limits.Length && limits[i] != null ? limits[i].Value : int.MaxValue;

@@ -73,7 +73,7 @@ namespace UnityEngine
         /// <summary>Clicks the GUI toggles and buttons showing this text during the next frame step.</summary>
         public static void Click(string text) => GUILayout.Click(text);
 
-        /// <summary>The texts of the labels GUI.Label drew in the last frame.</summary>
+        /// <summary>The texts of the labels and window titles drawn in the last frame.</summary>
         public static IReadOnlyList<string> Labels => GUI.Labels;
 
         /// <summary>Sends a phase's message to the started, running scripts in execution order.</summary>

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Unity engine: UnityEngine.GUI — immediate-mode GUI calls that draw nothing,
  * with a settable GUI matrix, a skin whose label style exists, and no tooltip (nothing is hovered).
- * The texts of the labels drawn in a GUI pass are kept for the host (Engine.Labels).
+ * The texts of the labels and window titles drawn in a GUI pass are kept for the host (Engine.Labels).
  */
 using System;
 using System.Collections;
@@ -19,7 +19,7 @@ namespace UnityEngine
         public static void DrawTexture(Rect r, Texture t) {  }
         /// <summary>Draws nothing; keeps the text.</summary>
         public static void Label(Rect r, string text, GUIStyle s) => Labels.Add(text);
-        /// <summary>The texts of the labels drawn in this GUI pass.</summary>
+        /// <summary>The texts of the labels and window titles drawn in this GUI pass.</summary>
         internal static readonly List<string> Labels = new List<string>();
         /// <summary>The styles controls are drawn with.</summary>
         public static GUISkin skin { get; set; } = new GUISkin();

@@ -61,9 +61,10 @@ namespace UnityEngine
         public static void Label(GUIContent content, params GUILayoutOption[] options) {  }
         /// <summary>The value, flipped if the host clicked the text.</summary>
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value != clicked.Contains(text);
-        /// <summary>Runs the window's function with its id and returns the rect unchanged: nobody drags.</summary>
+        /// <summary>Keeps the title, runs the window's function with its id and returns the rect unchanged: nobody drags.</summary>
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options)
         {
+            GUI.Labels.Add(text);
             func(id);
             return screenRect;
         }
