@@ -112,8 +112,9 @@ public sealed class RigTests
     public void A_move_his_shared_counts_force_is_sent_even_at_its_cap()
     {
         var fsm = Fight(2f, "Triple Slash");
-        tuning.Bind("5. Brain", "BackstepWeight", 1f).Value = 0f;
-        // Two slashes up close bring it to its cap of two in a row.
+        tuning.Bind("Move: Triple Slash", "Weights", "").Value = "1e9";
+        // Two slashes up close (the backstep a billion to one against) bring it to its cap of two
+        // in a row.
         Assert.Equal(TripleSlash.FirstState, Pick(fsm, "Close Range"));
         Assert.Equal(TripleSlash.FirstState, Pick(fsm, "Close Range"));
 
