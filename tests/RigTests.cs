@@ -79,6 +79,9 @@ public sealed class RigTests
         foreach (var evt in new[]
                  { "SLASH", "GDASH", "JUMP", "BITE", "HOMERUN", "WAVE", "RIDE", "COUNTER", "SLAM", "SURF", "POGO", "EVADE" })
             Assert.NotNull(fsm.Fsm.GetState(Array.Find(menu.Transitions, t => t.EventName == evt)?.ToState));
+        // Off a cling, his kick shows his own push-off.
+        fsm.Fsm.SetState("Wall Kick");
+        Assert.Equal("Wall Push Off", fsm.GetComponent<tk2dSpriteAnimator>().CurrentClip.name);
         // With every attack weighing nothing, close only the backstep is on offer, and far only the
         // chase.
         foreach (var move in Switched) tuning.Bind($"Move: {move}", "Weights", "").Value = "0";

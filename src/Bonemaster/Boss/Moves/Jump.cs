@@ -320,7 +320,7 @@ internal sealed class Jump : Move
         {
             Enter = () =>
             {
-                k.Play("Jump Up");
+                k.Play(PushOff);
                 Picks.Play("wall-kick", k.Self.transform.position, 1f,
                            "bone_hunter_jump", k.PitchScale, k.Self);           // both pitched with him
                 // Without a body the sounds still play, but no velocity, gravity or effects are
