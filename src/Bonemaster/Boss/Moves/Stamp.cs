@@ -87,7 +87,7 @@ internal static class Stamp
         bool planted = false;
         s.AddAction(new Do
         {
-            What = "",
+            What = what,
             Enter = () => { t = 0; planted = false; k.Play(Clip); },
             Update = () =>
             {
