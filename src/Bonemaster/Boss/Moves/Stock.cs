@@ -200,7 +200,7 @@ namespace Bonemaster.Boss.Moves
                             }
                             if (trail != null) trail.Play(true);
                         },
-                        Exit = () => { Invincible(false); },
+                        Exit = () => { Invincible(false); if (trail != null) trail.Stop(true, ParticleSystemStopBehavior.StopEmitting); },
                     });
                 }
             }
