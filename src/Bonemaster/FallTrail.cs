@@ -88,9 +88,13 @@ internal sealed class FallTrail : MonoBehaviour
     {
         if (drawn != null) drawn.enabled = true;
         // Echoes are separate GameObjects, so they are destroyed here along with the trail.
-        foreach (var (node, _, _, _) in echoes)
+        foreach (var (node, pose, _, _) in echoes)
+        {
             if (node != null) Destroy(node);
+            if (pose != null) Destroy(pose);
+        }
         echoes.Clear();
+        if (smeared != null) Destroy(smeared);
     }
 
     // After his animation has set this frame's mesh and pose, so the smear
@@ -252,6 +256,7 @@ internal sealed class FallTrail : MonoBehaviour
             if (life_ >= 1 || node == null)
             {
                 if (node != null) Destroy(node);
+                if (pose != null) Destroy(pose);
                 echoes.RemoveAt(i);
                 continue;
             }
