@@ -109,9 +109,9 @@ internal static class HeartDeath
     private static void Say(Action<string> note, string text) => note(text);
 
     /// <summary>
-    /// Wraps Steps so that an exception inside it is logged and ends the coroutine instead of
-    /// escaping. C# allows no yield return inside a try with a catch, so MoveNext is called by
-    /// hand.
+    /// Wraps Steps so that an exception inside it is logged, lets Hornet go, leaves the room and
+    /// ends the coroutine instead of escaping. C# allows no yield return inside a try with a
+    /// catch, so MoveNext is called by hand.
     /// </summary>
     public static IEnumerator Play(
         GameObject him, Func<GameObject> corpse, ResidentRoom room,
@@ -130,6 +130,8 @@ internal static class HeartDeath
             {
                 BonemasterPlugin.Log.LogError($"heart death: {e}");
                 alive = false;
+                Hold(hero, false);
+                room.Leave("Ant_Queen", "door_wakeOnGround", 0f, true);
             }
             // The step is yielded only after MoveNext succeeds, so Current always belongs to a
             // step that ran.
@@ -231,6 +233,7 @@ internal static class HeartDeath
             // is false and her own figure plays.
             bool held = hers != null && sprite != null && figure != null && Stand(
                 scene.transform, hers, sprite, figure);
+            if (!held && figure != null) { Object.Destroy(figure.Pose.texture); Object.Destroy(figure.Pose); }
 
             Say(note, "Prefab at " + at.ToString("F0") + (heroOnRight ? ", flipped" : "")
                 + (held ? "; child " + Child : " (her figure was not found in it)"));
@@ -241,6 +244,7 @@ internal static class HeartDeath
         {
             BonemasterPlugin.Log.LogWarning("heart death: " + Prefab
                 + " is not loaded; straight to the white");
+            if (figure != null) { Object.Destroy(figure.Pose.texture); Object.Destroy(figure.Pose); }
         }
 
         // A zero-second fade from white to white makes the screen white at once, so the scene is
