@@ -77,6 +77,9 @@ sealed class FormGlow
         public Color Tint = Color.white;
         MaterialPropertyBlock block;
 
+        // The copy's mesh belongs to this ring alone and goes with it.
+        void OnDestroy() { if (Mesh != null) Destroy(Mesh); }
+
         void LateUpdate()
         {
             var b = Mesh.bounds;
