@@ -36,7 +36,7 @@ namespace BossKit.Core
             why = "";
             // A miss rescans every loaded sprite, so sprites loaded since the last scan are picked
             // up.
-            if (sprites == null || !sprites.ContainsKey(name))
+            if (sprites == null || !sprites.TryGetValue(name, out Sprite cached) || cached == null)
                 Rebuild();
             if (sprites.TryGetValue(name, out Sprite sprite) && sprite != null)
                 return sprite;
