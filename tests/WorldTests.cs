@@ -291,6 +291,15 @@ public sealed class WorldTests : IDisposable
             Recipe.Tick();
         }
         Assert.True(Recipe.Has("probe"));
+
+        // A deleted file takes its recipe out of the book.
+        File.Delete(Path.Combine(dir, "recipes", "probe.json"));
+        for (var waited = 0; waited < 5000 && Recipe.Has("probe"); waited += 20)
+        {
+            Thread.Sleep(20);
+            Recipe.Tick();
+        }
+        Assert.False(Recipe.Has("probe"));
     }
 
     [Fact]

@@ -85,6 +85,7 @@ internal static class Recipe
             // on the next Tick, on the main thread.
             watch.Changed += (_, _) => dirty = true;
             watch.Created += (_, _) => dirty = true;
+            watch.Deleted += (_, _) => dirty = true;
             watch.Renamed += (_, _) => dirty = true;
             // On teardown the watcher is disposed and cleared. The static Tick then sees null and
             // stops rereading.
@@ -579,9 +580,10 @@ internal static class Recipe
             foreach (var L in layers) Restore(L);
             foreach (var L in layers) if (L.Go != null) Destroy(L.Go);
             foreach (var L in layers) if (L.Form != null) L.Form.Destroy();
+            foreach (var L in layers) if (L.Mesh != null) Destroy(L.Mesh);
             // Echoes are separate objects, not children of a layer, so they are destroyed on their
             // own.
-            foreach (var e in echoes) if (e.Go != null) Destroy(e.Go);
+            foreach (var e in echoes) { if (e.Go != null) Destroy(e.Go); if (e.Mesh != null) Destroy(e.Mesh); }
             echoes.Clear();
             // Destroying the player's object also triggers OnDestroy, which unhooks the animation
             // event.
@@ -790,7 +792,7 @@ internal static class Recipe
                 // Age is a fraction of the echo's life, with the life floored at 0.01 so it never
                 // divides by zero.
                 float age = (t - e.Born) / Mathf.Max(0.01f, e.Life);
-                if (age >= 1f || e.Go == null) { if (e.Go != null) Destroy(e.Go); echoes.RemoveAt(i); continue; }
+                if (age >= 1f || e.Go == null) { if (e.Go != null) Destroy(e.Go); if (e.Mesh != null) Destroy(e.Mesh); echoes.RemoveAt(i); continue; }
                 var cols = new Color32[e.Mesh.vertexCount];
                 // Every vertex gets white with a fading alpha. For alpha 0.5 at age 0.5, the alpha
                 // byte is 0.5 × 0.5 × 255 = 63.75, rounded to 64.
