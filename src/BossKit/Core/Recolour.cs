@@ -50,6 +50,11 @@ namespace BossKit.Core
 		/// </summary>
 		private static readonly HashSet<Material> made = new HashSet<Material>();
 
+		/// <summary>
+		/// The original material each copy was made from.
+		/// </summary>
+		private static readonly Dictionary<Material, Material> origins = new Dictionary<Material, Material>();
+
 		private static readonly Dictionary<(Texture, int), Texture2D> sheets = new Dictionary<(Texture, int), Texture2D>();
 
 		private static readonly int CanDesaturate = Shader.PropertyToID("_CanDesaturate");
@@ -73,6 +78,7 @@ namespace BossKit.Core
 				foreach (Texture2D made in sheets.Values) Kit.DestroyMade(made);
 				copies.Clear();
 				made.Clear();
+				origins.Clear();
 				sheets.Clear();
 			});
 		}
@@ -87,8 +93,9 @@ namespace BossKit.Core
 				return;
 			}
 			Material original = drawn.sharedMaterial;
-			// The lookup runs only while the renderer still shows an original material. After the
-			// swap the copy is in made, and only the property block below is refreshed.
+			// A renderer already showing a copy is traced back to its original, so the lookup runs
+			// every frame and follows the current setting.
+			if (original != null && origins.TryGetValue(original, out Material source)) original = source;
 			if (original != null && !made.Contains(original))
 			{
 				if (!copies.TryGetValue((original, Key), out Material copy) || copy == null)
@@ -115,6 +122,7 @@ namespace BossKit.Core
 					}
 					copies[(original, Key)] = copy;
 					made.Add(copy);
+					origins[copy] = original;
 					Recolour.Log("recolour: " + original.name + " (" + ((original.shader != null) ? original.shader.name : "no shader") + "): " + (keyword ? "its shader's desaturation" : ((copy.mainTexture != original.mainTexture) ? "a recoloured copy of its sheet" : "NOT recoloured (its sheet could not be copied)")));
 				}
 				else
