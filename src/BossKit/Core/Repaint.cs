@@ -176,6 +176,12 @@ namespace BossKit.Core
 			sheet.hideFlags = HideFlags.DontUnloadUnusedAsset;
 			sheet.SetPixelData(done.Result, 0);
 			sheet.Apply(updateMipmaps: false, makeNoLongerReadable: true);
+			// Another instance may have finished the same key first; its sheet is kept and shared.
+			if (made.TryGetValue(job.Key, out Texture2D first) && first != null && first != sheet)
+			{
+				UnityEngine.Object.Destroy(sheet);
+				sheet = first;
+			}
 			job.Done = sheet;
 			made[job.Key] = sheet;
 			foreach (Material mat in copies.Values)
