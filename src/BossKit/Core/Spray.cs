@@ -555,6 +555,7 @@ namespace BossKit.Core
         public void Pop()
         {
             swellAt = -1f;
+            gatherAt = -1f;
             if (system == null) return;
             int n = system.particleCount;
             if (n == 0) return;
