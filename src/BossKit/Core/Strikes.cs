@@ -50,7 +50,19 @@ internal sealed class Strikes {
         if (pool.Count == 0) return null;
         // Round robin: with six copies, the seventh play takes the first one again and cuts it
         // short.
-        GameObject g = pool[next++ % pool.Count];
+        int slot = next++ % pool.Count;
+        GameObject g = pool[slot];
+        if (g == null) {
+            // The copy went down with a parent it was carried by; make a new one in its place.
+            GameObject holder = new("Strikes (building)");
+            holder.SetActive(false);
+            g = Object.Instantiate(source, holder.transform);
+            g.name = "Strike (ours)";
+            g.SetActive(false);
+            g.transform.SetParent(parent, false);
+            Object.Destroy(holder);
+            pool[slot] = g;
+        }
         g.SetActive(false);
         g.transform.SetParent(parent, false);
         g.transform.position = at;
