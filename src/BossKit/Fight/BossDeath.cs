@@ -188,6 +188,8 @@ internal sealed class BossDeath(string section, BossDeath.Spec spec) : Part
                     // Zeroing the velocity and going kinematic keeps the corpse where it was
                     // emitted until the delayed Destroy.
                     if (quietBody != null) { quietBody.linearVelocity = Vector2.zero; quietBody.bodyType = RigidbodyType2D.Kinematic; }
+                    var quietCorpse = corpse.GetComponent<Corpse>();
+                    if (quietCorpse != null) quietCorpse.enabled = false;
                     UnityEngine.Object.Destroy(corpse, QuietFor);
                 }
                 else UnityEngine.Object.Destroy(corpse);
@@ -251,7 +253,7 @@ internal sealed class BossDeath(string section, BossDeath.Spec spec) : Part
                 if (candidate != null && candidate.name == name) { pick = candidate; break; }
             if (pick != null) break;
         }
-        death.Profile = pick;
+        if (pick != null) death.Profile = pick;
     }
 
     /// <summary>
