@@ -265,8 +265,8 @@ namespace BossKit.Fight
             // Does nothing with no cloud. Grime and blink are destroyed apart from the holder
             // because they hang on the camera; the veil goes with the holder.
             if (showing == null) return;
-            if (showing.grime != null) Destroy(showing.grime.gameObject);
-            if (showing.blink != null) Destroy(showing.blink.gameObject);
+            if (showing.grime != null) { Destroy(showing.grime.sharedMaterial); Destroy(showing.grime.gameObject); }
+            if (showing.blink != null) { Destroy(showing.blink.sharedMaterial); Destroy(showing.blink.gameObject); }
             Destroy(showing.gameObject);
             showing = null;
         }
@@ -680,8 +680,8 @@ namespace BossKit.Fight
             {
                 // A newer cloud may already have replaced this one in showing.
                 if (showing == this) showing = null;
-                if (grime != null) Destroy(grime.gameObject);
-                if (blink != null) Destroy(blink.gameObject);
+                if (grime != null) { Destroy(grime.sharedMaterial); Destroy(grime.gameObject); }
+                if (blink != null) { Destroy(blink.sharedMaterial); Destroy(blink.gameObject); }
                 Destroy(gameObject);
                 return;
             }
@@ -770,8 +770,8 @@ namespace BossKit.Fight
             // but its material and generated texture belong to this cloud alone and are destroyed
             // here.
             if (showing == this) showing = null;
-            if (grime != null) Destroy(grime.gameObject);   // not a child: it is parented to the camera
-            if (blink != null) Destroy(blink.gameObject);
+            if (grime != null) { Destroy(grime.sharedMaterial); Destroy(grime.gameObject); }   // not a child: it is parented to the camera
+            if (blink != null) { Destroy(blink.sharedMaterial); Destroy(blink.gameObject); }
             if (veilMaterial != null)
             {
                 Destroy(veilMaterial.mainTexture);
