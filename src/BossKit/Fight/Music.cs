@@ -37,7 +37,7 @@ internal sealed class Music(string section, string toggleKey, string cue, string
 
     public void Bind(ConfigFile config)
     {
-        on = config.Bind(section, toggleKey, true, "");
+        on = config.Bind(section, toggleKey, true, toggleText);
         phaseMix = new ConfigEntry<string>[mixes.Length];
         for (var i = 0; i < mixes.Length; i++)
             phaseMix[i] = config.Bind(section, $"Phase{i + 1}", mixes[i],
