@@ -806,6 +806,7 @@ internal sealed class Prop : MonoBehaviour
                 // BreakAt and Update calls Broken.
                 anim.Play(to, 0, S.BreakAt / length);
             }
+            else if (S.BreakAt >= 0f) Broken(why);
         }
         // A piece with no animator, or no break time in its clip, breaks at once.
         if (anim == null || S.BreakAt < 0f) Broken(why);
