@@ -1252,8 +1252,9 @@ internal sealed class Shot : MonoBehaviour
         if (ended) return;
         ended = true;
         Harmless();
-        // Effects play where the shot is now; callers that broke on terrain have already moved it
-        // to the cast point.
+        // Effects play where the body is now; callers that broke on terrain have already moved it
+        // to the cast point, and the transform is brought to it first.
+        transform.position = new Vector3(body.position.x, body.position.y, transform.position.z);
         Dress(recipe, transform.position, data, 0f);
         if (!quiet || sound != null) Sound(sound);
         fly?.Release();
