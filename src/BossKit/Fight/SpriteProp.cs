@@ -339,6 +339,7 @@ namespace BossKit.Fight
             clock = 0f;
             // Set to -1 so that frame 0 counts as a new frame and is shown.
             shown = -1;
+            if (hurt.enabled) Harm(false);
             drawing.enabled = true;
             Note("growing " + S.Name + "  from " + made);
         }
