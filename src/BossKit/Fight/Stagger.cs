@@ -347,11 +347,11 @@ internal sealed class Stagger : Part
 
             Exit = () =>
             {
-                // The body's contact damage is set to 1 on leaving the rise, whatever it was
-                // before the stagger.
+                // The body's contact damage saved at the stagger is put back on leaving the
+                // rise.
                 if (k.Touch != null)
                 {
-                    k.Touch.damageDealt = 1;
+                    k.Touch.damageDealt = bodyDamage;
                 }
 
                 // Gravity is only restored when a value was saved and that value is above zero.
