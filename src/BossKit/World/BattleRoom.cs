@@ -271,13 +271,13 @@ namespace BossKit.World
 
             // A record taken from the scene is taken off the object before the
             // Battle Scene is woken.
+            PersistentBoolItem record = null;
             if (UsesSceneRecord && Beaten)
             {
-                // DestroyImmediate removes it now rather than at the end of the frame, so the
-                // Battle Scene's own Awake, which runs after this patch, no longer finds it.
-                var record = battle.GetComponent<PersistentBoolItem>();
-                if (record != null)
-                    UnityEngine.Object.DestroyImmediate(record);
+                // DestroyImmediate, once the fighter exists, removes it then rather than at the end
+                // of the frame, so the Battle Scene's own Awake, which runs after this patch, no
+                // longer finds it.
+                record = battle.GetComponent<PersistentBoolItem>();
             }
 
             // The walls of the game's own arena: where its gates stand, and at
@@ -444,6 +444,9 @@ namespace BossKit.World
                     $"battle room: the duel could not be set up, so {Room} keeps its battle: {error}");
                 return;
             }
+
+            if (record != null)
+                UnityEngine.Object.DestroyImmediate(record);
 
             // The game's waves are switched off only once a fighter exists.
             foreach (var wave in battle.waves)
