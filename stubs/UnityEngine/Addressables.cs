@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Unity engine: UnityEngine.AddressableAssets.Addressables — no catalog: there are no
- * locators, and a load finishes at once, failed.
+ * locators, a load finishes at once, failed, and letting it go frees nothing.
  */
 using System;
 using System.Collections;
@@ -16,6 +16,9 @@ namespace UnityEngine.AddressableAssets
         /// <summary>A load that is done and failed: nothing can be loaded.</summary>
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location) =>
             new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed);
+
+        /// <summary>Lets a load go: here none holds anything.</summary>
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { }
 
         /// <summary>The resource manager.</summary>
         public static ResourceManager ResourceManager { get; } = new ResourceManager();

@@ -87,7 +87,7 @@ internal static class Borrow
 
         // The callbacks are registered once. Teardown resets hooked, so the next Ask registers
         // them again.
-        if (hooked) return;
+        if (hooked) { if (Kit.AtTitle) Runner.Run(LoadAtTitle()); return; }
         hooked = true;
         // Count every scene as it loads, so what was missing in one is looked for again
         // in the next; at the title, load what is still wanted.
@@ -351,6 +351,7 @@ internal static class Borrow
                 w.Got = load.Result;
                 break;
             }
+            Addressables.Release(load);
         }
     }
 
