@@ -423,8 +423,8 @@ private static void Loaded(Scene scene, LoadSceneMode mode) {
     /// a 1-second blend.
     /// </summary>
     private IEnumerator PlayResidentMusic(int thisVisit) {
-        foreach (var step in residentMusic) {
-            if (visit != thisVisit) yield break; // she left: the game's own music takes over
+        foreach (var step in residentMusic.ToArray()) {
+            if (visit != thisVisit || arena == null) yield break; // she left: the game's own music takes over
             if (step.Cue != null) GameManager.instance?.AudioManager.ApplyMusicCue(step.Cue, 0, 0, false);
             else if (step.Mix != null) step.Mix.TransitionTo(step.Seconds);
             else yield return new WaitForSeconds(step.Seconds);
