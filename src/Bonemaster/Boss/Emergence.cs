@@ -112,7 +112,7 @@ internal static class Emergence
             Exit = () => { if (rumble != null) Shake.Stop(rumble); },
         });
         // Ends the mark after markSeconds, and FINISHED then leads into the emerge state.
-        mark.AddAction(Steps.After(markSeconds));
+        mark.AddAction(After(markSeconds));
         // Collider and touch off while he digs out; sprite on when the rise begins.
         var surfaced = true;
         var dugAt = 0f;
@@ -133,7 +133,7 @@ internal static class Emergence
                 k.FaceHero();
                 k.Play(DigOut);
                 // Update measures the elapsed time from this stamp against popAt.
-                dugAt = UnityEngine.Time.time;
+                dugAt = Time.time;
                 surfaced = false;
                 Picks.Play(prefix.ToLowerInvariant() + "-emerge", k.Self.transform.position, 1.0f, EmergeSound, k.PitchScale, k.Self);
                 k.Say(k.Lines?.WindUp ?? yelp, 1);
@@ -143,7 +143,7 @@ internal static class Emergence
             {
                 // Setting surfaced makes the burst fire only once per rise, however many frames
                 // pass after popAt.
-                if (surfaced || UnityEngine.Time.time - dugAt < popAt) return;
+                if (surfaced || Time.time - dugAt < popAt) return;
                 surfaced = true;
                 Untouchable(k, false);
                 Shake.Do(EmergeShake, k.Self);
