@@ -71,8 +71,8 @@ internal static class Emergence
         var rumble = Shake.Profile(StirRumble);
         // Borrowed from the Ambush Antic state's first random clip action; it is null if any link
         // in the chain is missing.
-        var stirSound = (k.Fsm.Fsm.GetState(AmbushAntic)?.GetFirstActionOfType<PlayRandomAudioClipTable>()
-            ?.Table?.Value as RandomAudioClipTable);
+        var stirSound = k.Fsm.Fsm.GetState(AmbushAntic)?.GetFirstActionOfType<PlayRandomAudioClipTable>()
+            ?.Table?.Value as RandomAudioClipTable;
         // The voice used for the rise when k.Lines has no WindUp line.
         var yelp = k.Fsm.Fsm.GetState(DigOut)?
             .GetFirstActionOfType<AudioPlayRandomVoiceFromTable>()?.audioClipTable;
@@ -105,7 +105,7 @@ internal static class Emergence
                 {
                     var stir = stirSound.SelectClip(true);
                     if (stir != null) Picks.Play(prefix.ToLowerInvariant() + "-stir", new(at, floorY, 0), 1,
-                        stir.name, stirSound!.SelectPitch(), k.Self);
+                        stir.name, stirSound.SelectPitch(), k.Self);
                 }
                 if (rumble != null) Shake.Do(rumble, k.Self);
             },
