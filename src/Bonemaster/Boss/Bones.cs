@@ -168,17 +168,17 @@ internal static class Bones
     public static GameObject SpearSet(float x, float scaleSign)
     {
         // Returns null when the pool hands back nothing.
-        var tip = Pool.Spawn(Spear.Prefab, new(x, SetY, 0.002f));
-        if (tip is null) return null;
-        var s = tip.transform.localScale;
+        var spearSet = Pool.Spawn(Spear.Prefab, new(x, SetY, 0.002f));
+        if (spearSet is null) return null;
+        var s = spearSet.transform.localScale;
         // Only the sign of `scaleSign` is used, and the set's own x size is kept; `Mathf.Sign(0)`
         // is 1, so zero faces the same way as positive.
-        tip.transform.localScale = new(Mathf.Abs(s.x) * Mathf.Sign(scaleSign), s.y, s.z);
+        spearSet.transform.localScale = new(Mathf.Abs(s.x) * Mathf.Sign(scaleSign), s.y, s.z);
         // Components are matched by type name, inactive children included, and destroyed
         // immediately so that none runs on the spawned set.
-        foreach (var marks in tip.GetComponentsInChildren<Component>(true))
-            if (marks != null && marks.GetType().Name == ShakeEvents) UnityEngine.Object.DestroyImmediate(marks);
-        return tip;
+        foreach (var component in spearSet.GetComponentsInChildren<Component>(true))
+            if (component != null && component.GetType().Name == ShakeEvents) UnityEngine.Object.DestroyImmediate(component);
+        return spearSet;
     }
 
     /// <summary>The spear's own sorting layer and order. Null if it isn't loaded.</summary>
@@ -186,10 +186,10 @@ internal static class Bones
     {
         // Tries `Borrow` first and falls back to the pool.
         var prefab = Borrow.Get<GameObject>(Spear.Prefab) ?? Pool.Find(Spear.Prefab);
-        var tip = (prefab != null ? prefab.transform.Find(Spear.Child) : null)
+        var sprite = (prefab != null ? prefab.transform.Find(Spear.Child) : null)
             ?.GetComponentInChildren<SpriteRenderer>(true);
         // Gives (null, 0) when the prefab or its renderer is absent.
-        return tip != null ? (tip.sortingLayerName, tip.sortingOrder) : (null, 0);
+        return sprite != null ? (sprite.sortingLayerName, sprite.sortingOrder) : (null, 0);
     }
 
     /// <summary>The spear's hit box on the prefab. Null if it isn't loaded.</summary>
@@ -284,9 +284,9 @@ internal static class Bones
             var host = body.GetComponent<Renderer>();
             if (host is not null)
             {
-                var above = chip.GetComponent<ParticleSystemRenderer>();
-                if (above is not null)
-                { above.sortingLayerID = host.sortingLayerID; above.sortingOrder = host.sortingOrder + ChipOrder; }
+                var renderer = chip.GetComponent<ParticleSystemRenderer>();
+                if (renderer is not null)
+                { renderer.sortingLayerID = host.sortingLayerID; renderer.sortingOrder = host.sortingOrder + ChipOrder; }
             }
         }
         return template;
@@ -497,10 +497,10 @@ internal static class Bones
             // Starts the animation `lead` seconds in.
             if (lead > 0f)
             {
-                var asked = animator.GetCurrentAnimatorStateInfo(0);
+                var state = animator.GetCurrentAnimatorStateInfo(0);
                 // Normalized time is `lead` / length; a lead of 0.2 on a 0.8-second state starts
                 // it at 0.25.
-                animator.Play(asked.fullPathHash, 0, Mathf.Clamp01(lead / Mathf.Max(0.01f, asked.length)));
+                animator.Play(state.fullPathHash, 0, Mathf.Clamp01(lead / Mathf.Max(0.01f, state.length)));
             }
             // Applies the pose in this frame rather than the next.
             animator.Update(0f);
