@@ -197,7 +197,7 @@ internal static class Bones
     {
         var prefab = Borrow.Get<GameObject>(Spear.Prefab) ?? Pool.Find(Spear.Prefab);
         // The hit box sits at `Child/spear/damager` inside the prefab.
-        var damager = (prefab != null ? prefab.transform.Find(Spear.Child + "/spear/damager") : null);
+        var damager = prefab != null ? prefab.transform.Find(Spear.Child + "/spear/damager") : null;
         return damager is null ? null : damager.gameObject;
     }
 
@@ -331,7 +331,7 @@ internal static class Bones
                 startLifetime = hold + ChipLife, rotation = UnityEngine.Random.Range(0f, 360f)
             }, 1);
         }
-        BossKit.World.Runner.Run(ThrowOff(chips, centre, hold, outward, up));
+        Runner.Run(ThrowOff(chips, centre, hold, outward, up));
         // One second of margin past the longest chip lifetime.
         UnityEngine.Object.Destroy(cover, hold + ChipLife + 1f);
     }
@@ -376,7 +376,7 @@ internal static class Bones
                     startLifetime = hold + ChipLife, rotation = UnityEngine.Random.Range(0f, 360f)
                 }, 1);
             }
-        BossKit.World.Runner.Run(ThrowOff(chips, centre, hold, outward, up));
+        Runner.Run(ThrowOff(chips, centre, hold, outward, up));
         UnityEngine.Object.Destroy(cover, hold + ChipLife + 1f);
     }
 
@@ -545,7 +545,7 @@ internal static class Bones
             spray.Play();
         }
         // Emission stops after `seconds`; the copy is destroyed 3 seconds later.
-        BossKit.World.Runner.Run(StopAfter(all, seconds));
+        Runner.Run(StopAfter(all, seconds));
         UnityEngine.Object.Destroy(copy, seconds + 3f);
     }
 
