@@ -203,9 +203,9 @@ internal static class ImpactFrame
                     drawn.sortingOrder = BlowOrder;
                 }
                 // With every animator off, nothing drives the copy, and it stays as it was copied.
-                foreach (Animator tween in copy.GetComponentsInChildren<Animator>(true))
+                foreach (Animator animator in copy.GetComponentsInChildren<Animator>(true))
                 {
-                    tween.enabled = false;
+                    animator.enabled = false;
                 }
                 copy.SetActive(true);
                 // While a frame is up the streak lasts until End; otherwise it is removed after
@@ -243,7 +243,7 @@ internal static class ImpactFrame
     {
         // Taking the hook into a local lets every field be cleared before any undoing runs, so a
         // repeat End, such as the one Begin makes with no frame up, only clears.
-        System.Action lighten = now.Restore;
+        System.Action restore = now.Restore;
         now.Restore = null; // Cleared at once, the reverse being run below by us only.
         now.Catch = null;
         now.Dark = null;
@@ -258,7 +258,7 @@ internal static class ImpactFrame
         }
         now.Tied.Clear();
         // The restore clears the ticker's up flag, so the coroutine ends on its next frame.
-        lighten?.Invoke();
+        restore?.Invoke();
     }
 
     /// <summary>Every piece from the held scene, and the ticker.</summary>
@@ -277,7 +277,7 @@ internal static class ImpactFrame
             return false;
         }
         // Values the local functions capture.
-        var one = new
+        var frame = new
         {
             scene,
             camera,
@@ -296,7 +296,7 @@ internal static class ImpactFrame
         // Copies a piece to the root at world scale and takes its local position as its camera
         // offset. It puts the copy on the frame's layer at the given order, starts grounds in the
         // light colour, and places the copy at once, so it never shows at the scene's spot.
-        void adjust(string path, int order, bool ground, bool floored = false)
+        void CopyPiece(string path, int order, bool ground, bool floored = false)
         {
             Transform held = scene.transform.Find(path);
             GameObject copy = Object.Instantiate(held.gameObject);
@@ -306,11 +306,11 @@ internal static class ImpactFrame
             SpriteRenderer piece = copy.GetComponent<SpriteRenderer>();
             if (piece != null)
             {
-                piece.sortingLayerID = one.layer;
+                piece.sortingLayerID = frame.layer;
                 piece.sortingOrder = order;
                 if (ground)
                 {
-                    piece.color = one.light;
+                    piece.color = frame.light;
                     grounds.Add(piece); // Recoloured with each colour swap.
                 }
                 if (floored && piece.sprite != null)
@@ -322,23 +322,23 @@ internal static class ImpactFrame
                 }
             }
             made.Add((copy, lag, floored));
-            copy.transform.position = lagged(made[made.Count - 1]);
+            copy.transform.position = CameraSpot(made[made.Count - 1]);
             copy.SetActive(true);
         }
 
         // X always follows the camera, and y does unless the entry is anchored. Example: with the
         // camera at (12, 3), lag (0.5, -1) gives (12.5, 2, 0), and an anchored lag.y of -14 gives
         // (12.5, -14, 0).
-        Vector3 lagged((GameObject spare, Vector2 lag, bool anchored) spot) => new Vector3(camera.position.x + spot.lag.x, spot.anchored ? spot.lag.y : camera.position.y + spot.lag.y, 0f);
+        Vector3 CameraSpot((GameObject spare, Vector2 lag, bool anchored) spot) => new Vector3(camera.position.x + spot.lag.x, spot.anchored ? spot.lag.y : camera.position.y + spot.lag.y, 0f);
 
         // The blanker is copied twice: once behind everything as the backdrop, and once floored
         // above the bones.
-        adjust(Blanker, BlankerOrder, true);
+        CopyPiece(Blanker, BlankerOrder, true);
         if (scene.transform.Find(Haze) != null)
         {
-            adjust(Haze, HazeOrder, false);
+            CopyPiece(Haze, HazeOrder, false);
         }
-        adjust(Blanker, FloorOrder, true, floored: true); // Covers everything below the floor.
+        CopyPiece(Blanker, FloorOrder, true, floored: true); // Covers everything below the floor.
 
         // Letterbox bars, top and bottom, each a copy of the blanker stretched to the bar's height.
         var bars = new System.Collections.Generic.List<SpriteRenderer>();
@@ -348,11 +348,11 @@ internal static class ImpactFrame
             // Half the visible height: the orthographic size, or for a perspective camera the
             // distance to z = 0 times tan of half the field of view. Example: z = -10 and 60
             // degrees give 10 × tan 30° ≈ 5.77.
-            float halfScreen = mainCamera.orthographic ? mainCamera.orthographicSize : Mathf.Abs(one.camera.position.z) * Mathf.Tan(0.5f * mainCamera.fieldOfView * Mathf.Deg2Rad);
+            float halfScreen = mainCamera.orthographic ? mainCamera.orthographicSize : Mathf.Abs(frame.camera.position.z) * Mathf.Tan(0.5f * mainCamera.fieldOfView * Mathf.Deg2Rad);
             // Each bar takes a fraction of the full height, clamped to 0..1. Example: halfScreen 5
             // and bar 0.1 give a bar 1 high.
             float height = 2f * halfScreen * Mathf.Clamp01(bar);
-            Transform blanker = one.scene.transform.Find(Blanker);
+            Transform blanker = frame.scene.transform.Find(Blanker);
             Bounds area = backing.sprite.bounds;
             // A sign of 1 places the top bar and -1 the bottom one.
             foreach (float sign in new[] { 1f, -1f })
@@ -364,7 +364,7 @@ internal static class ImpactFrame
                 float ratio = height / Mathf.Max(0.01f, area.size.y);
                 strip.transform.localScale = new Vector3(blanker.lossyScale.x, ratio, blanker.lossyScale.z);
                 var shade = strip.GetComponent<SpriteRenderer>();
-                shade.sortingLayerID = one.layer;
+                shade.sortingLayerID = frame.layer;
                 shade.sortingOrder = BarOrder;
                 shade.color = Color.black;
                 bars.Add(shade);
@@ -372,7 +372,7 @@ internal static class ImpactFrame
                 // for the sprite's own centre offset. Example: halfScreen 5 and height 1 centre
                 // the top bar 4.5 up, so it spans 4 to 5.
                 made.Add((strip, new Vector2(blanker.localPosition.x, sign * (halfScreen - 0.5f * height) - area.center.y * ratio), false));
-                strip.transform.position = lagged(made[made.Count - 1]);
+                strip.transform.position = CameraSpot(made[made.Count - 1]);
                 strip.SetActive(true);
             }
         }
@@ -384,20 +384,20 @@ internal static class ImpactFrame
         var mixed = new System.Collections.Generic.List<(SpriteFlash copy, Color colour, float amount)>();
         HeroController hero = HeroController.instance;
         // The hero entry is null without a HeroController instance and is skipped.
-        foreach (GameObject the in new[] { k.Self, hero != null ? hero.gameObject : null })
+        foreach (GameObject body in new[] { k.Self, hero != null ? hero.gameObject : null })
         {
-            if (the == null)
+            if (body == null)
             {
                 continue;
             }
-            var mesh = the.GetComponent<MeshRenderer>();
+            var mesh = body.GetComponent<MeshRenderer>();
             if (mesh != null)
             {
                 lifted[mesh] = (mesh.sortingLayerID, mesh.sortingOrder);
-                mesh.sortingLayerID = one.layer;
+                mesh.sortingLayerID = frame.layer;
                 // k.Self draws at 30 with its bones and the hero at 33, above the floored blanker.
-                mesh.sortingOrder = the == k.Self ? BoneOrder : FigureOrder;
-                var tinted = the.GetComponent<SpriteFlash>();
+                mesh.sortingOrder = body == k.Self ? BoneOrder : FigureOrder;
+                var tinted = body.GetComponent<SpriteFlash>();
                 if (tinted != null)
                 {
                     mixed.Add((tinted, tinted.ExtraMixColor, tinted.ExtraMixAmount));
@@ -437,18 +437,18 @@ internal static class ImpactFrame
         // Rims need both silhouette materials.
         if (borders == Borders.Outline && white != null && black != null)
         {
-            foreach (GameObject the in new[] { k.Self, hero != null ? hero.gameObject : null })
+            foreach (GameObject body in new[] { k.Self, hero != null ? hero.gameObject : null })
             {
-                if (the == null)
+                if (body == null)
                 {
                     continue;
                 }
-                var carried = the.GetComponent<MeshFilter>();
-                if (carried == null)
+                var filter = body.GetComponent<MeshFilter>();
+                if (filter == null)
                 {
                     continue;
                 }
-                var source = the.GetComponent<MeshRenderer>();
+                var source = body.GetComponent<MeshRenderer>();
                 if (source == null || source.sharedMaterial == null)
                 {
                     continue;
@@ -469,17 +469,17 @@ internal static class ImpactFrame
                 for (int i = 0; i < Rim; i++)
                 {
                     GameObject ring = new GameObject("Impact Rim");
-                    MeshFilter screen = ring.AddComponent<MeshFilter>();
+                    MeshFilter ringFilter = ring.AddComponent<MeshFilter>();
                     // The body's mesh is shared, not copied, so the rim draws whatever mesh the
                     // body has at that moment.
-                    screen.sharedMesh = carried.sharedMesh;
+                    ringFilter.sharedMesh = filter.sharedMesh;
                     var ringDrawn = ring.AddComponent<MeshRenderer>();
                     ringDrawn.sharedMaterial = rimWhite;
-                    ringDrawn.sortingLayerID = one.layer;
+                    ringDrawn.sortingLayerID = frame.layer;
                     // Each rim sits one order under its body: 29 under k.Self's 30, and 32 under
                     // the hero's 33.
-                    ringDrawn.sortingOrder = the == k.Self ? RimOrder : FigureRimOrder;
-                    rims.Add((the.transform, ring.transform, Around(i), ringDrawn, rimWhite, rimBlack));
+                    ringDrawn.sortingOrder = body == k.Self ? RimOrder : FigureRimOrder;
+                    rims.Add((body.transform, ring.transform, Around(i), ringDrawn, rimWhite, rimBlack));
                 }
             }
         }
@@ -513,14 +513,14 @@ internal static class ImpactFrame
         }
 
         // A silhouette child on a bone sprite, following it through ImpactSilhouette.
-        SpriteRenderer adopt(SpriteRenderer bone, Vector3 local, Material material, int order)
+        SpriteRenderer AddTwin(SpriteRenderer bone, Vector3 local, Material material, int order)
         {
             GameObject twin = new GameObject("Impact Silhouette");
             twin.transform.SetParent(bone.transform, false);
             twin.transform.localPosition = local;
             SpriteRenderer shown = twin.AddComponent<SpriteRenderer>();
             shown.sharedMaterial = material;
-            shown.sortingLayerID = one.layer;
+            shown.sortingLayerID = frame.layer;
             shown.sortingOrder = order;
             twin.AddComponent<ImpactSilhouette>().Source = bone;
             return shown;
@@ -540,7 +540,7 @@ internal static class ImpactFrame
                 {
                     if (!twins.ContainsKey(drawing) && drawing.GetComponent<ImpactSilhouette>() == null)
                     {
-                        twins[drawing] = adopt(drawing, Vector3.zero, drawn, BoneOrder);
+                        twins[drawing] = AddTwin(drawing, Vector3.zero, drawn, BoneOrder);
                         if (borders == Borders.Outline && rimmed != null)
                         {
                             for (int i = 0; i < Rim; i++)
@@ -548,7 +548,7 @@ internal static class ImpactFrame
                                 // The world offset is turned into the bone's local space once, at
                                 // adoption, so the ring starts at radius width; later changes to
                                 // the bone's scale scale it as well.
-                                boneRims.Add(adopt(drawing, drawing.transform.InverseTransformVector(Around(i)), rimmed, RimOrder));
+                                boneRims.Add(AddTwin(drawing, drawing.transform.InverseTransformVector(Around(i)), rimmed, RimOrder));
                             }
                         }
                     }
@@ -685,20 +685,20 @@ internal static class ImpactFrame
         void Darken(System.Collections.Generic.IEnumerable<GameObject> extra)
         {
             Paint(Color.black, Color.white);
-            foreach (GameObject the in extra)
+            foreach (GameObject target in extra)
             {
-                if (the == null)
+                if (target == null)
                 {
                     continue;
                 }
-                foreach (Renderer mesh in the.GetComponentsInChildren<Renderer>())
+                foreach (Renderer mesh in target.GetComponentsInChildren<Renderer>())
                 {
                     // A renderer lifted twice keeps its first saved state, so the restore returns
                     // its true original.
                     if (!raised.ContainsKey(mesh))
                     {
                         raised[mesh] = (mesh.sortingLayerID, mesh.sortingOrder);
-                        mesh.sortingLayerID = one.layer;
+                        mesh.sortingLayerID = frame.layer;
                         mesh.sortingOrder = BurstOrder;
                     }
                 }
@@ -707,7 +707,7 @@ internal static class ImpactFrame
 
         // The hooks are published only after everything is built.
         now.Catch = () => Find();
-        now.Light = one.light;
+        now.Light = frame.light;
         now.Paint = (ground, figureColour) => { Paint(ground, figureColour); };
         now.Dark = (extra) => Darken(extra);
         now.Restore = () => Restore();
@@ -747,7 +747,7 @@ internal static class ImpactFrame
                     // The camera check covers its transform being destroyed while the frame is up.
                     if (pair.spare != null && camera != null)
                     {
-                        pair.spare.transform.position = lagged(pair);
+                        pair.spare.transform.position = CameraSpot(pair);
                     }
                 }
             }
