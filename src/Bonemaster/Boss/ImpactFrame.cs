@@ -9,6 +9,7 @@
  * only one frame is live.
  */
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using BossKit.World;
 using BossKit.Fight;
@@ -78,13 +79,13 @@ internal static class ImpactFrame
     {
         public System.Action Restore;
         public System.Action Catch;
-        public System.Action<System.Collections.Generic.IEnumerable<GameObject>> Dark;
+        public System.Action<IEnumerable<GameObject>> Dark;
         public System.Action<Color, Color> Paint;
         public Color Light;
         /// <summary>
         /// Streak copies made while a frame is up; End destroys them, not a timer.
         /// </summary>
-        public readonly System.Collections.Generic.List<GameObject> Tied = new System.Collections.Generic.List<GameObject>();
+        public readonly List<GameObject> Tied = new List<GameObject>();
     }
 
     /// <summary>
@@ -103,7 +104,7 @@ internal static class ImpactFrame
     /// The dark colours: grounds black, the figure white; the given objects' renderers are
     /// lifted onto the frame's sorting layer.
     /// </summary>
-    public static void Dark(System.Collections.Generic.IEnumerable<GameObject> lift) => now.Dark?.Invoke(lift);
+    public static void Dark(IEnumerable<GameObject> lift) => now.Dark?.Invoke(lift);
 
     /// <summary>
     /// The starting colours: grounds in the light blanker's colour, the figure black.
@@ -123,7 +124,7 @@ internal static class ImpactFrame
     public static void Blow(Vector3 at, bool burst, bool streak, bool sound)
     {
         // The scene is looked up on each call, so Blow works whether or not a frame is up.
-        GameObject scene = BossKit.World.Borrow.Get<GameObject>("Memory Heart Death");
+        GameObject scene = Borrow.Get<GameObject>("Memory Heart Death");
         if (scene == null || (!burst && !streak && !sound))
         {
             return; // The scene is gone, or nothing to blow.
@@ -266,7 +267,7 @@ internal static class ImpactFrame
     {
         // Any earlier frame is torn down first, so state from two frames never mixes.
         End();
-        GameObject scene = BossKit.World.Borrow.Get<GameObject>("Memory Heart Death");
+        GameObject scene = Borrow.Get<GameObject>("Memory Heart Death");
         Transform camera = GameCameras.instance != null && GameCameras.instance.mainCamera != null ? GameCameras.instance.mainCamera.transform : null;
         SpriteRenderer backing = scene != null ? scene.transform.Find(Blanker)?.GetComponent<SpriteRenderer>() : null;
         // Returns false having built nothing; the hooks stay null, so the colour calls have no
@@ -285,14 +286,14 @@ internal static class ImpactFrame
             light = scene.transform.Find(LightBlanker)?.GetComponent<SpriteRenderer>()?.color ?? LightGrey,
         };
         // Ground renderers that Paint recolours.
-        var grounds = new System.Collections.Generic.List<SpriteRenderer>();
+        var grounds = new List<SpriteRenderer>();
 
         // The scene's pieces copied in front of the camera, keeping their offset from it; the
         // floored copy has its top edge pinned to the arena's floor instead.
         float floor = k.Arena is Arena arena ? arena.Floor : k.Self.transform.position.y;
         // Each copy with its offset from the camera; for anchored entries lag.y is a world height
         // rather than an offset.
-        var made = new System.Collections.Generic.List<(GameObject spare, Vector2 lag, bool anchored)>();
+        var made = new List<(GameObject spare, Vector2 lag, bool anchored)>();
         // Copies a piece to the root at world scale and takes its local position as its camera
         // offset. It puts the copy on the frame's layer at the given order, starts grounds in the
         // light colour, and places the copy at once, so it never shows at the scene's spot.
@@ -341,7 +342,7 @@ internal static class ImpactFrame
         CopyPiece(Blanker, FloorOrder, true, floored: true); // Covers everything below the floor.
 
         // Letterbox bars, top and bottom, each a copy of the blanker stretched to the bar's height.
-        var bars = new System.Collections.Generic.List<SpriteRenderer>();
+        var bars = new List<SpriteRenderer>();
         Camera mainCamera = GameCameras.instance != null ? GameCameras.instance.mainCamera : null;
         if (borders == Borders.Bars && mainCamera != null && backing.sprite != null)
         {
@@ -379,9 +380,9 @@ internal static class ImpactFrame
 
         // The fight's figure and the hero lifted onto the blanker's sorting layer, their
         // tints kept for the restore.
-        var lifted = new System.Collections.Generic.Dictionary<Renderer, (int layer, int order)>();
+        var lifted = new Dictionary<Renderer, (int layer, int order)>();
         // Original SpriteFlash mix colour and amount, put back by the restore.
-        var mixed = new System.Collections.Generic.List<(SpriteFlash copy, Color colour, float amount)>();
+        var mixed = new List<(SpriteFlash copy, Color colour, float amount)>();
         HeroController hero = HeroController.instance;
         // The hero entry is null without a HeroController instance and is skipped.
         foreach (GameObject body in new[] { k.Self, hero != null ? hero.gameObject : null })
@@ -422,9 +423,9 @@ internal static class ImpactFrame
             };
             black.SetColor("_FlashColor", Color.black);
         }
-        var twins = new System.Collections.Generic.Dictionary<SpriteRenderer, SpriteRenderer>();
-        var boneRims = new System.Collections.Generic.List<SpriteRenderer>();
-        var raised = new System.Collections.Generic.Dictionary<Renderer, (int layer, int order)>();
+        var twins = new Dictionary<SpriteRenderer, SpriteRenderer>();
+        var boneRims = new List<SpriteRenderer>();
+        var raised = new Dictionary<Renderer, (int layer, int order)>();
         // Null when the white material is missing; Find then makes no twins at all.
         Material drawn = black; // What the twins show; swapped with each colour swap.
         Material rimmed = white; // What the rims show; swapped with it.
@@ -433,7 +434,7 @@ internal static class ImpactFrame
 
         // Outline rims for the figure and the hero: copies of each mesh shifted around a ring,
         // drawn in the silhouette colour opposite to the figure's.
-        var rims = new System.Collections.Generic.List<(Transform body, Transform spare, Vector3 lag, MeshRenderer drawn, Material white, Material black)>();
+        var rims = new List<(Transform body, Transform spare, Vector3 lag, MeshRenderer drawn, Material white, Material black)>();
         // Rims need both silhouette materials.
         if (borders == Borders.Outline && white != null && black != null)
         {
@@ -682,7 +683,7 @@ internal static class ImpactFrame
 
         // The dark colours, and the given objects' renderers lifted onto the frame's layer,
         // their old states kept for the restore.
-        void Darken(System.Collections.Generic.IEnumerable<GameObject> extra)
+        void Darken(IEnumerable<GameObject> extra)
         {
             Paint(Color.black, Color.white);
             foreach (GameObject target in extra)
