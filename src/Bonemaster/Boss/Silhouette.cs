@@ -14,7 +14,7 @@ namespace Bonemaster.Boss
     /// <summary>The sprite's body, read back as triangles: hit-testable.</summary>
     internal sealed class Silhouette
     {
-        const int Look = 96;
+        const int GridSize = 96;
         const float Solid = 0.5f;   // alpha at or above this counts as body
 
         readonly bool[] drawn;
@@ -51,14 +51,14 @@ namespace Bonemaster.Boss
             if (span.x <= 0 || span.y <= 0) return null;
 
             // Rasterize the frame's sub-rect of the atlas.
-            var rt = RenderTexture.GetTemporary(Look, Look, 0, RenderTextureFormat.ARGBHalf);
+            var rt = RenderTexture.GetTemporary(GridSize, GridSize, 0, RenderTextureFormat.ARGBHalf);
             var prev = RenderTexture.active;
             // A scale of span and an offset of lo copy just that UV rectangle of the atlas onto
             // the whole grid; the previously active render target is restored afterwards.
             Graphics.Blit(tex, rt, span, lo);
             RenderTexture.active = rt;
-            var read = new Texture2D(Look, Look, TextureFormat.RGBAHalf, false);
-            read.ReadPixels(new Rect(0, 0, Look, Look), 0, 0);
+            var read = new Texture2D(GridSize, GridSize, TextureFormat.RGBAHalf, false);
+            read.ReadPixels(new Rect(0, 0, GridSize, GridSize), 0, 0);
             read.Apply(false);
             RenderTexture.active = prev;
             RenderTexture.ReleaseTemporary(rt);
@@ -88,9 +88,9 @@ namespace Bonemaster.Boss
                 // The first triangle that contains p decides the answer, even when its cell is
                 // empty. Example: u.x at lo.x plus half the span gives 48; u.x at the top edge
                 // gives 96, which is clamped to 95.
-                int cx = Mathf.Clamp((int)((u.x - lo.x) / span.x * Look), 0, Look - 1);
-                int cy = Mathf.Clamp((int)((u.y - lo.y) / span.y * Look), 0, Look - 1);
-                return drawn[cy * Look + cx];
+                int cx = Mathf.Clamp((int)((u.x - lo.x) / span.x * GridSize), 0, GridSize - 1);
+                int cy = Mathf.Clamp((int)((u.y - lo.y) / span.y * GridSize), 0, GridSize - 1);
+                return drawn[cy * GridSize + cx];
             }
             return false;
         }
