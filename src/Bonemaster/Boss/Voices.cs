@@ -134,10 +134,10 @@ namespace Bonemaster.Boss
             // Every state is searched, so each action that named the stock table now plays wind-up
             // cries, not only the one on T Slash Antic.
             foreach (var state in k.Fsm.FsmStates)
-            foreach (var slash in state.GetActionsOfType<AudioPlayRandomVoiceFromTable>())
+            foreach (var voice in state.GetActionsOfType<AudioPlayRandomVoiceFromTable>())
             {
-                if (slash.audioClipTable == null || slash.audioClipTable.name != Stock) continue;
-                slash.audioClipTable = t;
+                if (voice.audioClipTable == null || voice.audioClipTable.name != Stock) continue;
+                voice.audioClipTable = t;
             }
         }
 
@@ -169,7 +169,7 @@ namespace Bonemaster.Boss
         private static readonly FieldInfo ClipsField =
             typeof(RandomAudioClipTable).GetField("clips", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        private static RandomAudioClipTable Copy(RandomAudioClipTable his, string name, AudioClip[] clip)
+        private static RandomAudioClipTable Copy(RandomAudioClipTable his, string name, AudioClip[] clips)
         {
             // Cloning his table keeps all his other settings. Only the clip entries are replaced,
             // one new entry per clip, and Activator may use a non-public constructor to make them.
@@ -177,11 +177,11 @@ namespace Bonemaster.Boss
             table.name = name;
             var kind = ClipsField.FieldType.GetElementType();
             var clipField = kind.GetField("Clip");
-            var entries = Array.CreateInstance(kind, clip.Length);
-            for (int i = 0; i < clip.Length; i++)
+            var entries = Array.CreateInstance(kind, clips.Length);
+            for (int i = 0; i < clips.Length; i++)
             {
                 var e = Activator.CreateInstance(kind, true);
-                clipField.SetValue(e, clip[i]);
+                clipField.SetValue(e, clips[i]);
                 entries.SetValue(e, i);
             }
             ClipsField.SetValue(table, entries);
