@@ -109,7 +109,7 @@ namespace Bonemaster.Boss
             }
 
             // the wound cries that are loaded; any that are not are left out
-            var wound = WoundLines.Select(n => Sound.Pick(n)).Where(c => c != null).Select(c => c).ToArray();
+            var wound = WoundLines.Select(n => Sound.Pick(n)).Where(c => c != null).ToArray();
             if (wound.Length < WoundLines.Length)
                 BonemasterPlugin.Log.LogWarning(
                     $"voices: {WoundLines.Length - wound.Length} of his wound cries are not loaded; " +
@@ -190,7 +190,7 @@ namespace Bonemaster.Boss
 
         private sealed class Owner : MonoBehaviour
         {
-            public UnityEngine.Object[] Tables = System.Array.Empty<UnityEngine.Object>();
+            public UnityEngine.Object[] Tables = Array.Empty<UnityEngine.Object>();
             private void OnDestroy()
             {
                 foreach (var t in Tables) if (t != null) Destroy(t);
