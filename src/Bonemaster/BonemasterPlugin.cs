@@ -45,12 +45,12 @@ namespace Bonemaster
             Marks.Bind(tuning);
             // Falls back to the BepInEx plugin folder when the plugin's location has no directory
             // part.
-            Recipe.Load(Path.GetDirectoryName(Info.Location) ?? BepInEx.Paths.PluginPath);
+            Recipe.Load(Path.GetDirectoryName(Info.Location) ?? Paths.PluginPath);
             Shelf.Want("Bone Hunter", Boss.Body.SourceRooms);
             Boss.Bones.Want();
             Boss.Jaws.Want();
             Boss.Voices.Want();
-            Bonemaster.World.Lamps.Want();
+            World.Lamps.Want();
             Machines.On("Bonemaster", "Control", Boss.Brain.Build);
             StunCounter.Track("Bonemaster", () => Boss.Brain.Stagger.HitMax, () => Boss.Brain.Stagger.On, "Control", "STUN");
             StunCounter.AnyHitStuns = () => Settings.AnyHitStuns.Value;
@@ -62,7 +62,7 @@ namespace Bonemaster
             World.HeartDeath.Want();
             World.Recording.Want();
             var room = World.Room.Make(corpse);
-            BossKit.World.ResidentRoom.Add(room);
+            ResidentRoom.Add(room);
             // When Boss.Brain.Death raises Blown, the room's Won is called.
             Boss.Brain.Death.Blown += _ => room.Won();
 
@@ -83,7 +83,7 @@ namespace Bonemaster
         {
             // saveOnInit is false and SaveOnConfigSet is off, so neither opening the file nor
             // setting an entry writes it.
-            return new ConfigFile(Path.Combine(BepInEx.Paths.ConfigPath, Id + ".tuning.cfg"), false) { SaveOnConfigSet = false };
+            return new ConfigFile(Path.Combine(Paths.ConfigPath, Id + ".tuning.cfg"), false) { SaveOnConfigSet = false };
         }
 
         void Update()
