@@ -66,12 +66,12 @@ internal sealed class FallTrail : MonoBehaviour
     /// </summary>
     private static FallTrail Make(GameObject self)
     {
-        var sprite = self.GetComponent<MeshFilter>();
+        var filter = self.GetComponent<MeshFilter>();
         var drawn = self.GetComponent<MeshRenderer>();
-        if (sprite == null || drawn == null) return null;
+        if (filter == null || drawn == null) return null;
         var t = new GameObject("Fall Trail").AddComponent<FallTrail>();
         t.body = self.transform;
-        t.shown = sprite;
+        t.shown = filter;
         t.drawn = drawn;
         t.block = new();
         t.start = self.transform.position;
@@ -187,9 +187,9 @@ internal sealed class FallTrail : MonoBehaviour
                 // Each vertex keeps its distance from the leading edge, multiplied by scale,
                 // measured back from place. Its distance across is pulled toward the centre line
                 // by thin.
-                var to2 = ahead * (place - (hi - along[i]) * scale)
+                var point = ahead * (place - (hi - along[i]) * scale)
                     + across * (mid + (side[i] - mid) * thin);
-                smearVerts[off + i] = new(to2.x, to2.y, z + 0.01f);
+                smearVerts[off + i] = new(point.x, point.y, z + 0.01f);
                 smearUvs[off + i] = uv[i];
                 smearTints[off + i] = tints[i];
                 smearTints[off + i].a = (byte)Mathf.RoundToInt(tints[i].a * light);
@@ -251,9 +251,9 @@ internal sealed class FallTrail : MonoBehaviour
             var (node, pose, tints, made) = echoes[i];
             // The fraction of its life used. For example, aged 0.1 with life 0.4 gives 0.25, so
             // the alpha becomes alpha × 0.75 of the original.
-            var life_ = (clock - made) / Mathf.Max(0.01f, life);
+            var used = (clock - made) / Mathf.Max(0.01f, life);
             // Also drops echoes whose object was destroyed elsewhere.
-            if (life_ >= 1 || node == null)
+            if (used >= 1 || node == null)
             {
                 if (node != null) Destroy(node);
                 if (pose != null) Destroy(pose);
@@ -265,7 +265,7 @@ internal sealed class FallTrail : MonoBehaviour
             for (var k = 0; k < faded.Length; k++)
             {
                 faded[k] = tints[k];
-                faded[k].a = (byte)Mathf.RoundToInt(tints[k].a * alpha * (1 - life_));
+                faded[k].a = (byte)Mathf.RoundToInt(tints[k].a * alpha * (1 - used));
             }
             pose.colors32 = faded;
         }
