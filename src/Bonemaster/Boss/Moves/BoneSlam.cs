@@ -128,7 +128,7 @@ internal sealed class BoneSlam : Move
 			if (fade)
 			{
 				Flare();
-				charging?.FadeOut(0.08f);
+				charging?.FadeOut(ChargeFade);
 			}
 			else
 			{
@@ -162,7 +162,7 @@ internal sealed class BoneSlam : Move
 				floorY = arena.Floor;
 			}
 			float toMiddle = middle - k.Self.transform.position.x;
-			if (Mathf.Abs(toMiddle) < 0.5f)
+			if (Mathf.Abs(toMiddle) < FaceMiddleFrom)
 			{
 				k.FaceHero();
 			}
@@ -171,7 +171,7 @@ internal sealed class BoneSlam : Move
 				Vector3 localScale = k.Self.transform.localScale;
 				k.Self.transform.localScale = new Vector3(0f - localScale.x, localScale.y, localScale.z);
 			}
-			k.Play("Antic");
+			k.Play(Crouch);
 			Picks.Say("slam-call", k.Voice(), k.Self.transform.position, 1f, "bone_hunter_call_04", k.PitchScale, k.Self);
 		}
 
@@ -193,7 +193,7 @@ internal sealed class BoneSlam : Move
 
 		internal float LeanFor(int i)
 		{
-			bool windUp = move.turnAt.Value == "wind-up";
+			bool windUp = move.turnAt.Value == TurnAtWindUp;
 			if (move.turnSteps.Value == 1)
 			{
 				return windUp ? 57f : 0f;
@@ -204,7 +204,7 @@ internal sealed class BoneSlam : Move
 				{
 					return 0f;
 				}
-				return 45f;
+				return HalfTurn;
 			}
 			float lean = 0f;
 			if (move.turnSteps.Value >= 3)
@@ -225,25 +225,25 @@ internal sealed class BoneSlam : Move
 		{
 			if (float.IsNaN(viewTop))
 			{
-				return standY + 9.1f;
+				return standY + NoViewHang;
 			}
 			float reach = 0f;
 			for (int i = 0; i <= last; i++)
 			{
 				float angle = LeanFor(i) * ((float)Math.PI / 180f);
-				reach = Mathf.Max(reach, (2f * Mathf.Sin(angle) + 1.43f * Mathf.Cos(angle)) * body);
+				reach = Mathf.Max(reach, (BladeBack * Mathf.Sin(angle) + BladeUp * Mathf.Cos(angle)) * body);
 			}
-			return viewTop - 0.1f - reach;
+			return viewTop - ViewMargin - reach;
 		}
 
 		internal void EnterLeap()
 		{
-			k.Play("Slam Leap");
+			k.Play(Leap);
 			Picks.Play("slam-leap", k.Self.transform.position, 1f, "bone_hunter_jump", k.PitchScale, k.Self);
 			if (landDust != null)
 			{
 				landDust.Play(true);
-				landDust.Emit(24);
+				landDust.Emit(TakeoffDust);
 			}
 			if (!(k.Body == null))
 			{
@@ -255,7 +255,7 @@ internal sealed class BoneSlam : Move
 				float fixedDeltaTime = Time.fixedDeltaTime;
 				float upSpeed = 0.5f * (gravity * fixedDeltaTime + Mathf.Sqrt(gravity * fixedDeltaTime * gravity * fixedDeltaTime + 8f * gravity * Mathf.Max(0.5f, hangY - startY)));
 				float riseTime = Mathf.Ceil(upSpeed / (gravity * fixedDeltaTime)) * fixedDeltaTime;
-				float brakeTime = fixedDeltaTime * 0.78f / 0.22000003f;
+				float brakeTime = fixedDeltaTime * HangBrake / (1f - HangBrake);
 				flying = new Vector2((middle - k.Self.transform.position.x) / Mathf.Max(0.1f, riseTime + brakeTime), upSpeed);
 				k.Body.linearVelocity = flying;
 				k.StreakAlong(streak, flying, 2.36f, k.Self.transform.position + Vector3.down * 2.36f * body);
@@ -326,7 +326,7 @@ internal sealed class BoneSlam : Move
 			hanging = true;
 			flared = false;
 			stopped = false;
-			if (k.Body != null && Mathf.Abs(k.Body.position.y - hangY) < 0.15f)
+			if (k.Body != null && Mathf.Abs(k.Body.position.y - hangY) < SpotSnap)
 			{
 				float snap = hangY - k.Body.position.y;
 				k.Body.position += new Vector2(0f, snap);
@@ -334,7 +334,7 @@ internal sealed class BoneSlam : Move
 				flying.y = 0f;
 				stopped = true;
 			}
-			k.Play("Slam Charge");
+			k.Play(Charge);
 			charging = Recipe.Play("bonemaster.slam.charge", k.Self.transform, k.FacingRight);
 			glint = Recipe.Play("bonemaster.slam.glint", k.Self.transform, k.FacingRight);
 			whine = Sound.Start(Sound.Pick("hero_nail_art_charge_initiate", "hero_nail_art_charge_initiate"), k.Self.transform.position, 1f, 0.9f, 0f);
@@ -353,14 +353,14 @@ internal sealed class BoneSlam : Move
 			if (!(k.Body == null))
 			{
 				float fixedDeltaTime = Time.fixedDeltaTime;
-				flying.x *= 0.78f;
+				flying.x *= HangBrake;
 				float above = k.Body.position.y - hangY;
 				float downSpeed = 0f - flying.y;
 				if (stopped)
 				{
 					flying.y = 0f;
 				}
-				else if (above > 1.5f)
+				else if (above > StopOver)
 				{
 					flying.y -= FallGravity() * fixedDeltaTime;
 				}
@@ -402,7 +402,7 @@ internal sealed class BoneSlam : Move
 		internal void EnterFall()
 		{
 			StopCharge(fade: true);
-			k.Play("Slam Strike");
+			k.Play(Strike);
 			Turn(TurnSign() * 57f);
 			Arena arena = k.Arena;
 			if (arena != null)
@@ -425,10 +425,10 @@ internal sealed class BoneSlam : Move
 			}
 			switch (move.fallLook.Value)
 			{
-			case "smear":
-				trail = FallTrail.Smear(k.Self, Vector2.down, 24, SmearTail, SmearNarrow, SmearAlpha);
+			case FallSmear:
+				trail = FallTrail.Smear(k.Self, Vector2.down, SmearCopies, SmearTail, SmearNarrow, SmearAlpha);
 				break;
-			case "echoes":
+			case FallEchoes:
 				trail = FallTrail.Echoes(k.Self, EchoEvery, EchoLife, EchoAlpha);
 				break;
 			default:
@@ -480,13 +480,13 @@ internal sealed class BoneSlam : Move
 				k.Body.linearVelocity = Vector2.zero;
 				k.Body.bodyType = RigidbodyType2D.Kinematic;
 			}
-			k.Anim.PlayFromFrame("Slam Strike", BoneSlam.DiveDrawings.Length - 1);
+			k.Anim.PlayFromFrame(Strike, BoneSlam.DiveDrawings.Length - 1);
 			struckY = floorY + 2.04f * Mathf.Abs(k.Self.transform.localScale.y);
 			PlaceAt(struckY);
 			Vector3 vector = new Vector3(k.Self.transform.position.x, floorY);
-			Picks.Play("slam-land", vector, 1f, "bone_hunter_land", 0.75f * k.PitchScale, k.Self);
-			Picks.Play("slam-hit", vector, 1f, "false_knight_land", 0.9f, k.Self);
-			Picks.Play("slam-bone", vector, 1f, "bone_boulder_ground_impact", 1f, k.Self);
+			Picks.Play("slam-land", vector, 1f, "bone_hunter_land", ImpactPitch * k.PitchScale, k.Self);
+			Picks.Play("slam-hit", vector, 1f, HitSound, HitPitch, k.Self);
+			Picks.Play("slam-bone", vector, 1f, BoneHitSound, 1f, k.Self);
 			ImpactFrame.End();
 			if (!Enum.TryParse<ImpactFrame.Borders>(move.borders.Value, out var result))
 			{
@@ -523,7 +523,7 @@ internal sealed class BoneSlam : Move
 		{
 			Turn(0f);
 			crouching = true;
-			k.Play("Slam Crouch");
+			k.Play(Land);
 			heldY = 0.5f * (struckY + standY);
 			PlaceAt(heldY);
 			if (tearEffect != null)
@@ -531,14 +531,14 @@ internal sealed class BoneSlam : Move
 				tearEffect.SetActive(false);
 				tearEffect.SetActive(true);
 			}
-			Bones.Cover(tearChips, new Vector3(k.Self.transform.position.x, floorY + 0.5f, 0.002f), TearChipsSize, 0.6f, 0f, 9f, 11f);
+			Bones.Cover(tearChips, new Vector3(k.Self.transform.position.x, floorY + 0.5f, 0.002f), TearChipsSize, TearChipsCover, 0f, TearChipsOut, TearChipsUp);
 			if (landDust != null)
 			{
 				Transform transform = landDust.transform;
 				Vector3 position = transform.position;
 				transform.position = position + new Vector3(0f, standY - heldY, 0f);
 				landDust.Play(true);
-				landDust.Emit(24);
+				landDust.Emit(ImpactDust);
 				transform.position = position;
 			}
 		}
@@ -565,7 +565,7 @@ internal sealed class BoneSlam : Move
 		internal void EnterRise()
 		{
 			Release();
-			k.Play("Recover");
+			k.Play(Recover);
 		}
 
 		internal float RiseSeconds()
@@ -579,7 +579,7 @@ internal sealed class BoneSlam : Move
 			if (arena != null && !float.IsNaN(arena.Roof))
 			{
 				Vector3 position = k.Self.transform.position;
-				float highest = arena.Roof - 2.4f * body;
+				float highest = arena.Roof - UnderRoof * body;
 				if (position.y > highest)
 				{
 					k.Self.transform.position = new Vector3(position.x, highest, position.z);
@@ -846,7 +846,7 @@ internal sealed class BoneSlam : Move
 
 	public override string Event => "SLAM";
 
-	public override string First => "Slam Antic";
+	public override string First => FirstState;
 
 	protected override string DefaultWeights => "0, 0.05";
 
@@ -858,8 +858,8 @@ internal sealed class BoneSlam : Move
 
 	protected override void BindMore(ConfigFile config)
 	{
-		Borrow.Ask<AudioClip>("false_knight_land", "sfxstatic_assets_enemyheavy");
-		Borrow.Ask<AudioClip>("bone_boulder_ground_impact", "sfxstatic_assets_areabone");
+		Borrow.Ask<AudioClip>(HitSound, HitFile);
+		Borrow.Ask<AudioClip>(BoneHitSound, BoneHitFile);
 		antic = config.Bind<float>(Section, "AnticSeconds", 0.3f, new ConfigDescription("", new AcceptableValueRange<float>(0.15f, 1f)));
 		charge = config.Bind<float>(Section, "ChargeSeconds", 0.72f, new ConfigDescription("", new AcceptableValueRange<float>(0.2f, 1.2f)));
 		fall = config.Bind<float>(Section, "FallSpeed", 50f, new ConfigDescription("", new AcceptableValueRange<float>(25f, 80f)));
@@ -879,39 +879,39 @@ internal sealed class BoneSlam : Move
 		blowSlash = config.Bind<bool>(Section, "ImpactSlash", false, new ConfigDescription(""));
 		leapStretch = config.Bind<bool>(Section, "LeapStretch", true, "");
 		turnSteps = config.Bind<int>(Section, "TurnSteps", 2, new ConfigDescription("", new AcceptableValueRange<int>(1, 3)));
-		turnAt = config.Bind<string>(Section, "TurnAt", "wind-up", new ConfigDescription("", new AcceptableValueList<string>("wind-up", "thrust")));
-		fallLook = config.Bind<string>(Section, "FallLook", "streak", new ConfigDescription("", new AcceptableValueList<string>("streak", "smear", "echoes")));
+		turnAt = config.Bind<string>(Section, "TurnAt", TurnAtWindUp, new ConfigDescription("", new AcceptableValueList<string>(TurnAtWindUp, TurnAtThrust)));
+		fallLook = config.Bind<string>(Section, "FallLook", FallStreak, new ConfigDescription("", new AcceptableValueList<string>(FallStreak, FallSmear, FallEchoes)));
 	}
 
 	protected override bool BuildStates(Kit k)
 	{
-		bool dive = Clips.Splice(k.Self, "Slam Strike", 12f, false, new Clips.Segment
+		bool dive = Clips.Splice(k.Self, Strike, 12f, false, new Clips.Segment
 		{
 			Drawings = DiveDrawings,
 			Fps = 12f
 		}) != null;
-		bool tuck = Clips.Splice(k.Self, "Slam Crouch", 12f, false, new Clips.Segment
+		bool tuck = Clips.Splice(k.Self, Land, 12f, false, new Clips.Segment
 		{
-			Drawings = new string[2] { "BH_jump0005", "BH_antic0002" },
+			Drawings = new string[2] { OutOfFloor, "BH_antic0002" },
 			Fps = 12f
 		}) != null;
-		tk2dSpriteAnimationClip leap = (leapStretch.Value ? Clips.Splice(k.Self, "Slam Leap", 12f, true, new Clips.Segment
+		tk2dSpriteAnimationClip leap = (leapStretch.Value ? Clips.Splice(k.Self, Leap, 12f, true, new Clips.Segment
 		{
-			Drawings = new string[1] { "BH_jump0000" },
+			Drawings = new string[1] { LeapDrawing },
 			Fps = 12f
-		}) : Clips.Splice(k.Self, "Slam Leap", 12f, false, new Clips.Segment
+		}) : Clips.Splice(k.Self, Leap, 12f, false, new Clips.Segment
 		{
-			Clip = "Jump Up"
+			Clip = Rise
 		}));
 		bool leaps = leap != null;
 		float chargeFps = (float)ChargeDrawings.Length / Mathf.Max(0.1f, charge.Value);
-		bool charged = Clips.Splice(k.Self, "Slam Charge", chargeFps, false, new Clips.Segment
+		bool charged = Clips.Splice(k.Self, Charge, chargeFps, false, new Clips.Segment
 		{
 			Drawings = ChargeDrawings,
 			Fps = chargeFps
 		}) != null;
-		tk2dSpriteAnimationClip recoverClip = k.Anim.GetClipByName("Recover");
-		if (k.Anim.GetClipByName("Antic") == null || !charged || !dive || !tuck || !leaps || recoverClip == null)
+		tk2dSpriteAnimationClip recoverClip = k.Anim.GetClipByName(Recover);
+		if (k.Anim.GetClipByName(Crouch) == null || !charged || !dive || !tuck || !leaps || recoverClip == null)
 		{
 			BonemasterPlugin.Log.LogWarning("bone slam: his crouch, dive, tuck or recover drawings are missing; the move is off");
 			return false;
@@ -936,7 +936,7 @@ internal sealed class BoneSlam : Move
 		a.charging = null;
 		a.glint = null;
 		a.whine = null;
-		a.rumble = Shake.Profile("SmallRumble");
+		a.rumble = Shake.Profile(ChargeRumble);
 		a.flared = false;
 		a.standY = 0f;
 		a.middle = 148.5f;
@@ -970,7 +970,7 @@ internal sealed class BoneSlam : Move
 			ChargeFrame watch = new ChargeFrame();
 			watch.slam = a;
 			watch.frame = j;
-			FrameWatch.On(watch.slam.k.Self).Frame("Slam Charge", watch.frame, watch.OnFrame);
+			FrameWatch.On(watch.slam.k.Self).Frame(Charge, watch.frame, watch.OnFrame);
 		}
 		FsmState hangState = k.New(Name, "Slam Hang");
 		FsmUtil.AddAction(hangState, new Do
@@ -999,12 +999,12 @@ internal sealed class BoneSlam : Move
 			Enter = a.EnterLand,
 			FixedUpdate = a.HoldStruck
 		});
-		FsmUtil.AddAction(landState, Steps.After(() => 0.4f));
-		a.tearEffect = k.Child("Emerge Effect");
+		FsmUtil.AddAction(landState, Steps.After(() => StrikeHold));
+		a.tearEffect = k.Child(EmergeEffect);
 		a.tearChips = Bones.Chips(k.Self);
 		a.heldY = 0f;
 		a.crouching = false;
-		FrameWatch.On(a.k.Self).Frame("Slam Crouch", 1, a.StandUp);
+		FrameWatch.On(a.k.Self).Frame(Land, 1, a.StandUp);
 		FsmState crouchState = k.New(Name, "Slam Crouch");
 		FsmUtil.AddAction(crouchState, new Do
 		{
@@ -1097,7 +1097,7 @@ internal sealed class BoneSlam : Move
 		}
 		foreach (Prop item in Prop.Of(k.Self))
 		{
-			if (item.S.Name == "Slam Bone" || item.S.Name == "Slam Tip")
+			if (item.S.Name == PatternBone || item.S.Name == TipBone)
 			{
 				item.Break("the impact frame ended");
 			}
@@ -1113,8 +1113,8 @@ internal sealed class BoneSlam : Move
 				{
 					break;
 				}
-				Picks.Play("slam-break", new Vector3(list[i], arena.Floor + 1f, 0f), 0.6f, "hunter_cage_break", UnityEngine.Random.Range(0.9f, 1.15f), k.Self);
-				yield return new WaitForSeconds(0.017f);
+				Picks.Play("slam-break", new Vector3(list[i], arena.Floor + 1f, 0f), BreakVolume, "hunter_cage_break", UnityEngine.Random.Range(0.9f, 1.15f), k.Self);
+				yield return new WaitForSeconds(BreakSpread);
 			}
 		}
 	}
@@ -1134,15 +1134,15 @@ internal sealed class BoneSlam : Move
 			for (int j = 0; j < bones.Length; j++)
 			{
 				SlamPatterns.Bone bone = bones[j];
-				if (!Shows(bone, 0.6f))
+				if (!Shows(bone, MinShows))
 				{
 					continue;
 				}
 				float height = Bones.PointFrom(bone.Lean, faceRight: false, bone.Scale).y - bone.Sunk;
 				float x = middle + (float)side * bone.Crosses;
-				bool crest = height >= 3f;
-				Bones.Cover(chips, new Vector3(x, arena.Floor + height * 0.5f, 0.002f), new Vector2(1.1f, height), 0.7f, 0f, 4f, crest ? 22f : 13.200001f);
-				GameObject puff = Bones.Play(dust, new Vector3(x, arena.Floor - 0.182f, k.Self.transform.position.z - 0.01f), side > 0, crest ? 0.7f : 0.42000002f, 2.5f);
+				bool crest = height >= CrestShows;
+				Bones.Cover(chips, new Vector3(x, arena.Floor + height * 0.5f, 0.002f), new Vector2(EruptWidth, height), EruptShare, 0f, EruptOut, crest ? EruptUp : EruptUp * EruptSmall);
+				GameObject puff = Bones.Play(dust, new Vector3(x, arena.Floor - DustDown * RiseDustSize, k.Self.transform.position.z - 0.01f), side > 0, crest ? RiseDustSize : RiseDustSize * EruptSmall, RiseDustLife);
 				Rising(puff);
 			}
 		}
@@ -1158,12 +1158,12 @@ internal sealed class BoneSlam : Move
 		foreach (ParticleSystem system in componentsInChildren)
 		{
 			ParticleSystem.MainModule main = system.main;
-			main.startLifetimeMultiplier *= 1.5f;
+			main.startLifetimeMultiplier *= RiseLonger;
 			ParticleSystem.VelocityOverLifetimeModule velocityOverLifetime = system.velocityOverLifetime;
 			velocityOverLifetime.enabled = true;
 			velocityOverLifetime.space = ParticleSystemSimulationSpace.World;
-			velocityOverLifetime.x = new ParticleSystem.MinMaxCurve(-0.8f, 0.8f);
-			velocityOverLifetime.y = new ParticleSystem.MinMaxCurve(2.5f, 5f);
+			velocityOverLifetime.x = new ParticleSystem.MinMaxCurve(-RiseSpread, RiseSpread);
+			velocityOverLifetime.y = new ParticleSystem.MinMaxCurve(RiseMin, RiseMax);
 			velocityOverLifetime.z = new ParticleSystem.MinMaxCurve(0f, 0f);
 		}
 	}
@@ -1181,16 +1181,16 @@ internal sealed class BoneSlam : Move
 		for (int i = 0; i < 2; i++)
 		{
 			bool right = i == 1;
-			array[i] = Bones.Play(burst, new Vector3(position.x + (right ? 1f : -1f) * 3.97f * 1.5f, arena.Floor + 0.345f, z), right, 1.5f, 1f, 0, 1f, 0f, 0.067f);
+			array[i] = Bones.Play(burst, new Vector3(position.x + (right ? 1f : -1f) * BurstAhead * BurstSize, arena.Floor + BurstUp * BurstSize, z), right, BurstSize, 1f, 0, 1f, 0f, BurstLead);
 		}
-		int count = Mathf.Max(1, Mathf.RoundToInt((arena.InnerRight - arena.InnerLeft) / 4f));
+		int count = Mathf.Max(1, Mathf.RoundToInt((arena.InnerRight - arena.InnerLeft) / DustEvery));
 		float spacing = (arena.InnerRight - arena.InnerLeft) / (float)count;
 		for (int j = 0; j < count; j++)
 		{
 			float x = arena.InnerLeft + ((float)j + 0.5f) * spacing;
-			Bones.Play(dust, new Vector3(x, arena.Floor - 0.39f, z), x > position.x, 1.5f, 2.5f, 0, 2f);
+			Bones.Play(dust, new Vector3(x, arena.Floor - DustDown * DustSize, z), x > position.x, DustSize, 2.5f, 0, DustDensity);
 		}
-		Bones.Play(rocks, new Vector3(position.x, arena.Floor, position.z + 0.02f), k.FacingRight, 1f, 2f, 18);
+		Bones.Play(rocks, new Vector3(position.x, arena.Floor, position.z + 0.02f), k.FacingRight, 1f, 2f, Rocks);
 		return array;
 	}
 
@@ -1214,7 +1214,7 @@ internal sealed class BoneSlam : Move
 			for (int j = 0; j < bones.Length; j++)
 			{
 				SlamPatterns.Bone bone = bones[j];
-				if (!Shows(bone, 0.6f) || !Shows(bone, 3f))
+				if (!Shows(bone, MinShows) || !Shows(bone, CrestShows))
 				{
 					continue;
 				}
@@ -1222,16 +1222,16 @@ internal sealed class BoneSlam : Move
 				bool back = (side > 0) ^ flip;
 				float angle = (back ? (0f - lean) : lean) * ((float)Math.PI / 180f);
 				Vector2 up = new Vector2(0f - Mathf.Sin(angle), Mathf.Cos(angle));
-				float reach = (Bones.PointFrom(bone.Lean, faceRight: false, bone.Scale).y - bone.Sunk - 0.9f) / Mathf.Max(0.1f, up.y);
+				float reach = (Bones.PointFrom(bone.Lean, faceRight: false, bone.Scale).y - bone.Sunk - TipShows) / Mathf.Max(0.1f, up.y);
 				Vector2 at = new Vector2(middle + (float)side * bone.At - up.x * reach, arena.Floor - bone.Sunk - up.y * reach);
 				Prop.Raise(Bones.Spear.With(delegate(Prop.Spec s)
 				{
-					s.Name = "Slam Tip";
+					s.Name = TipBone;
 					s.Damage = 0;
 					s.HurtsStanding = false;
 					s.Scale = bone.Scale;
 					s.Sharp = true;
-					s.StandAt = 0.3f;
+					s.StandAt = BoneStandAt;
 					s.RiseFrom = 0f;
 					s.Stand = -1f;
 					s.Quiet = true;
@@ -1244,7 +1244,7 @@ internal sealed class BoneSlam : Move
 		float hold = charge.Value + 10.240001f / Mathf.Max(1f, fall.Value);
 		foreach (float item in list)
 		{
-			Bones.Cover(chips, new Vector3(item, arena.Floor + SmallTellSize.y * 0.5f, 0.002f), SmallTellSize, 1f, hold, 3f, 7f);
+			Bones.Cover(chips, new Vector3(item, arena.Floor + SmallTellSize.y * 0.5f, 0.002f), SmallTellSize, SmallTellCover, hold, SmallTellOut, SmallTellUp);
 		}
 		Picks.Play("slam-tips", new Vector3(middle, arena.Floor), 1f, "bone_worm_antic_1", 1f, k.Self);
 	}
@@ -1290,7 +1290,7 @@ internal sealed class BoneSlam : Move
 			for (int j = 0; j < bones.Length; j++)
 			{
 				SlamPatterns.Bone bone = bones[j];
-				if (Shows(bone, 0.6f) && Shows(bone, 3f) == crests)
+				if (Shows(bone, MinShows) && Shows(bone, CrestShows) == crests)
 				{
 					list.Add(c + (float)side * bone.Crosses);
 				}
@@ -1319,9 +1319,9 @@ internal sealed class BoneSlam : Move
 			SlamPatterns.Bone[] shown = Array.FindAll(bones, (SlamPatterns.Bone b) => Shows(b, 0.6f));
 			Prop.Spec spec = Bones.Spear.With(delegate(Prop.Spec s)
 			{
-				s.Name = "Slam Bone";
+				s.Name = PatternBone;
 				s.Damage = damage.Value;
-				s.ClipSpeed = 1.75f;
+				s.ClipSpeed = BoneClipSpeed;
 				s.Scale = 2f;
 				s.Sharp = true;
 				s.HurtShape = Bones.Drawings[1];
@@ -1343,7 +1343,7 @@ internal sealed class BoneSlam : Move
 					b.Scale = shown[i].Scale;
 					b.RiseSound = ((i == 0) ? "carmelita_large_spikes_kkck_up" : null);
 					b.RiseBeat = ((i == 0) ? "slam-rise" : null);
-					b.StandAt = 0.3f;
+					b.StandAt = BoneStandAt;
 					b.RiseFrom = 0.3f;
 					b.Stand = -1f;
 				}),
