@@ -480,7 +480,7 @@ internal sealed class BoneSlam : Move
 				k.Body.linearVelocity = Vector2.zero;
 				k.Body.bodyType = RigidbodyType2D.Kinematic;
 			}
-			k.Anim.PlayFromFrame(Strike, BoneSlam.DiveDrawings.Length - 1);
+			k.Anim.PlayFromFrame(Strike, DiveDrawings.Length - 1);
 			struckY = floorY + 2.04f * Mathf.Abs(k.Self.transform.localScale.y);
 			PlaceAt(struckY);
 			Vector3 vector = new Vector3(k.Self.transform.position.x, floorY);
@@ -493,12 +493,12 @@ internal sealed class BoneSlam : Move
 				result = ImpactFrame.Borders.Bars;
 			}
 			bool explained = ImpactFrame.Begin(k, result, move.borderWidth.Value, move.barShare.Value);
-			if ((double)move.freeze.Value > 0.0 && GameManager.instance != null)
+			if (move.freeze.Value > 0f && GameManager.instance != null)
 			{
 				GameManager.instance.StartCoroutine(GameManager.instance.FreezeMoment(0f, move.freeze.Value, move.freezeEase.Value, 0f));
 			}
 			ImpactFrame.Blow(vector, move.blowBurst.Value, move.blowStreak.Value, move.blowSlash.Value);
-			GameObject[] bursts = BoneSlam.Impact(k, burst, dust, rocks);
+			GameObject[] bursts = Impact(k, burst, dust, rocks);
 			Recipe.Play("bonemaster.slam.impact", k.Self.transform, k.FacingRight);
 			Runner.Run(move.Frame(k, explained, bursts, chips, dust));
 		}
@@ -676,13 +676,13 @@ internal sealed class BoneSlam : Move
 
 	private const string ChargeRumble = "SmallRumble";
 
-	private static readonly string[] ChargeDrawings = new string[7] { "BH_air_antic0000", "BH_air_antic0001", "BH_air_antic0002", "BH_air_antic0003", "BH_air_antic0001", "BH_air_antic0002", "BH_air_antic0003" };
+	private static readonly string[] ChargeDrawings = new string[] { "BH_air_antic0000", "BH_air_antic0001", "BH_air_antic0002", "BH_air_antic0003", "BH_air_antic0001", "BH_air_antic0002", "BH_air_antic0003" };
 
 	private const float ChargeFade = 0.08f;
 
 	private const float HangBrake = 0.78f;
 
-	private static readonly string[] DiveDrawings = new string[4] { "air_attack0000", "air_attack0001", "air_attack0002", "air_attack0003" };
+	private static readonly string[] DiveDrawings = new string[] { "air_attack0000", "air_attack0001", "air_attack0002", "air_attack0003" };
 
 	private const float BreakSpread = 0.017f;
 
@@ -698,9 +698,9 @@ internal sealed class BoneSlam : Move
 
 	private const float HalfTurn = 45f;
 
-	private static readonly int[] LeanAt = new int[2] { 2, 4 };
+	private static readonly int[] LeanAt = new int[] { 2, 4 };
 
-	private static readonly float[] Lean = new float[2] { 30f, 60f };
+	private static readonly float[] Lean = new float[] { 30f, 60f };
 
 	private const string TurnAtWindUp = "wind-up";
 
@@ -860,27 +860,27 @@ internal sealed class BoneSlam : Move
 	{
 		Borrow.Ask<AudioClip>(HitSound, HitFile);
 		Borrow.Ask<AudioClip>(BoneHitSound, BoneHitFile);
-		antic = config.Bind<float>(Section, "AnticSeconds", 0.3f, new ConfigDescription("", new AcceptableValueRange<float>(0.15f, 1f)));
-		charge = config.Bind<float>(Section, "ChargeSeconds", 0.72f, new ConfigDescription("", new AcceptableValueRange<float>(0.2f, 1.2f)));
-		fall = config.Bind<float>(Section, "FallSpeed", 50f, new ConfigDescription("", new AcceptableValueRange<float>(25f, 80f)));
+		antic = config.Bind(Section, "AnticSeconds", 0.3f, new ConfigDescription("", new AcceptableValueRange<float>(0.15f, 1f)));
+		charge = config.Bind(Section, "ChargeSeconds", 0.72f, new ConfigDescription("", new AcceptableValueRange<float>(0.2f, 1.2f)));
+		fall = config.Bind(Section, "FallSpeed", 50f, new ConfigDescription("", new AcceptableValueRange<float>(25f, 80f)));
 		string[] allowedValues = Array.ConvertAll(SlamPatterns.All, (SlamPatterns.Pattern p) => p.Name);
-		pattern = config.Bind<string>(Section, "Pattern", "gaps", new ConfigDescription("", new AcceptableValueList<string>(allowedValues)));
-		recover = config.Bind<float>(Section, "RecoverSeconds", 0.6f, new ConfigDescription("", new AcceptableValueRange<float>(0.2f, 1.5f)));
-		damage = config.Bind<int>(Section, "Damage", 2, new ConfigDescription("", new AcceptableValueRange<int>(1, 3)));
-		crestTell = config.Bind<bool>(Section, "CrestTell", true, "");
-		freeze = config.Bind<float>(Section, "ImpactFreeze", 0.35f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 1f)));
-		freezeEase = config.Bind<float>(Section, "ImpactFreezeEase", 0.1f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 0.5f)));
-		rhythm = config.Bind<string>(Section, "ImpactRhythm", "white 2, light 3, dark 3, light 2, dark 12", new ConfigDescription(""));
-		blowBurst = config.Bind<bool>(Section, "ImpactBurst", false, new ConfigDescription(""));
-		borders = config.Bind<string>(Section, "ImpactBorders", "Bars", new ConfigDescription("", new AcceptableValueList<string>(Enum.GetNames(typeof(ImpactFrame.Borders)))));
-		borderWidth = config.Bind<float>(Section, "ImpactBorderWidth", 0.12f, new ConfigDescription("", new AcceptableValueRange<float>(0.02f, 0.5f)));
-		barShare = config.Bind<float>(Section, "ImpactBarShare", 0.1f, new ConfigDescription("", new AcceptableValueRange<float>(0.02f, 0.3f)));
-		blowStreak = config.Bind<bool>(Section, "ImpactStreak", false, new ConfigDescription(""));
-		blowSlash = config.Bind<bool>(Section, "ImpactSlash", false, new ConfigDescription(""));
-		leapStretch = config.Bind<bool>(Section, "LeapStretch", true, "");
-		turnSteps = config.Bind<int>(Section, "TurnSteps", 2, new ConfigDescription("", new AcceptableValueRange<int>(1, 3)));
-		turnAt = config.Bind<string>(Section, "TurnAt", TurnAtWindUp, new ConfigDescription("", new AcceptableValueList<string>(TurnAtWindUp, TurnAtThrust)));
-		fallLook = config.Bind<string>(Section, "FallLook", FallStreak, new ConfigDescription("", new AcceptableValueList<string>(FallStreak, FallSmear, FallEchoes)));
+		pattern = config.Bind(Section, "Pattern", "gaps", new ConfigDescription("", new AcceptableValueList<string>(allowedValues)));
+		recover = config.Bind(Section, "RecoverSeconds", 0.6f, new ConfigDescription("", new AcceptableValueRange<float>(0.2f, 1.5f)));
+		damage = config.Bind(Section, "Damage", 2, new ConfigDescription("", new AcceptableValueRange<int>(1, 3)));
+		crestTell = config.Bind(Section, "CrestTell", true, "");
+		freeze = config.Bind(Section, "ImpactFreeze", 0.35f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 1f)));
+		freezeEase = config.Bind(Section, "ImpactFreezeEase", 0.1f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 0.5f)));
+		rhythm = config.Bind(Section, "ImpactRhythm", "white 2, light 3, dark 3, light 2, dark 12", new ConfigDescription(""));
+		blowBurst = config.Bind(Section, "ImpactBurst", false, new ConfigDescription(""));
+		borders = config.Bind(Section, "ImpactBorders", "Bars", new ConfigDescription("", new AcceptableValueList<string>(Enum.GetNames(typeof(ImpactFrame.Borders)))));
+		borderWidth = config.Bind(Section, "ImpactBorderWidth", 0.12f, new ConfigDescription("", new AcceptableValueRange<float>(0.02f, 0.5f)));
+		barShare = config.Bind(Section, "ImpactBarShare", 0.1f, new ConfigDescription("", new AcceptableValueRange<float>(0.02f, 0.3f)));
+		blowStreak = config.Bind(Section, "ImpactStreak", false, new ConfigDescription(""));
+		blowSlash = config.Bind(Section, "ImpactSlash", false, new ConfigDescription(""));
+		leapStretch = config.Bind(Section, "LeapStretch", true, "");
+		turnSteps = config.Bind(Section, "TurnSteps", 2, new ConfigDescription("", new AcceptableValueRange<int>(1, 3)));
+		turnAt = config.Bind(Section, "TurnAt", TurnAtWindUp, new ConfigDescription("", new AcceptableValueList<string>(TurnAtWindUp, TurnAtThrust)));
+		fallLook = config.Bind(Section, "FallLook", FallStreak, new ConfigDescription("", new AcceptableValueList<string>(FallStreak, FallSmear, FallEchoes)));
 	}
 
 	protected override bool BuildStates(Kit k)
@@ -892,19 +892,19 @@ internal sealed class BoneSlam : Move
 		}) != null;
 		bool tuck = Clips.Splice(k.Self, Land, 12f, false, new Clips.Segment
 		{
-			Drawings = new string[2] { OutOfFloor, "BH_antic0002" },
+			Drawings = new string[] { OutOfFloor, "BH_antic0002" },
 			Fps = 12f
 		}) != null;
 		tk2dSpriteAnimationClip leap = (leapStretch.Value ? Clips.Splice(k.Self, Leap, 12f, true, new Clips.Segment
 		{
-			Drawings = new string[1] { LeapDrawing },
+			Drawings = new string[] { LeapDrawing },
 			Fps = 12f
 		}) : Clips.Splice(k.Self, Leap, 12f, false, new Clips.Segment
 		{
 			Clip = Rise
 		}));
 		bool leaps = leap != null;
-		float chargeFps = (float)ChargeDrawings.Length / Mathf.Max(0.1f, charge.Value);
+		float chargeFps = ChargeDrawings.Length / Mathf.Max(0.1f, charge.Value);
 		bool charged = Clips.Splice(k.Self, Charge, chargeFps, false, new Clips.Segment
 		{
 			Drawings = ChargeDrawings,
@@ -1014,7 +1014,7 @@ internal sealed class BoneSlam : Move
 			Exit = a.ExitCrouch
 		});
 		FsmUtil.AddAction(crouchState, Steps.After(a.RecoverSeconds));
-		a.riseFor = (float)recoverClip.frames.Length / recoverClip.fps;
+		a.riseFor = recoverClip.frames.Length / recoverClip.fps;
 		FsmState riseState = k.New(Name, "Slam Rise");
 		FsmUtil.AddAction(riseState, new Do
 		{
@@ -1040,7 +1040,7 @@ internal sealed class BoneSlam : Move
 		string[] parts = rhythm.Value.Split(',');
 		foreach (string text in parts)
 		{
-			string[] words = text.Trim().ToLowerInvariant().Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] words = text.Trim().ToLowerInvariant().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length != 2 || (!(words[0] == "light") && !(words[0] == "dark") && !(words[0] == "white")) || !int.TryParse(words[1], out var count) || count <= 0)
 			{
 				continue;
@@ -1123,7 +1123,7 @@ internal sealed class BoneSlam : Move
 	{
 		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
 		float middle = 0.5f * (arena.InnerLeft + arena.InnerRight);
-		(int, SlamPatterns.Bone[])[] sides = new (int, SlamPatterns.Bone[])[2]
+		(int, SlamPatterns.Bone[])[] sides = new (int, SlamPatterns.Bone[])[]
 		{
 			(-1, pattern.Left),
 			(1, pattern.Right)
@@ -1139,7 +1139,7 @@ internal sealed class BoneSlam : Move
 					continue;
 				}
 				float height = Bones.PointFrom(bone.Lean, faceRight: false, bone.Scale).y - bone.Sunk;
-				float x = middle + (float)side * bone.Crosses;
+				float x = middle + side * bone.Crosses;
 				bool crest = height >= CrestShows;
 				Bones.Cover(chips, new Vector3(x, arena.Floor + height * 0.5f, 0.002f), new Vector2(EruptWidth, height), EruptShare, 0f, EruptOut, crest ? EruptUp : EruptUp * EruptSmall);
 				GameObject puff = Bones.Play(dust, new Vector3(x, arena.Floor - DustDown * RiseDustSize, k.Self.transform.position.z - 0.01f), side > 0, crest ? RiseDustSize : RiseDustSize * EruptSmall, RiseDustLife);
@@ -1184,10 +1184,10 @@ internal sealed class BoneSlam : Move
 			array[i] = Bones.Play(burst, new Vector3(position.x + (right ? 1f : -1f) * BurstAhead * BurstSize, arena.Floor + BurstUp * BurstSize, z), right, BurstSize, 1f, 0, 1f, 0f, BurstLead);
 		}
 		int count = Mathf.Max(1, Mathf.RoundToInt((arena.InnerRight - arena.InnerLeft) / DustEvery));
-		float spacing = (arena.InnerRight - arena.InnerLeft) / (float)count;
+		float spacing = (arena.InnerRight - arena.InnerLeft) / count;
 		for (int j = 0; j < count; j++)
 		{
-			float x = arena.InnerLeft + ((float)j + 0.5f) * spacing;
+			float x = arena.InnerLeft + (j + 0.5f) * spacing;
 			Bones.Play(dust, new Vector3(x, arena.Floor - DustDown * DustSize, z), x > position.x, DustSize, 2.5f, 0, DustDensity);
 		}
 		Bones.Play(rocks, new Vector3(position.x, arena.Floor, position.z + 0.02f), k.FacingRight, 1f, 2f, Rocks);
@@ -1203,7 +1203,7 @@ internal sealed class BoneSlam : Move
 		}
 		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
 		float middle = 0.5f * (arena.InnerLeft + arena.InnerRight);
-		(int, SlamPatterns.Bone[], bool)[] sides = new (int, SlamPatterns.Bone[], bool)[2]
+		(int, SlamPatterns.Bone[], bool)[] sides = new (int, SlamPatterns.Bone[], bool)[]
 		{
 			(-1, pattern.Left, pattern.FlipLeft),
 			(1, pattern.Right, pattern.FlipRight)
@@ -1223,7 +1223,7 @@ internal sealed class BoneSlam : Move
 				float angle = (back ? (0f - lean) : lean) * ((float)Math.PI / 180f);
 				Vector2 up = new Vector2(0f - Mathf.Sin(angle), Mathf.Cos(angle));
 				float reach = (Bones.PointFrom(bone.Lean, faceRight: false, bone.Scale).y - bone.Sunk - TipShows) / Mathf.Max(0.1f, up.y);
-				Vector2 at = new Vector2(middle + (float)side * bone.At - up.x * reach, arena.Floor - bone.Sunk - up.y * reach);
+				Vector2 at = new Vector2(middle + side * bone.At - up.x * reach, arena.Floor - bone.Sunk - up.y * reach);
 				Prop.Raise(Bones.Spear.With(delegate(Prop.Spec s)
 				{
 					s.Name = TipBone;
@@ -1279,7 +1279,7 @@ internal sealed class BoneSlam : Move
 		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
 		float c = 0.5f * (arena.InnerLeft + arena.InnerRight);
 		List<float> list = new List<float>();
-		(int, SlamPatterns.Bone[])[] sides = new (int, SlamPatterns.Bone[])[2]
+		(int, SlamPatterns.Bone[])[] sides = new (int, SlamPatterns.Bone[])[]
 		{
 			(-1, pattern.Left),
 			(1, pattern.Right)
@@ -1292,7 +1292,7 @@ internal sealed class BoneSlam : Move
 				SlamPatterns.Bone bone = bones[j];
 				if (Shows(bone, MinShows) && Shows(bone, CrestShows) == crests)
 				{
-					list.Add(c + (float)side * bone.Crosses);
+					list.Add(c + side * bone.Crosses);
 				}
 			}
 		}
@@ -1308,7 +1308,7 @@ internal sealed class BoneSlam : Move
 		}
 		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
 		float c = 0.5f * (arena.InnerLeft + arena.InnerRight);
-		(int, SlamPatterns.Bone[], bool)[] sides = new (int, SlamPatterns.Bone[], bool)[2]
+		(int, SlamPatterns.Bone[], bool)[] sides = new (int, SlamPatterns.Bone[], bool)[]
 		{
 			(-1, pattern.Left, pattern.FlipLeft),
 			(1, pattern.Right, pattern.FlipRight)
