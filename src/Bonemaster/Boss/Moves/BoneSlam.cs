@@ -209,10 +209,9 @@ internal sealed class BoneSlam : Move
 			float lean = 0f;
 			if (move.turnSteps.Value >= 3)
 			{
-				int[] leanAt = LeanAt;
-				for (int j = 0; j < leanAt.Length; j++)
+				for (int j = 0; j < LeanAt.Length; j++)
 				{
-					if (i >= leanAt[j])
+					if (i >= LeanAt[j])
 					{
 						lean = Lean[j];
 					}
@@ -1037,8 +1036,7 @@ internal sealed class BoneSlam : Move
 	private List<(string, int)> Beats()
 	{
 		List<(string, int)> list = new List<(string, int)>();
-		string[] parts = rhythm.Value.Split(',');
-		foreach (string text in parts)
+		foreach (string text in rhythm.Value.Split(','))
 		{
 			string[] words = text.Trim().ToLowerInvariant().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length != 2 || (!(words[0] == "light") && !(words[0] == "dark") && !(words[0] == "white")) || !int.TryParse(words[1], out var count) || count <= 0)
@@ -1154,8 +1152,7 @@ internal sealed class BoneSlam : Move
 		{
 			return;
 		}
-		ParticleSystem[] componentsInChildren = fx.GetComponentsInChildren<ParticleSystem>(includeInactive: true);
-		foreach (ParticleSystem system in componentsInChildren)
+		foreach (ParticleSystem system in fx.GetComponentsInChildren<ParticleSystem>(includeInactive: true))
 		{
 			ParticleSystem.MainModule main = system.main;
 			main.startLifetimeMultiplier *= RiseLonger;
