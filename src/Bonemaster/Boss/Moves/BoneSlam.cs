@@ -29,7 +29,7 @@ internal sealed class BoneSlam : Move
 
 		public float viewTop;
 
-		public float body;
+		public float size;
 
 		public ParticleSystem landDust;
 
@@ -230,7 +230,7 @@ internal sealed class BoneSlam : Move
 			for (int i = 0; i <= last; i++)
 			{
 				float angle = LeanFor(i) * ((float)Math.PI / 180f);
-				reach = Mathf.Max(reach, (BladeBack * Mathf.Sin(angle) + BladeUp * Mathf.Cos(angle)) * body);
+				reach = Mathf.Max(reach, (BladeBack * Mathf.Sin(angle) + BladeUp * Mathf.Cos(angle)) * size);
 			}
 			return viewTop - ViewMargin - reach;
 		}
@@ -257,7 +257,7 @@ internal sealed class BoneSlam : Move
 				float brakeTime = fixedDeltaTime * HangBrake / (1f - HangBrake);
 				flying = new Vector2((middle - k.Self.transform.position.x) / Mathf.Max(0.1f, riseTime + brakeTime), upSpeed);
 				k.Body.linearVelocity = flying;
-				k.StreakAlong(streak, flying, 2.36f, k.Self.transform.position + Vector3.down * 2.36f * body);
+				k.StreakAlong(streak, flying, 2.36f, k.Self.transform.position + Vector3.down * 2.36f * size);
 			}
 		}
 
@@ -482,21 +482,21 @@ internal sealed class BoneSlam : Move
 			k.Anim.PlayFromFrame(Strike, DiveDrawings.Length - 1);
 			struckY = floorY + 2.04f * Mathf.Abs(k.Self.transform.localScale.y);
 			PlaceAt(struckY);
-			Vector3 vector = new Vector3(k.Self.transform.position.x, floorY);
-			Picks.Play("slam-land", vector, 1f, "bone_hunter_land", ImpactPitch * k.PitchScale, k.Self);
-			Picks.Play("slam-hit", vector, 1f, HitSound, HitPitch, k.Self);
-			Picks.Play("slam-bone", vector, 1f, BoneHitSound, 1f, k.Self);
+			Vector3 floorAt = new Vector3(k.Self.transform.position.x, floorY);
+			Picks.Play("slam-land", floorAt, 1f, "bone_hunter_land", ImpactPitch * k.PitchScale, k.Self);
+			Picks.Play("slam-hit", floorAt, 1f, HitSound, HitPitch, k.Self);
+			Picks.Play("slam-bone", floorAt, 1f, BoneHitSound, 1f, k.Self);
 			ImpactFrame.End();
-			if (!Enum.TryParse<ImpactFrame.Borders>(move.borders.Value, out var result))
+			if (!Enum.TryParse<ImpactFrame.Borders>(move.borders.Value, out var border))
 			{
-				result = ImpactFrame.Borders.Bars;
+				border = ImpactFrame.Borders.Bars;
 			}
-			bool explained = ImpactFrame.Begin(k, result, move.borderWidth.Value, move.barShare.Value);
+			bool explained = ImpactFrame.Begin(k, border, move.borderWidth.Value, move.barShare.Value);
 			if (move.freeze.Value > 0f && GameManager.instance != null)
 			{
 				GameManager.instance.StartCoroutine(GameManager.instance.FreezeMoment(0f, move.freeze.Value, move.freezeEase.Value, 0f));
 			}
-			ImpactFrame.Blow(vector, move.blowBurst.Value, move.blowStreak.Value, move.blowSlash.Value);
+			ImpactFrame.Blow(floorAt, move.blowBurst.Value, move.blowStreak.Value, move.blowSlash.Value);
 			GameObject[] bursts = Impact(k, burst, dust, rocks);
 			Recipe.Play("bonemaster.slam.impact", k.Self.transform, k.FacingRight);
 			Runner.Run(move.Frame(k, explained, bursts, chips, dust));
@@ -578,7 +578,7 @@ internal sealed class BoneSlam : Move
 			if (arena != null && !float.IsNaN(arena.Roof))
 			{
 				Vector3 position = k.Self.transform.position;
-				float highest = arena.Roof - UnderRoof * body;
+				float highest = arena.Roof - UnderRoof * size;
 				if (position.y > highest)
 				{
 					k.Self.transform.position = new Vector3(position.x, highest, position.z);
@@ -594,11 +594,11 @@ internal sealed class BoneSlam : Move
 			Turn(0f);
 			Release();
 			ImpactFrame.End();
-			foreach (Prop item in Prop.Of(k.Self))
+			foreach (Prop prop in Prop.Of(k.Self))
 			{
-				if (item.S.Name == TipBone)
+				if (prop.S.Name == TipBone)
 				{
-					item.Break("the slam was cut short");
+					prop.Break("the slam was cut short");
 				}
 			}
 		}
@@ -919,55 +919,55 @@ internal sealed class BoneSlam : Move
 		{
 			SharpDrawing.Prepare(Bones.Drawings, scale, scale);
 		}
-		Slam a = new Slam();
-		a.k = k;
-		a.move = this;
-		a.landDust = k.Child("Pt LandDust")?.GetComponent<ParticleSystem>();
-		a.streak = k.Child("ADash Effect");
-		a.burst = Bones.Hers(k.Self, "Kick Slam");
-		a.dust = Bones.Hers(k.Self, "Pt Kick Slam");
-		a.rocks = Bones.Hers(k.Self, "Pt Grind/Pt SlamRock (1)");
-		a.chips = Bones.Chips(k.Self);
-		a.drawn = k.Self.GetComponent<MeshRenderer>();
-		(a.spearLayer, a.spearOrder) = Bones.SpearSorting();
-		a.ownLayer = ((a.drawn != null) ? a.drawn.sortingLayerID : 0);
-		a.ownOrder = ((a.drawn != null) ? a.drawn.sortingOrder : 0);
-		a.charging = null;
-		a.glint = null;
-		a.whine = null;
-		a.rumble = Shake.Profile(ChargeRumble);
-		a.flared = false;
-		a.standY = 0f;
-		a.middle = 148.5f;
-		a.floorY = 18f;
-		a.body = Mathf.Abs(a.k.Self.transform.localScale.y);
+		Slam slam = new Slam();
+		slam.k = k;
+		slam.move = this;
+		slam.landDust = k.Child("Pt LandDust")?.GetComponent<ParticleSystem>();
+		slam.streak = k.Child("ADash Effect");
+		slam.burst = Bones.Hers(k.Self, "Kick Slam");
+		slam.dust = Bones.Hers(k.Self, "Pt Kick Slam");
+		slam.rocks = Bones.Hers(k.Self, "Pt Grind/Pt SlamRock (1)");
+		slam.chips = Bones.Chips(k.Self);
+		slam.drawn = k.Self.GetComponent<MeshRenderer>();
+		(slam.spearLayer, slam.spearOrder) = Bones.SpearSorting();
+		slam.ownLayer = ((slam.drawn != null) ? slam.drawn.sortingLayerID : 0);
+		slam.ownOrder = ((slam.drawn != null) ? slam.drawn.sortingOrder : 0);
+		slam.charging = null;
+		slam.glint = null;
+		slam.whine = null;
+		slam.rumble = Shake.Profile(ChargeRumble);
+		slam.flared = false;
+		slam.standY = 0f;
+		slam.middle = 148.5f;
+		slam.floorY = 18f;
+		slam.size = Mathf.Abs(slam.k.Self.transform.localScale.y);
 		FsmState anticState = k.New(Name, First);
 		FsmUtil.AddAction(anticState, new Do
 		{
 			What = "",
-			Enter = a.EnterAntic
+			Enter = slam.EnterAntic
 		});
-		FsmUtil.AddAction(anticState, Steps.After(a.AnticSeconds));
-		a.flying = Vector2.zero;
-		a.hangY = 0f;
-		a.viewTop = float.NaN;
-		a.stopped = false;
-		a.last = ChargeDrawings.Length - 1;
+		FsmUtil.AddAction(anticState, Steps.After(slam.AnticSeconds));
+		slam.flying = Vector2.zero;
+		slam.hangY = 0f;
+		slam.viewTop = float.NaN;
+		slam.stopped = false;
+		slam.last = ChargeDrawings.Length - 1;
 		FsmState leapState = k.New(Name, "Slam Leap");
 		FsmUtil.AddAction(leapState, new Do
 		{
 			What = "",
-			Enter = a.EnterLeap,
-			FixedUpdate = a.FlyLeap,
-			Update = a.CheckApex
+			Enter = slam.EnterLeap,
+			FixedUpdate = slam.FlyLeap,
+			Update = slam.CheckApex
 		});
-		a.smoothing = RigidbodyInterpolation2D.None;
-		a.unsmoothed = false;
-		a.hanging = false;
+		slam.smoothing = RigidbodyInterpolation2D.None;
+		slam.unsmoothed = false;
+		slam.hanging = false;
 		for (int j = 0; j < ChargeDrawings.Length; j++)
 		{
 			ChargeFrame watch = new ChargeFrame();
-			watch.slam = a;
+			watch.slam = slam;
 			watch.frame = j;
 			FrameWatch.On(watch.slam.k.Self).Frame(Charge, watch.frame, watch.OnFrame);
 		}
@@ -975,52 +975,52 @@ internal sealed class BoneSlam : Move
 		FsmUtil.AddAction(hangState, new Do
 		{
 			What = "",
-			Enter = a.EnterHang,
-			FixedUpdate = a.FlyHang,
-			Exit = a.ExitHang
+			Enter = slam.EnterHang,
+			FixedUpdate = slam.FlyHang,
+			Exit = slam.ExitHang
 		});
-		FsmUtil.AddAction(hangState, Steps.After(a.ChargeSeconds));
-		a.trail = null;
+		FsmUtil.AddAction(hangState, Steps.After(slam.ChargeSeconds));
+		slam.trail = null;
 		FsmState fallState = k.New(Name, "Slam Fall");
 		FsmUtil.AddAction(fallState, new Do
 		{
 			What = "",
-			Enter = a.EnterFall,
-			FixedUpdate = a.FlyFall,
-			Update = a.CheckFloor,
-			Exit = a.StopTrail
+			Enter = slam.EnterFall,
+			FixedUpdate = slam.FlyFall,
+			Update = slam.CheckFloor,
+			Exit = slam.StopTrail
 		});
-		a.struckY = 0f;
+		slam.struckY = 0f;
 		FsmState landState = k.New(Name, "Slam Land");
 		FsmUtil.AddAction(landState, new Do
 		{
 			What = "",
-			Enter = a.EnterLand,
-			FixedUpdate = a.HoldStruck
+			Enter = slam.EnterLand,
+			FixedUpdate = slam.HoldStruck
 		});
 		FsmUtil.AddAction(landState, Steps.After(() => StrikeHold));
-		a.tearEffect = k.Child(EmergeEffect);
-		a.tearChips = Bones.Chips(k.Self);
-		a.heldY = 0f;
-		a.crouching = false;
-		FrameWatch.On(a.k.Self).Frame(Land, 1, a.StandUp);
+		slam.tearEffect = k.Child(EmergeEffect);
+		slam.tearChips = Bones.Chips(k.Self);
+		slam.heldY = 0f;
+		slam.crouching = false;
+		FrameWatch.On(slam.k.Self).Frame(Land, 1, slam.StandUp);
 		FsmState crouchState = k.New(Name, "Slam Crouch");
 		FsmUtil.AddAction(crouchState, new Do
 		{
 			What = "",
-			Enter = a.EnterCrouch,
-			FixedUpdate = a.HoldCrouch,
-			Exit = a.ExitCrouch
+			Enter = slam.EnterCrouch,
+			FixedUpdate = slam.HoldCrouch,
+			Exit = slam.ExitCrouch
 		});
-		FsmUtil.AddAction(crouchState, Steps.After(a.RecoverSeconds));
-		a.riseFor = recoverClip.frames.Length / recoverClip.fps;
+		FsmUtil.AddAction(crouchState, Steps.After(slam.RecoverSeconds));
+		slam.riseFor = recoverClip.frames.Length / recoverClip.fps;
 		FsmState riseState = k.New(Name, "Slam Rise");
 		FsmUtil.AddAction(riseState, new Do
 		{
 			What = "",
-			Enter = a.EnterRise
+			Enter = slam.EnterRise
 		});
-		FsmUtil.AddAction(riseState, Steps.After(a.RiseSeconds));
+		FsmUtil.AddAction(riseState, Steps.After(slam.RiseSeconds));
 		FsmUtil.AddTransition(anticState, "FINISHED", leapState.Name);
 		FsmUtil.AddTransition(leapState, "FINISHED", hangState.Name);
 		FsmUtil.AddTransition(hangState, "FINISHED", fallState.Name);
@@ -1029,29 +1029,29 @@ internal sealed class BoneSlam : Move
 		FsmUtil.AddTransition(crouchState, "FINISHED", riseState.Name);
 		FsmUtil.AddTransition(riseState, "FINISHED", k.MoveEnd.Name);
 		k.MarkBegin(Name, First);
-		k.OnInterrupt(a.Interrupted);
+		k.OnInterrupt(slam.Interrupted);
 		return true;
 	}
 
 	private List<(string, int)> Beats()
 	{
-		List<(string, int)> list = new List<(string, int)>();
-		foreach (string text in rhythm.Value.Split(','))
+		List<(string, int)> beats = new List<(string, int)>();
+		foreach (string beat in rhythm.Value.Split(','))
 		{
-			string[] words = text.Trim().ToLowerInvariant().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] words = beat.Trim().ToLowerInvariant().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length != 2 || (!(words[0] == "light") && !(words[0] == "dark") && !(words[0] == "white")) || !int.TryParse(words[1], out var count) || count <= 0)
 			{
 				continue;
 			}
-			list.Add((words[0], count));
+			beats.Add((words[0], count));
 		}
-		if (list.Count == 0)
+		if (beats.Count == 0)
 		{
 			BonemasterPlugin.Log.LogWarning("bone slam: ImpactRhythm \"" + rhythm.Value + "\" reads as no beats; light 4, dark 8");
-			list.Add(("light", 4));
-			list.Add(("dark", 8));
+			beats.Add(("light", 4));
+			beats.Add(("dark", 8));
 		}
-		return list;
+		return beats;
 	}
 
 	private IEnumerator Frame(Kit k, bool framed, GameObject[] bursts, GameObject chips, GameObject dust)
@@ -1093,25 +1093,25 @@ internal sealed class BoneSlam : Move
 		{
 			yield break;
 		}
-		foreach (Prop item in Prop.Of(k.Self))
+		foreach (Prop prop in Prop.Of(k.Self))
 		{
-			if (item.S.Name == PatternBone || item.S.Name == TipBone)
+			if (prop.S.Name == PatternBone || prop.S.Name == TipBone)
 			{
-				item.Break("the impact frame ended");
+				prop.Break("the impact frame ended");
 			}
 		}
 		Arena arena = k.Arena;
 		if (arena != null)
 		{
 			Erupt(k, arena, chips, dust);
-			List<float> list = Crossings(arena, crests: true);
-			for (int i = 0; i < list.Count; i++)
+			List<float> crossings = Crossings(arena, crests: true);
+			for (int i = 0; i < crossings.Count; i++)
 			{
 				if (k.Self == null)
 				{
 					break;
 				}
-				Picks.Play("slam-break", new Vector3(list[i], arena.Floor + 1f, 0f), BreakVolume, "hunter_cage_break", UnityEngine.Random.Range(0.9f, 1.15f), k.Self);
+				Picks.Play("slam-break", new Vector3(crossings[i], arena.Floor + 1f, 0f), BreakVolume, "hunter_cage_break", UnityEngine.Random.Range(0.9f, 1.15f), k.Self);
 				yield return new WaitForSeconds(BreakSpread);
 			}
 		}
@@ -1119,12 +1119,12 @@ internal sealed class BoneSlam : Move
 
 	private void Erupt(Kit k, Arena arena, GameObject chips, GameObject dust)
 	{
-		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
+		SlamPatterns.Pattern layout = SlamPatterns.Named(pattern.Value) ?? SlamPatterns.All[0];
 		float middle = 0.5f * (arena.InnerLeft + arena.InnerRight);
 		(int, SlamPatterns.Bone[])[] sides = new (int, SlamPatterns.Bone[])[]
 		{
-			(-1, pattern.Left),
-			(1, pattern.Right)
+			(-1, layout.Left),
+			(1, layout.Right)
 		};
 		for (int i = 0; i < sides.Length; i++)
 		{
@@ -1167,18 +1167,18 @@ internal sealed class BoneSlam : Move
 
 	private static GameObject[] Impact(Kit k, GameObject burst, GameObject dust, GameObject rocks)
 	{
-		GameObject[] array = new GameObject[2];
+		GameObject[] bursts = new GameObject[2];
 		Arena arena = k.Arena;
 		if (arena == null)
 		{
-			return array;
+			return bursts;
 		}
 		Vector3 position = k.Self.transform.position;
 		float z = position.z - 0.01f;
 		for (int i = 0; i < 2; i++)
 		{
 			bool right = i == 1;
-			array[i] = Bones.Play(burst, new Vector3(position.x + (right ? 1f : -1f) * BurstAhead * BurstSize, arena.Floor + BurstUp * BurstSize, z), right, BurstSize, 1f, 0, 1f, 0f, BurstLead);
+			bursts[i] = Bones.Play(burst, new Vector3(position.x + (right ? 1f : -1f) * BurstAhead * BurstSize, arena.Floor + BurstUp * BurstSize, z), right, BurstSize, 1f, 0, 1f, 0f, BurstLead);
 		}
 		int count = Mathf.Max(1, Mathf.RoundToInt((arena.InnerRight - arena.InnerLeft) / DustEvery));
 		float spacing = (arena.InnerRight - arena.InnerLeft) / count;
@@ -1188,7 +1188,7 @@ internal sealed class BoneSlam : Move
 			Bones.Play(dust, new Vector3(x, arena.Floor - DustDown * DustSize, z), x > position.x, DustSize, 2.5f, 0, DustDensity);
 		}
 		Bones.Play(rocks, new Vector3(position.x, arena.Floor, position.z + 0.02f), k.FacingRight, 1f, 2f, Rocks);
-		return array;
+		return bursts;
 	}
 
 	private void TellCrests(Kit k, GameObject chips)
@@ -1198,12 +1198,12 @@ internal sealed class BoneSlam : Move
 		{
 			return;
 		}
-		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
+		SlamPatterns.Pattern layout = SlamPatterns.Named(pattern.Value) ?? SlamPatterns.All[0];
 		float middle = 0.5f * (arena.InnerLeft + arena.InnerRight);
 		(int, SlamPatterns.Bone[], bool)[] sides = new (int, SlamPatterns.Bone[], bool)[]
 		{
-			(-1, pattern.Left, pattern.FlipLeft),
-			(1, pattern.Right, pattern.FlipRight)
+			(-1, layout.Left, layout.FlipLeft),
+			(1, layout.Right, layout.FlipRight)
 		};
 		for (int i = 0; i < sides.Length; i++)
 		{
@@ -1237,31 +1237,31 @@ internal sealed class BoneSlam : Move
 				}), at.x, at.y, k.Self, back, arena.Floor - at.y);
 			}
 		}
-		List<float> list = Crossings(arena, crests: false);
+		List<float> crossings = Crossings(arena, crests: false);
 		float hold = charge.Value + 10.240001f / Mathf.Max(1f, fall.Value);
-		foreach (float item in list)
+		foreach (float x in crossings)
 		{
-			Bones.Cover(chips, new Vector3(item, arena.Floor + SmallTellSize.y * 0.5f, 0.002f), SmallTellSize, SmallTellCover, hold, SmallTellOut, SmallTellUp);
+			Bones.Cover(chips, new Vector3(x, arena.Floor + SmallTellSize.y * 0.5f, 0.002f), SmallTellSize, SmallTellCover, hold, SmallTellOut, SmallTellUp);
 		}
 		Picks.Play("slam-tips", new Vector3(middle, arena.Floor), 1f, "bone_worm_antic_1", 1f, k.Self);
 	}
 
 	private IEnumerable<float> Sizes()
 	{
-		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
+		SlamPatterns.Pattern layout = SlamPatterns.Named(pattern.Value) ?? SlamPatterns.All[0];
 		HashSet<float> seen = new HashSet<float>();
-		foreach (SlamPatterns.Bone item in pattern.Left)
+		foreach (SlamPatterns.Bone bone in layout.Left)
 		{
-			if (seen.Add(item.Scale))
+			if (seen.Add(bone.Scale))
 			{
-				yield return item.Scale;
+				yield return bone.Scale;
 			}
 		}
-		foreach (SlamPatterns.Bone item2 in pattern.Right)
+		foreach (SlamPatterns.Bone bone in layout.Right)
 		{
-			if (seen.Add(item2.Scale))
+			if (seen.Add(bone.Scale))
 			{
-				yield return item2.Scale;
+				yield return bone.Scale;
 			}
 		}
 	}
@@ -1273,13 +1273,13 @@ internal sealed class BoneSlam : Move
 
 	private List<float> Crossings(Arena arena, bool crests)
 	{
-		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
-		float c = 0.5f * (arena.InnerLeft + arena.InnerRight);
-		List<float> list = new List<float>();
+		SlamPatterns.Pattern layout = SlamPatterns.Named(pattern.Value) ?? SlamPatterns.All[0];
+		float middle = 0.5f * (arena.InnerLeft + arena.InnerRight);
+		List<float> crossings = new List<float>();
 		(int, SlamPatterns.Bone[])[] sides = new (int, SlamPatterns.Bone[])[]
 		{
-			(-1, pattern.Left),
-			(1, pattern.Right)
+			(-1, layout.Left),
+			(1, layout.Right)
 		};
 		for (int i = 0; i < sides.Length; i++)
 		{
@@ -1289,11 +1289,11 @@ internal sealed class BoneSlam : Move
 				SlamPatterns.Bone bone = bones[j];
 				if (Shows(bone, MinShows) && Shows(bone, CrestShows) == crests)
 				{
-					list.Add(c + side * bone.Crosses);
+					crossings.Add(middle + side * bone.Crosses);
 				}
 			}
 		}
-		return list;
+		return crossings;
 	}
 
 	private void Rows(Kit k)
@@ -1303,12 +1303,12 @@ internal sealed class BoneSlam : Move
 		{
 			return;
 		}
-		SlamPatterns.Pattern pattern = SlamPatterns.Named(this.pattern.Value) ?? SlamPatterns.All[0];
-		float c = 0.5f * (arena.InnerLeft + arena.InnerRight);
+		SlamPatterns.Pattern layout = SlamPatterns.Named(pattern.Value) ?? SlamPatterns.All[0];
+		float middle = 0.5f * (arena.InnerLeft + arena.InnerRight);
 		(int, SlamPatterns.Bone[], bool)[] sides = new (int, SlamPatterns.Bone[], bool)[]
 		{
-			(-1, pattern.Left, pattern.FlipLeft),
-			(1, pattern.Right, pattern.FlipRight)
+			(-1, layout.Left, layout.FlipLeft),
+			(1, layout.Right, layout.FlipRight)
 		};
 		for (int side = 0; side < sides.Length; side++)
 		{
@@ -1325,7 +1325,7 @@ internal sealed class BoneSlam : Move
 			});
 			PropRow.Spec rowSpec = new PropRow.Spec
 			{
-				Name = "Bone Slam " + pattern.Name + " " + ((direction > 0) ? "right" : "left"),
+				Name = "Bone Slam " + layout.Name + " " + ((direction > 0) ? "right" : "left"),
 				Count = shown.Length,
 				Spacing = 1f,
 				Delay = 0f,
@@ -1346,7 +1346,7 @@ internal sealed class BoneSlam : Move
 				}),
 				Sink = (int i, float _) => shown[i].Sunk
 			};
-			PropRow.Raise(spec, rowSpec, c, arena.Floor, direction, k.Self, arena.InnerLeft, arena.InnerRight);
+			PropRow.Raise(spec, rowSpec, middle, arena.Floor, direction, k.Self, arena.InnerLeft, arena.InnerRight);
 		}
 	}
 
