@@ -91,7 +91,7 @@ internal sealed class BoneSlam : Move
 
 		internal void SortBehind(bool behind)
 		{
-			if (!(drawn == null) && !(spearLayer == null))
+			if (drawn != null && spearLayer != null)
 			{
 				if (behind)
 				{
@@ -244,7 +244,7 @@ internal sealed class BoneSlam : Move
 				landDust.Play(true);
 				landDust.Emit(TakeoffDust);
 			}
-			if (!(k.Body == null))
+			if (k.Body != null)
 			{
 				k.Body.bodyType = RigidbodyType2D.Kinematic;
 				viewTop = ViewTop();
@@ -263,7 +263,7 @@ internal sealed class BoneSlam : Move
 
 		internal void FlyLeap()
 		{
-			if (!(k.Body == null))
+			if (k.Body != null)
 			{
 				flying.y -= FallGravity() * Time.fixedDeltaTime;
 				k.Body.linearVelocity = flying;
@@ -298,7 +298,7 @@ internal sealed class BoneSlam : Move
 
 		internal void Smooth(bool on)
 		{
-			if (!(k.Body == null) && on == unsmoothed)
+			if (k.Body != null && on == unsmoothed)
 			{
 				if (!on)
 				{
@@ -313,7 +313,7 @@ internal sealed class BoneSlam : Move
 		{
 			Vector2 step = v * Time.fixedDeltaTime;
 			k.Self.transform.position += (Vector3)step;
-			if (!(k.Body == null))
+			if (k.Body != null)
 			{
 				k.Body.position += step;
 			}
@@ -349,7 +349,7 @@ internal sealed class BoneSlam : Move
 
 		internal void FlyHang()
 		{
-			if (!(k.Body == null))
+			if (k.Body != null)
 			{
 				float fixedDeltaTime = Time.fixedDeltaTime;
 				flying.x *= HangBrake;
@@ -438,7 +438,7 @@ internal sealed class BoneSlam : Move
 
 		internal void FlyFall()
 		{
-			if (!(k.Body == null))
+			if (k.Body != null)
 			{
 				k.Body.linearVelocity = new Vector2(0f, 0f - move.fall.Value);
 			}
@@ -456,7 +456,7 @@ internal sealed class BoneSlam : Move
 		{
 			Vector3 position = k.Self.transform.position;
 			k.Self.transform.position = new Vector3(position.x, y, position.z);
-			if (!(k.Body == null))
+			if (k.Body != null)
 			{
 				k.Body.position = new Vector2(position.x, y);
 			}
@@ -464,7 +464,7 @@ internal sealed class BoneSlam : Move
 
 		internal void Release()
 		{
-			if (!(k.Body == null))
+			if (k.Body != null)
 			{
 				k.Body.bodyType = RigidbodyType2D.Dynamic;
 				k.Body.gravityScale = 2f;
@@ -582,7 +582,7 @@ internal sealed class BoneSlam : Move
 				if (position.y > highest)
 				{
 					k.Self.transform.position = new Vector3(position.x, highest, position.z);
-					if (!(k.Body == null))
+					if (k.Body != null)
 					{
 						k.Body.position = new Vector2(position.x, highest);
 					}
@@ -1039,7 +1039,7 @@ internal sealed class BoneSlam : Move
 		foreach (string beat in rhythm.Value.Split(','))
 		{
 			string[] words = beat.Trim().ToLowerInvariant().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			if (words.Length != 2 || (!(words[0] == "light") && !(words[0] == "dark") && !(words[0] == "white")) || !int.TryParse(words[1], out var count) || count <= 0)
+			if (words.Length != 2 || (words[0] != "light" && words[0] != "dark" && words[0] != "white") || !int.TryParse(words[1], out var count) || count <= 0)
 			{
 				continue;
 			}
