@@ -1221,7 +1221,7 @@ internal sealed class BoneSlam : Move
 				Vector2 up = new Vector2(0f - Mathf.Sin(angle), Mathf.Cos(angle));
 				float reach = (Bones.PointFrom(bone.Lean, faceRight: false, bone.Scale).y - bone.Sunk - TipShows) / Mathf.Max(0.1f, up.y);
 				Vector2 at = new Vector2(middle + side * bone.At - up.x * reach, arena.Floor - bone.Sunk - up.y * reach);
-				Prop.Raise(Bones.Spear.With(delegate(Prop.Spec s)
+				Prop.Raise(Bones.Spear.With(s =>
 				{
 					s.Name = TipBone;
 					s.Damage = 0;
@@ -1314,7 +1314,7 @@ internal sealed class BoneSlam : Move
 		{
 			var (direction, bones, flip) = sides[side];
 			SlamPatterns.Bone[] shown = Array.FindAll(bones, (SlamPatterns.Bone b) => Shows(b, 0.6f));
-			Prop.Spec spec = Bones.Spear.With(delegate(Prop.Spec s)
+			Prop.Spec spec = Bones.Spear.With(s =>
 			{
 				s.Name = PatternBone;
 				s.Damage = damage.Value;
@@ -1334,7 +1334,7 @@ internal sealed class BoneSlam : Move
 				FacingBack = flip,
 				SoundEvery = 3,
 				ShakeEvery = shown.Length + 1,
-				Each = (int i, Prop.Spec s) => s.With(delegate(Prop.Spec b)
+				Each = (int i, Prop.Spec s) => s.With(b =>
 				{
 					b.Lean = (flip ? (0f - shown[i].Lean) : shown[i].Lean);
 					b.Scale = shown[i].Scale;
