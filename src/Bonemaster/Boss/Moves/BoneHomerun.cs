@@ -69,7 +69,7 @@ internal sealed class BoneHomerun : Move
         Name = "Bone Barb",
         Library = Tools,
         Clip = SickleFly,
-        Scale = 1.1f,
+        Scale = SickleScale,
         FaceMotion = false,
         Radius = 0.85f,
         Life = 3f,
@@ -99,8 +99,8 @@ internal sealed class BoneHomerun : Move
         x.Wall = Shot.OnWall.Stick;
         x.StickClip = "Projectile Stick";
         x.StickFor = 2f;
-        x.StickTurn = 90f;
-        x.StickSpread = 40f;
+        x.StickTurn = ThunkTurn;
+        x.StickSpread = ThunkSpread;
         x.WallSound = SickleWallHit;
         x.WallShake = "SmallShake";
     });
@@ -123,8 +123,8 @@ internal sealed class BoneHomerun : Move
         x.StickClip = ScoutStick;
         x.StickFor = 6f;
         x.FlyLoopPitch = GrindLoopPitch;
-        x.StickTurn = 90f;
-        x.StickSpread = 40f;
+        x.StickTurn = ThunkTurn;
+        x.StickSpread = ThunkSpread;
         x.WallSound = SickleWallHit;
         x.WallShake = "SmallShake";
     });
@@ -464,7 +464,7 @@ internal sealed class BoneHomerun : Move
                     // Cleared at once so the catch effects play only once per catch.
                     caught = false;
                     Bones.Cover(chips, caughtAt, ShatterChipsSize, ShatterChipsShare, 0f, ShatterChipsOut, ShatterChipsUp);
-                    Picks.Play("homerun-catch", caughtAt, 1f, "hunter_cage_break", SickleScale, k.Self);
+                    Picks.Play("homerun-catch", caughtAt, 1f, "hunter_cage_break", 1.1f, k.Self);
                     endAt = waited + AfterCatch;
                 }
                 // The guard goes up once, only before an end is scheduled. The shot must be within
@@ -739,7 +739,7 @@ internal sealed class BoneHomerun : Move
         var top = plateau(High(flown));
         var lift = Mathf.Max(0.05f, strikeAt - popAt);
         var stop = floorY - RiseFrom;
-        var apex = top.y + 1f;
+        var apex = top.y + TossOver;
         var runLift = Mathf.Sqrt(2f * Mathf.Max(0.01f, apex - stop));
         var fall = Mathf.Sqrt(2f);
         var gravity = Mathf.Pow((runLift + fall) / lift, 2f);
@@ -774,10 +774,10 @@ internal sealed class BoneHomerun : Move
             case "Lob":
                 x.Path = Shot.Path.Arc;
                 x.Gravity = LobGravity;
-                x.Speed = 10f;
+                x.Speed = LobAcross;
                 break;
             case "Swoop":
-                x.Speed = 20f;
+                x.Speed = SwoopUp;
                 break;
             case "Curve":
                 x.Speed = returnSpeed.Value;
