@@ -253,25 +253,25 @@ internal sealed class BoneHomerun : Move
         loopHook = config.Bind(Section, "LoopHookTurn", 900f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 2000f)));
         loopHookTo = config.Bind(Section, "LoopHookTo", 255f, new ConfigDescription("", new AcceptableValueRange<float>(200f, 300f)));
         loopFlare = config.Bind(Section, "LoopFlareTurn", 150f, new ConfigDescription("", new AcceptableValueRange<float>(40f, 600f)));
-        loopOut = config.Bind(Section, "LoopOutSpeed", 34f, new ConfigDescription("", new AcceptableValueRange<float>(5f, SwoopRiseBrake)));
+        loopOut = config.Bind(Section, "LoopOutSpeed", 34f, new ConfigDescription("", new AcceptableValueRange<float>(5f, 60f)));
         loopEase = config.Bind(Section, "LoopOutEase", 0f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 8f)));
         loopTop = config.Bind(Section, "LoopTopSpeed", 18f, new ConfigDescription("", new AcceptableValueRange<float>(1f, 30f)));
-        loopSweep = config.Bind(Section, "LoopSweepSpeed", 30f, new ConfigDescription("", new AcceptableValueRange<float>(5f, SwoopRiseBrake)));
+        loopSweep = config.Bind(Section, "LoopSweepSpeed", 30f, new ConfigDescription("", new AcceptableValueRange<float>(5f, 60f)));
         // The default and the upper bound are both ThunkTurn (90), so by default the disc starts
         // heading straight down.
         grindDown = config.Bind(Section, "GrindDown", ThunkTurn, new ConfigDescription("", new AcceptableValueRange<float>(10f, ThunkTurn)));
         grindTurn = config.Bind(Section, "GrindTurn", 75f, new ConfigDescription("", new AcceptableValueRange<float>(20f, 300f)));
         grindClimb = config.Bind(Section, "GrindClimb", 30f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 180f)));
-        grindSpeed = config.Bind(Section, "GrindSpeed", 13f, new ConfigDescription("", new AcceptableValueRange<float>(5f, SwoopSteep)));
-        returnSpeed = config.Bind(Section, "ReturnSpeed", AtWallSpeed, new ConfigDescription("", new AcceptableValueRange<float>(15f, SwoopRiseBrake)));
-        returnFor = config.Bind(Section, "ReturnSeconds", SwoopHang, new ConfigDescription("", new AcceptableValueRange<float>(0f, 0.6f)));
-        returnPull = config.Bind(Section, "ReturnPull", SwoopRiseBrake, new ConfigDescription("", new AcceptableValueRange<float>(20f, 250f)));
+        grindSpeed = config.Bind(Section, "GrindSpeed", 13f, new ConfigDescription("", new AcceptableValueRange<float>(5f, 80f)));
+        returnSpeed = config.Bind(Section, "ReturnSpeed", 31.5f, new ConfigDescription("", new AcceptableValueRange<float>(15f, 60f)));
+        returnFor = config.Bind(Section, "ReturnSeconds", 0.12f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 0.6f)));
+        returnPull = config.Bind(Section, "ReturnPull", 60f, new ConfigDescription("", new AcceptableValueRange<float>(20f, 250f)));
         aimUp = config.Bind(Section, "AimMaxUp", 10f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 30f)));
         aimDown = config.Bind(Section, "AimMaxDown", 4f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 15f)));
         returnSink = config.Bind(Section, "ReturnSink", 1f, new ConfigDescription("", new AcceptableValueRange<float>(-30f, 30f)));
         guardWithin = config.Bind(Section, "GuardWithin", 6f, new ConfigDescription("", new AcceptableValueRange<float>(2f, 12f)));
         recover = config.Bind(Section, "RecoverSeconds", 0.5f, new ConfigDescription("", new AcceptableValueRange<float>(AfterCatch, 1f)));
-        extraGrind = config.Bind(Section, "ExtraGrindFromPhase", MixedMostRunning, new ConfigDescription("", new AcceptableValueRange<int>(1, 4)));
+        extraGrind = config.Bind(Section, "ExtraGrindFromPhase", 2, new ConfigDescription("", new AcceptableValueRange<int>(1, 4)));
         damage = config.Bind(Section, "Damage", 2, new ConfigDescription("", new AcceptableValueRange<int>(1, 3)));
         Library.Ask(Tools);
         Library.Ask(HerLibrary);
@@ -323,10 +323,10 @@ internal sealed class BoneHomerun : Move
         // Height above the floor at which the grind disc is kept. With the default radius,
         // 0.574·0.8+0.05 ≈ 0.509 is the minimum, and a larger borrowed sprite raises it. When
         // ScoutDrawing returns 0, the minimum is used.
-        grindOver = Mathf.Max(GrindShot.Radius * StrikeBurstSize + GrindClear, againstScale - GrindSink);
+        grindOver = Mathf.Max(GrindShot.Radius * 0.8f + GrindClear, againstScale - GrindSink);
         // Floor clearance for the loop sickle: half its shorter box side, scaled, plus a margin.
         // That is 1.08·0.5·0.8+0.05 = 0.482.
-        loopOver = Mathf.Min(LoopShot.Box.Value.x, LoopShot.Box.Value.y) * 0.5f * StrikeBurstSize + GrindClear;
+        loopOver = Mathf.Min(LoopShot.Box.Value.x, LoopShot.Box.Value.y) * 0.5f * 0.8f + GrindClear;
         blade = Borrow.Get<GameObject>(MoorwingBlade);
         if (blade == null || blade.transform.Find(SparkPart) == null)
         {
@@ -939,7 +939,7 @@ internal sealed class BoneHomerun : Move
         else
         {
             Bones.Cover(chips, at, ShatterChipsSize, ShatterChipsShare, 0f, ShatterChipsOut, ShatterChipsUp);
-            Picks.Play("homerun-shatter", at, StrikeBurstSize, "hunter_cage_break", UnityEngine.Random.Range(1f, 1.2f), k.Self);
+            Picks.Play("homerun-shatter", at, 0.8f, "hunter_cage_break", UnityEngine.Random.Range(1f, 1.2f), k.Self);
         }
     }
 
@@ -1224,7 +1224,7 @@ internal sealed class BoneHomerun : Move
             held.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(heading.y, heading.x) * Mathf.Rad2Deg);
         }
         behind(held, true);
-        Picks.Play("homerun-sweep", k.Self.transform.position, StrikeBurstSize, "bone_hunter_sword_2", k.PitchScale, k.Self);
+        Picks.Play("homerun-sweep", k.Self.transform.position, 0.8f, "bone_hunter_sword_2", k.PitchScale, k.Self);
         if (k.Phase >= extraGrind.Value && flown != Grind)
         {
             tossGrind();
