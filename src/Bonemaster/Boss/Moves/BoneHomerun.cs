@@ -2,10 +2,10 @@
  * Runs one boss move in which the boss winds up, pulls a projectile out of the floor in front of
  * him and bats it away along one of several flight paths. BindMore registers the settings and asks
  * for the borrowed art and sound. BuildStates builds the animation clips and chains four states:
- * aim, cut, a branch, then an optional catch. While aiming, gatherPopped creates a held shot that
- * rides the aloft arc and gatherBreach plays the floor-break effects. The cut calls strike, which
- * releases the shot, and some paths are then steered each physics step by Steered using nexter or
- * sero. All of this shares the fields below, so the order of calls matters: pop, then breach, then
+ * aim, cut, a branch, then an optional catch. While aiming, Pop creates a held shot that
+ * rides the aloft arc and Breach plays the floor-break effects. The cut calls strike, which
+ * releases the shot, and some paths are then steered each physics step by Steered using LoopVelocity or
+ * GrindVelocity. All of this shares the fields below, so the order of calls matters: pop, then breach, then
  * strike, then catch.
  */
 using System;
@@ -210,7 +210,7 @@ internal sealed class BoneHomerun : Move
     private const float CurveLift = 13.5f;
     /// <summary>
     /// The values the Flight setting may take. Mixed draws between the two entries of MixedFlights,
-    /// and Wall is never listed here because gatherPopped sets it only when the hero is on a wall.
+    /// and Wall is never listed here because Pop sets it only when the hero is on a wall.
     /// </summary>
     private static readonly string[] Flights = new string[7]
     {
@@ -319,11 +319,11 @@ internal sealed class BoneHomerun : Move
         // that gives 10/12 ≈ 0.833 s, so the shot rises for 0.5 s between pop and strike.
         strikeAt = (Array.IndexOf(SwingDrawings, StrikeDrawing) + windHold.Value + raiseHold.Value) / 12f;
         size = Mathf.Abs(k.Self.transform.localScale.y);
-        var againstScale = ScoutDrawing(k);
+        var discReach = ScoutDrawing(k);
         // Height above the floor at which the grind disc is kept. With the default radius,
         // 0.574·0.8+0.05 ≈ 0.509 is the minimum, and a larger borrowed sprite raises it. When
         // ScoutDrawing returns 0, the minimum is used.
-        grindOver = Mathf.Max(GrindShot.Radius * 0.8f + GrindClear, againstScale - GrindSink);
+        grindOver = Mathf.Max(GrindShot.Radius * 0.8f + GrindClear, discReach - GrindSink);
         // Floor clearance for the loop sickle: half its shorter box side, scaled, plus a margin.
         // That is 1.08·0.5·0.8+0.05 = 0.482.
         loopOver = Mathf.Min(LoopShot.Box.Value.x, LoopShot.Box.Value.y) * 0.5f * 0.8f + GrindClear;
@@ -342,7 +342,7 @@ internal sealed class BoneHomerun : Move
         flying = null;
         caughtShot = null;
         since = 0f;
-        // A starting floor height that is used until gatherBroke reads the real floor from the
+        // A starting floor height that is used until StirFloor reads the real floor from the
         // arena.
         floorY = 18f;
         poppedAt = 0f;
@@ -359,7 +359,7 @@ internal sealed class BoneHomerun : Move
         var strikeFrame = Array.IndexOf(SwingDrawings, StrikeDrawing) + windHold.Value + raiseHold.Value;
         // Frame callbacks are a second trigger beside the timers in the aim Update. Each is
         // guarded by aiming, so it cannot fire once the aim state has been left.
-        FrameWatch.On(k.Self).Frame(Swing, popFrame, popPastAnim).Frame(Swing, strikeFrame, struckPastAnim);
+        FrameWatch.On(k.Self).Frame(Swing, popFrame, PopOnFrame).Frame(Swing, strikeFrame, StrikeOnFrame);
         var aim = k.New(Name, First);
         // Aim state: faces the hero, stops the body and starts the swing. Update drives the pop,
         // the breach and the move to the cut.
@@ -387,13 +387,13 @@ internal sealed class BoneHomerun : Move
                 // drawing is skipped. With the defaults that is at about 0.417 s.
                 if (!popped && (k.Drawing == PopDrawing || since >= popAt + 1f / 12f))
                 {
-                    gatherPopped();
+                    Pop();
                 }
                 // The breach effects follow the pop by BreachAfter seconds. If the cut comes
                 // first, strike plays them instead, so they are never skipped.
                 if (popped && !breached && Time.time - poppedAt >= BreachAfter)
                 {
-                    gatherBreach();
+                    Breach();
                 }
                 // Requires popped so that the cut never runs before a shot exists to be struck.
                 if (popped && (k.Drawing == StrikeDrawing || since >= strikeAt + 1f / 12f))
@@ -519,7 +519,7 @@ internal sealed class BoneHomerun : Move
         // invincibility ends, so nothing is left sunk or invulnerable.
         k.OnInterrupt(() =>
         {
-            sweepUnder();
+            UnsinkAll();
             Shot.CancelPending(k.Self);
             held = null;
             defenceWindow(false);
@@ -669,17 +669,17 @@ internal sealed class BoneHomerun : Move
         {
             return;
         }
-        var layers2 = new List<(Renderer, int, int)>();
+        var originals = new List<(Renderer, int, int)>();
         foreach (var r in s.GetComponentsInChildren<Renderer>(true))
         {
-            layers2.Add((r, r.sortingLayerID, r.sortingOrder));
+            originals.Add((r, r.sortingLayerID, r.sortingOrder));
             r.sortingLayerName = spearLayer;
             r.sortingOrder = spearOrder;
         }
-        sunk[s] = layers2;
+        sunk[s] = originals;
     }
 
-    private void sweepUnder()
+    private void UnsinkAll()
     {
         // Iterates over a copy because behind removes entries from the dictionary.
         foreach (var s in new List<Shot>(sunk.Keys))
@@ -694,7 +694,7 @@ internal sealed class BoneHomerun : Move
     /// more. That keeps the throw heading forward even when the hero is directly above or below.
     /// Without a hero it aims 8 ahead and 4 up.
     /// </summary>
-    private Vector2 backMove(Vector3 from)
+    private Vector2 TowardHero(Vector3 from)
     {
         var aim = HeroController.instance != null ? HeroController.instance.transform.position : from + new Vector3(Facing() * 8f, 4f);
         return new Vector2(Facing() * Mathf.Max(1f, Mathf.Abs(aim.x - from.x)), aim.y - HeroMiddleBelow - from.y).normalized;
@@ -800,7 +800,7 @@ internal sealed class BoneHomerun : Move
     /// Ease-out used on the loop's climb. With LoopOutEase 0 it is a sine ease-out. Otherwise it is
     /// a power ease-out of that exponent, so 2 gives 0.75 at u = 0.5.
     /// </summary>
-    private float prep(float u) => loopEase.Value > 0f ? 1f - Mathf.Pow(1f - Mathf.Clamp01(u), loopEase.Value) : Mathf.Sin(Mathf.PI / 2f * u);
+    private float ClimbEase(float u) => loopEase.Value > 0f ? 1f - Mathf.Pow(1f - Mathf.Clamp01(u), loopEase.Value) : Mathf.Sin(Mathf.PI / 2f * u);
     private bool hooks => loopHook.Value > 0f;
     /// <summary>
     /// Seconds the climb phase lasts. With the defaults and hooking on: (100−40)/150 = 0.4 s.
@@ -822,37 +822,37 @@ internal sealed class BoneHomerun : Move
     /// LoopFlareTurn up to a cap of 360°. Speed eases from LoopOutSpeed down to LoopTopSpeed over
     /// the climb, holds through the hook, then eases toward LoopSweepSpeed by the end of the swing.
     /// </summary>
-    private Vector2 nexter(float t)
+    private Vector2 LoopVelocity(float t)
     {
-        var up = climbEnd();
-        var over = up + hookSpan();
-        var angle = swingSeconds();
+        var climbDone = climbEnd();
+        var hookDone = climbDone + hookSpan();
+        var swingEnd = swingSeconds();
         float initial = loopOut.Value, topSpeed = loopTop.Value, sweepSpeed = loopSweep.Value;
         float degree;
         if (!hooks)
         {
             degree = Mathf.Min(loopStart.Value + loopTurn.Value * t, 360f);
         }
-        else if (t <= up)
+        else if (t <= climbDone)
         {
             degree = loopStart.Value + loopClimb.Value * t;
         }
-        else if (t <= over)
+        else if (t <= hookDone)
         {
-            degree = loopHookFrom.Value + loopHook.Value * (t - up);
+            degree = loopHookFrom.Value + loopHook.Value * (t - climbDone);
         }
         else
         {
-            degree = Mathf.Min(loopHookTo.Value + loopFlare.Value * (t - over), 360f);
+            degree = Mathf.Min(loopHookTo.Value + loopFlare.Value * (t - hookDone), 360f);
         }
-        float sweep;
-        var top0 = hooks ? over : up;
-        // Here angle holds swingSeconds, not an angle. The last phase uses a cosine ease-in from
+        float speed;
+        var topEnd = hooks ? hookDone : climbDone;
+        // The last phase uses a cosine ease-in from
         // top speed to sweep speed over the time between the end of the top hold and the end of
         // the swing.
-        sweep = t <= up ? Mathf.Lerp(initial, topSpeed, prep(t / up)) : t <= top0 ? topSpeed : t <= angle ? Mathf.Lerp(topSpeed, sweepSpeed, 1f - Mathf.Cos(Mathf.PI / 2f * (t - top0) / Mathf.Max(0.01f, angle - top0))) : sweepSpeed;
+        speed = t <= climbDone ? Mathf.Lerp(initial, topSpeed, ClimbEase(t / climbDone)) : t <= topEnd ? topSpeed : t <= swingEnd ? Mathf.Lerp(topSpeed, sweepSpeed, 1f - Mathf.Cos(Mathf.PI / 2f * (t - topEnd) / Mathf.Max(0.01f, swingEnd - topEnd))) : sweepSpeed;
         degree *= Mathf.Deg2Rad;
-        return new Vector2(Mathf.Cos(degree), Mathf.Sin(degree)) * sweep;
+        return new Vector2(Mathf.Cos(degree), Mathf.Sin(degree)) * speed;
     }
 
     /// <summary>
@@ -860,7 +860,7 @@ internal sealed class BoneHomerun : Move
     /// until it is capped at GrindClimb, at constant GrindSpeed. With the defaults it starts
     /// straight down and levels out at +30° after (30+90)/75 = 1.6 s.
     /// </summary>
-    private Vector2 sero(float t)
+    private Vector2 GrindVelocity(float t)
     {
         var degree = Mathf.Min(grindTurn.Value * t - grindDown.Value, grindClimb.Value) * Mathf.Deg2Rad;
         return new Vector2(Mathf.Cos(degree), Mathf.Sin(degree)) * grindSpeed.Value;
@@ -883,7 +883,7 @@ internal sealed class BoneHomerun : Move
         var until = hooks ? climbEnd() + hookSpan() : swingSeconds();
         for (var t = 0f; t <= until; t += Time.fixedDeltaTime)
         {
-            forward += nexter(t).x * Time.fixedDeltaTime;
+            forward += LoopVelocity(t).x * Time.fixedDeltaTime;
             farthest = Mathf.Max(farthest, forward);
         }
         var outward = plateau(true).x;
@@ -895,7 +895,7 @@ internal sealed class BoneHomerun : Move
     /// Picks the borrowed prefab whose thunk and break effects a shot uses. The match is by spec
     /// name, and a plain barb gets none.
     /// </summary>
-    private GameObject drawingOf(Shot s)
+    private GameObject PrefabOf(Shot s)
     {
         if (s.S.Name == LoopShot.Name)
         {
@@ -913,12 +913,12 @@ internal sealed class BoneHomerun : Move
     /// Records hero hits so landed can skip the break. Prefab-backed shots also get a thunk effect
     /// when they hit terrain.
     /// </summary>
-    private void struckFloor(Shot s)
+    private void TrackHits(Shot s)
     {
         s.HitHero += (sh, _) => hitHer.Add(sh);
-        if (drawingOf(s) is { } prefab)
+        if (PrefabOf(s) is { } prefab)
         {
-            s.HitTerrain += (sh, _) => Runner.Run(stuck(sh, prefab));
+            s.HitTerrain += (sh, _) => Runner.Run(ThunkWhenStuck(sh, prefab));
         }
     }
 
@@ -929,7 +929,7 @@ internal sealed class BoneHomerun : Move
     private void landed(Shot s, Vector2 at)
     {
         var couldHit = hitHer.Remove(s);
-        if (drawingOf(s) is { } prefab)
+        if (PrefabOf(s) is { } prefab)
         {
             if (!couldHit)
             {
@@ -947,7 +947,7 @@ internal sealed class BoneHomerun : Move
     /// Flips the grind disc's drawing when the boss faces left, so its look matches the direction
     /// it travels.
     /// </summary>
-    private void overHead(Shot s)
+    private void MirrorDisc(Shot s)
     {
         if (s != null && Facing() < 0f && s.transform.Find(s.S.Name + " Drawing") is { } drawing)
         {
@@ -959,7 +959,7 @@ internal sealed class BoneHomerun : Move
     /// Waits one frame before checking Stuck, so the shot has settled into the wall, then adds the
     /// thunk effect onto its drawing.
     /// </summary>
-    private static IEnumerator stuck(Shot s, GameObject prefab)
+    private static IEnumerator ThunkWhenStuck(Shot s, GameObject prefab)
     {
         yield return null;
         if (s == null || !s.Stuck || s.transform.Find(s.S.Name + " Drawing") is not { } drawing)
@@ -1092,16 +1092,16 @@ internal sealed class BoneHomerun : Move
     /// </summary>
     private static IEnumerator sparks(Shot s, GameObject blade, float forward, Renderer over)
     {
-        var info = new SparkRig { over = over };
+        var rig = new SparkRig { over = over };
         var line = blade != null ? blade.transform.Find(SparkPart) : null;
         if (blade == null || line == null)
         {
             yield break;
         }
-        info.holder = new GameObject(GrindShot.Name + " Sparks");
+        rig.holder = new GameObject(GrindShot.Name + " Sparks");
         var scale = blade.transform.localScale;
-        info.holder.transform.localScale = new Vector3(forward > 0f ? Mathf.Abs(scale.x) : -Mathf.Abs(scale.x), scale.y, scale.z);
-        var made = addPart(line, ref info);
+        rig.holder.transform.localScale = new Vector3(forward > 0f ? Mathf.Abs(scale.x) : -Mathf.Abs(scale.x), scale.y, scale.z);
+        var made = addPart(line, ref rig);
         var particles = made.GetComponent<ParticleSystem>();
         if (particles != null)
         {
@@ -1115,7 +1115,7 @@ internal sealed class BoneHomerun : Move
             var hit = Physics2D.Raycast(s.transform.position, Vector2.down, SparkRay, 1 << 8);
             if (hit.collider != null)
             {
-                info.holder.transform.position = new Vector3(hit.point.x, hit.point.y, s.transform.position.z - 0.01f);
+                rig.holder.transform.position = new Vector3(hit.point.x, hit.point.y, s.transform.position.z - 0.01f);
                 if (particles != null && !particles.isEmitting)
                 {
                     particles.Play(true);
@@ -1132,18 +1132,18 @@ internal sealed class BoneHomerun : Move
             particles.Stop(true, ParticleSystemStopBehavior.StopEmitting);
         }
         // The delay lets emitted particles finish before the holder is removed.
-        UnityEngine.Object.Destroy(info.holder, 0.5f);
+        UnityEngine.Object.Destroy(rig.holder, 0.5f);
     }
 
-    private void popPastAnim()
+    private void PopOnFrame()
     {
         if (aiming && !popped)
         {
-            gatherPopped();
+            Pop();
         }
     }
 
-    private void struckPastAnim()
+    private void StrikeOnFrame()
     {
         if (aiming && popped)
         {
@@ -1155,7 +1155,7 @@ internal sealed class BoneHomerun : Move
     /// Once per move, the first time the shot pops: reads the arena floor, raises dust and plays a
     /// stir clip drawn from the ambush state's audio table.
     /// </summary>
-    private void gatherBroke()
+    private void StirFloor()
     {
         broken = true;
         var arena = k.Arena;
@@ -1177,13 +1177,13 @@ internal sealed class BoneHomerun : Move
     /// ExtraGrindFromPhase onward, a second grind disc is also fired unless the flight is already
     /// Grind.
     /// </summary>
-    private void gatherPopped()
+    private void Pop()
     {
         popped = true;
         breached = false;
         if (!broken)
         {
-            gatherBroke();
+            StirFloor();
         }
 
         poppedAt = Time.time;
@@ -1206,21 +1206,21 @@ internal sealed class BoneHomerun : Move
         held = Shot.Hold(flightOf(flown), aloft, k.Self);
         if (held != null)
         {
-            struckFloor(held);
+            TrackHits(held);
         }
         if (flown == Grind)
         {
-            overHead(held);
+            MirrorDisc(held);
         }
         if (flown == Loop && held != null)
         {
-            var first = nexter(0f).normalized;
+            var first = LoopVelocity(0f).normalized;
             // Turns the sickle to its first loop heading, mirrored by facing, before release.
             held.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(first.y, Facing() * first.x) * Mathf.Rad2Deg);
         }
         if (flown == AtWall && held != null)
         {
-            var heading = backMove(plateau(High(flown)));
+            var heading = TowardHero(plateau(High(flown)));
             held.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(heading.y, heading.x) * Mathf.Rad2Deg);
         }
         behind(held, true);
@@ -1253,18 +1253,18 @@ internal sealed class BoneHomerun : Move
     /// </summary>
     private void tossGrind()
     {
-        var heading = sero(0f).normalized;
+        var heading = GrindVelocity(0f).normalized;
         var at = new Vector3(k.Self.transform.position.x + Facing() * SweepNear * size, floorY + grindOver, 0.002f);
         var disc = Shot.Fire(flightOf(Grind), at, new Vector2(Facing() * heading.x, heading.y), k.Self, 0f);
         if (disc is null)
         {
             return;
         }
-        struckFloor(disc);
-        overHead(disc);
+        TrackHits(disc);
+        MirrorDisc(disc);
         disc.Ended += landed;
         behind(disc, true);
-        steer(disc, sero, true);
+        steer(disc, GrindVelocity, true);
         Bones.Cover(chips, new Vector3(at.x, floorY + PopChipsSize.y * 0.5f, 0f), PopChipsSize, ChipsCover, 0f, ChipsOut, ChipsUp);
         Picks.Play("homerun-grind", new Vector3(at.x, floorY, 0f), GrindSpawnVolume, "carmelita_large_spikes_kkck_up", GrindSpawnPitch, k.Self);
     }
@@ -1273,7 +1273,7 @@ internal sealed class BoneHomerun : Move
     /// Breaks the floor where the shot came up, with chips centred half their height above the
     /// floor.
     /// </summary>
-    private void gatherBreach()
+    private void Breach()
     {
         breached = true;
         Bones.Cover(chips, sweepFeet() + new Vector3(0f, PopChipsSize.y * 0.5f, 0f), PopChipsSize, ChipsCover, 0f, ChipsOut, ChipsUp);
@@ -1289,7 +1289,7 @@ internal sealed class BoneHomerun : Move
         struck = true;
         if (popped && !breached)
         {
-            gatherBreach();
+            Breach();
         }
         // Sorting comes back before release, so the shot is drawn in front while it flies.
         behind(held, false);
@@ -1323,7 +1323,7 @@ internal sealed class BoneHomerun : Move
             case Loop:
             case Grind:
             {
-                Func<float, Vector2> path = flown == Loop ? nexter : sero;
+                Func<float, Vector2> path = flown == Loop ? LoopVelocity : GrindVelocity;
                 var first = path(0f).normalized;
                 heading = new Vector2(Facing() * first.x, first.y);
                 held.Release(heading, -1f);
@@ -1352,7 +1352,7 @@ internal sealed class BoneHomerun : Move
                 break;
             }
             case AtWall:
-                heading = backMove(from);
+                heading = TowardHero(from);
                 held.Release(heading, -1f);
                 break;
             default:
