@@ -49,7 +49,7 @@ internal sealed class BoneHomerun : Move
     /// reverse. Entry WindDrawing is held for WindHold extra frames and entry RaiseDrawing for
     /// RaiseHold extra frames, so every later drawing is shifted by those holds.
     /// </summary>
-    private static readonly string[] SwingDrawings = new string[12]
+    private static readonly string[] SwingDrawings = new string[]
     {
         "BH_up_slash_antic0000", "BH_up_slash_antic0001", "BH_up_slash_antic0002", "BH_triple_slash0005", "BH_triple_slash0006", "BH_triple_slash0007", "BH_triple_slash0008", "BH_triple_slash0009", "BH_triple_slash0010", "BH_up_slash_antic0002", "BH_up_slash_antic0001", "BH_up_slash_antic0000"
     };
@@ -212,11 +212,11 @@ internal sealed class BoneHomerun : Move
     /// The values the Flight setting may take. Mixed draws between the two entries of MixedFlights,
     /// and Wall is never listed here because Pop sets it only when the hero is on a wall.
     /// </summary>
-    private static readonly string[] Flights = new string[7]
+    private static readonly string[] Flights = new string[]
     {
         "Mixed", "Loop", "Boomerang", "Grind", "Lob", "Swoop", "Curve"
     };
-    private static readonly string[] MixedFlights = new string[2] { "Loop", "Boomerang" };
+    private static readonly string[] MixedFlights = new string[] { "Loop", "Boomerang" };
     private ConfigEntry<string> flight;
     private ConfigEntry<float> recover, guardWithin;
     private ConfigEntry<float> returnSpeed, returnFor, returnPull;
@@ -363,7 +363,7 @@ internal sealed class BoneHomerun : Move
         var aim = k.New(Name, First);
         // Aim state: faces the hero, stops the body and starts the swing. Update drives the pop,
         // the breach and the move to the cut.
-        aim.AddAction(new BossKit.Core.Do
+        aim.AddAction(new Do
         {
             What = "", Enter = () =>
             {
@@ -405,7 +405,7 @@ internal sealed class BoneHomerun : Move
         var cut = k.New(Name, "Homerun Cut");
         // Cut state: releases the shot, lunges forward by CutStep and then brakes the lunge every
         // physics step. It finishes after RecoverSeconds.
-        cut.AddAction(new BossKit.Core.Do
+        cut.AddAction(new Do
         {
             What = "", Enter = () =>
             {
@@ -444,7 +444,7 @@ internal sealed class BoneHomerun : Move
         // Catch state: waits for the batted shot to come back. It raises a guard with
         // invincibility when the shot is close and closing in, and ends AfterCatch after a catch,
         // when the shot is gone, or after CatchFailsafe seconds.
-        waitForSickle.AddAction(new BossKit.Core.Do
+        waitForSickle.AddAction(new Do
         {
             What = "", Enter = () =>
             {
@@ -506,7 +506,7 @@ internal sealed class BoneHomerun : Move
         var answer = k.New(Name, "Homerun Home?");
         // Branch state: only a boomerang still in flight waits for its return. Every other flight
         // ends the move right after the cut.
-        answer.AddAction(new BossKit.Core.Do
+        answer.AddAction(new Do
         {
             What = "",
             Enter = () => k.Fsm.SendEvent(flying != null && flown == Boomerang ? "HOME" : "FINISHED")
