@@ -214,9 +214,9 @@ internal sealed class BoneHomerun : Move
     /// </summary>
     private static readonly string[] Flights = new string[]
     {
-        "Mixed", "Loop", "Boomerang", "Grind", "Lob", "Swoop", "Curve"
+        Mixed, Loop, Boomerang, Grind, "Lob", "Swoop", "Curve"
     };
-    private static readonly string[] MixedFlights = new string[] { "Loop", "Boomerang" };
+    private static readonly string[] MixedFlights = new string[] { Loop, Boomerang };
     private ConfigEntry<string> flight;
     private ConfigEntry<float> recover, guardWithin;
     private ConfigEntry<float> returnSpeed, returnFor, returnPull;
