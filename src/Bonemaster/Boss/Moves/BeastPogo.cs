@@ -140,7 +140,7 @@ internal sealed class BeastPogo : Move
             new AcceptableValueRange<float>(0.1f, 1f)));
         // Caps how far across the floor rise may go from where he stands, before the arena clamp
         // is applied.
-        riseMost = config.Bind(Section, "RiseMost", NudgeX, new ConfigDescription("", new AcceptableValueRange<float>(0f, 20f)));
+        riseMost = config.Bind(Section, "RiseMost", 10f, new ConfigDescription("", new AcceptableValueRange<float>(0f, 20f)));
         riseHeight = config.Bind(Section, "RiseHeight", 3.3f, new ConfigDescription("", new AcceptableValueRange<float>(1f, 8f)));
         riseGravity = config.Bind(Section, "RiseGravity", 120f, new ConfigDescription("", new AcceptableValueRange<float>(30f, 240f)));
         // Zero is allowed here, because HangSteps() still gives at least one fixed step.
@@ -949,7 +949,7 @@ internal sealed class BeastPogo : Move
         }
         void Drift()
         {
-            Picks.Play("pogo-hang", k.Self.transform.position, 0.7f, "bone_hunter_throw_sword_antic", NudgeBrakeY * k.PitchScale, k.Self);
+            Picks.Play("pogo-hang", k.Self.transform.position, 0.7f, "bone_hunter_throw_sword_antic", 0.9f * k.PitchScale, k.Self);
         }
         void FollowBuzz()
         {
