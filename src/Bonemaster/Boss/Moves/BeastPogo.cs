@@ -207,7 +207,7 @@ internal sealed class BeastPogo : Move
 
         // Each splice counts as present only when it returns a clip. The five rise-related clips
         // are folded into risen with &=, so a single missing one disables the move.
-        var tucked0 = Clips.Splice(k.Self, Tuck, 12f, true, new Clips.Segment { Drawings = [TuckDrawing], Fps = 12f }) != null;
+        var tuckSpliced = Clips.Splice(k.Self, Tuck, 12f, true, new Clips.Segment { Drawings = [TuckDrawing], Fps = 12f }) != null;
         var cocked = Clips.Splice(k.Self, Cock, 12f, true, 4, new Clips.Segment { Drawings = CockDrawings, Fps = 12f, Holds = { [0] = 1, [1] = 2 } }) != null;
         var risen = Clips.Splice(k.Self, Rise, 12f, true, 4, new Clips.Segment { Drawings = RiseDrawings, Fps = 12f, Holds = { [0] = 3 } }) != null;
         risen &= Clips.Splice(k.Self, RiseCurl, 12f, true, 4, new Clips.Segment { Drawings = [RiseDrawings[0], TuckDrawing], Fps = 12f, Holds = { [0] = 3 } }) != null;
@@ -218,7 +218,7 @@ internal sealed class BeastPogo : Move
         var fell = Clips.Splice(k.Self, "Pogo Fall", 12f, false, new Clips.Segment { Drawings = ["BH_jump0005", "BH_jump0006", "BH_jump0007"], Fps = 12f }) != null;
         var stopped = Clips.Splice(k.Self, "Pogo Stop", 12f, false, new Clips.Segment { Drawings = ["BH_antic0002", "BH_antic0001", "BH_antic0000"], Fps = 12f, Holds = { [0] = 3 } }) != null;
         if (!ring.Ready || !inner.Ready || open == null || close == null || loop == null || grinding == null ||
-            !tucked0 || !cocked || !swung || !risen || !fell || !stopped ||
+            !tuckSpliced || !cocked || !swung || !risen || !fell || !stopped ||
             k.Anim.GetClipByName(CrouchClip) == null)
         { BonemasterPlugin.Log.LogWarning("beast pogo: Hornet's crest library or his jump drawings are missing; the move is off"); return false; }
         // His vertical scale. It turns world sizes into local ones and scales his standing height.
@@ -383,7 +383,7 @@ internal sealed class BeastPogo : Move
                 // Non-pulling looks take their pose now. The hang sound plays now too, unless a
                 // shove will play it later.
                 if (!Pulling()) k.Play(look.Value == LookCurlFlip ? Tuck : Cock);
-                if (!Pulling() || !Pulls()) Drift();
+                if (!Pulling() || !Pulls()) HangSound();
             },
             FixedUpdate = () =>
             {
@@ -398,7 +398,7 @@ internal sealed class BeastPogo : Move
                     pulled = true;
                     vel = new Vector2(-ToTheHero() * pullBack.Value, pullUp.Value);
                     brake = new Vector2(pullBrake.Value, pullBrake.Value);
-                    if (Pulling()) { k.Play(look.Value == LookPullEvade ? PullEvade : look.Value == LookPullCoil ? PullCoil : Tuck); Drift(); }
+                    if (Pulling()) { k.Play(look.Value == LookPullEvade ? PullEvade : look.Value == LookPullCoil ? PullCoil : Tuck); HangSound(); }
                 }
                 // Non-curled looks just move by Step, with the floor clamp. Curled looks move at
                 // without the floor clamp, then tilt, then pin the ball centre.
@@ -935,8 +935,8 @@ internal sealed class BeastPogo : Move
             var rise = Mathf.Max(LaunchSeconds, riseHeight.Value - pull.y);
             // The glide overshoots toward the hero by the shove's back travel, so the shove away
             // brings him back to the chosen point.
-            var way2 = heroX >= headFor ? 1f : -1f;
-            Glide(new Vector2(headFor + way2 * pull.x, at.y + rise), Mathf.Sqrt(2f * rise / riseGravity.Value));
+            var towardHero = heroX >= headFor ? 1f : -1f;
+            Glide(new Vector2(headFor + towardHero * pull.x, at.y + rise), Mathf.Sqrt(2f * rise / riseGravity.Value));
             k.Play(Pulling() ? Stretch : look.Value == LookCurlFlip ? RiseCurl : Rise);
             Picks.Play("pogo-jump", k.Self.transform.position, 0.8f, "bone_hunter_jump", k.PitchScale, k.Self);
             if (landDust != null) { landDust.Play(true); landDust.Emit(6); }
@@ -947,7 +947,7 @@ internal sealed class BeastPogo : Move
         {
             if (step >= HangSteps()) k.Fsm.SendEvent("FINISHED");
         }
-        void Drift()
+        void HangSound()
         {
             Picks.Play("pogo-hang", k.Self.transform.position, 0.7f, "bone_hunter_throw_sword_antic", 0.9f * k.PitchScale, k.Self);
         }
@@ -1027,7 +1027,7 @@ internal sealed class BeastPogo : Move
         // Reports no hang when the move is off, there is no arena or there is no hero.
         if (!Enabled || k.Arena is not { } arena || HeroController.instance == null) return false;
         var size = Mathf.Abs(k.Self.transform.localScale.y);
-        var mouth = k.Self.transform.position.x;
+        var ownX = k.Self.transform.position.x;
         var hero = HeroController.instance.transform.position;
         var innerLeft = arena.InnerLeft + WallRoom;
         var innerRight = arena.InnerRight - WallRoom;
@@ -1042,7 +1042,7 @@ internal sealed class BeastPogo : Move
         // A pivot height that puts the ball centre at the hang height.
         hang = new Vector2(x, apex - TuckMiddle.y * size);
         // Usable only when the hang point is within WallReach of his own x.
-        return Mathf.Abs(x - mouth) <= WallReach;
+        return Mathf.Abs(x - ownX) <= WallReach;
     }
 
     private bool Pulls() => pullBack.Value > 0f || pullUp.Value > 0f;
@@ -1077,21 +1077,21 @@ internal sealed class BeastPogo : Move
     {
         if (!Enabled || k.Arena is not { } arena || HeroController.instance == null) return false;
         var size = Mathf.Abs(k.Self.transform.localScale.y);
-        Vector2 mouth = k.Self.transform.position +
+        Vector2 centre = k.Self.transform.position +
                         new Vector3(TuckMiddle.x * k.Self.transform.localScale.x, TuckMiddle.y * size, 0f);
         var hero = HeroController.instance.transform.position.x;
-        var facing = Mathf.Sign(hero - mouth.x);
+        var facing = Mathf.Sign(hero - centre.x);
         // Predicts, from the current body velocity, whether an air start would put the ball on the
         // hero.
         var drift = DriftBy(k.Body != null ? k.Body.linearVelocity : Vector2.zero);
         var pull = PullBy();
         // measured from where the drift and the shove leave him
-        var mouthEnd = mouth + drift + new Vector2(-facing * pull.x, pull.y);
+        var centreEnd = centre + drift + new Vector2(-facing * pull.x, pull.y);
         // The ball centre must end at least 1 unit above its standing height.
-        var above = mouthEnd.y - (arena.Floor + (2.36f + TuckMiddle.y) * size);
+        var above = centreEnd.y - (arena.Floor + (2.36f + TuckMiddle.y) * size);
         if (above < 1f) return false;
         var reach = Reach(above);
-        var far = (hero - mouthEnd.x) * facing;
+        var far = (hero - centreEnd.x) * facing;
         // Uses the same window as the spin's aim clamp, so a true result means the aim needs no
         // clamping.
         return far >= reach * (1f - aimSlack.Value) && far <= reach * (1f + aimSlack.Value);
