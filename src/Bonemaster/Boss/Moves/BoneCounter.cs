@@ -252,7 +252,7 @@ internal sealed class BoneCounter : Part<Kit>
     // pops out, and Choose is where the emergence hands back.
     string emerged = k.Anim.GetClipByName(Pose) != null
       ? Emergence.Build(k, Name, "Counter", () => mark.Value, () => margin.Value,
-      Anchor, Choose, 2f)
+      Anchor, Choose, StirDensity)
       : null;
     // A missing Guard drawing or a null from Emergence.Build both turn the move off.
     if (emerged == null)
