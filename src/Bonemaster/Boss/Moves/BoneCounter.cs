@@ -203,7 +203,7 @@ internal sealed class BoneCounter : Part<Kit>
     beat = config.Bind(Section, "ShatterSeconds", 0.35f,
     new ConfigDescription("", new AcceptableValueRange<float>(MudAfter, 1f)));
     mark = config.Bind(Section, "MarkSeconds", 0.25f,
-    new ConfigDescription("", new AcceptableValueRange<float>(MudAfter, DustOut)));
+    new ConfigDescription("", new AcceptableValueRange<float>(0.1f, 1.5f)));
     margin = config.Bind(Section, "WallMargin", 2.5f,
     new ConfigDescription("", new AcceptableValueRange<float>(1f, 5f)));
     beside = config.Bind(Section, "PopBeside", 3.5f,
@@ -546,7 +546,7 @@ internal sealed class BoneCounter : Part<Kit>
             // The chips still appear if he is gone; only the sound needs him.
             if (k.Self != null)
               Picks.Play("counter-crumble", t.position, CrackVolume,
-                "hunter_cage_break", Random.Range(ChunksLast, 1.35f), k.Self);
+                "hunter_cage_break", Random.Range(1.2f, 1.35f), k.Self);
             Object.Destroy(t.gameObject);
             pieces.RemoveAt(i);
           }
