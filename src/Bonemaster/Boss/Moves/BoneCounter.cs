@@ -317,8 +317,8 @@ internal sealed class BoneCounter : Part<Kit>
     // May be null; the pose calls it with ?.
     SpriteFlash flash = k.Self.GetComponent<SpriteFlash>();
 
-    FsmState from = k.New(Name, First);
-    from.AddAction(new Do
+    FsmState poseState = k.New(Name, First);
+    poseState.AddAction(new Do
     {
       What = "",
       Enter = () =>
@@ -350,7 +350,7 @@ internal sealed class BoneCounter : Part<Kit>
       Exit = StopGuard,
     });
     // The pose's timer; when it runs out without a hit, the pose goes to Counter Drop.
-    from.AddAction(Steps.After(() => stance.Value));
+    poseState.AddAction(Steps.After(() => stance.Value));
 
     // The idle raises the stance once armed, once the phase's wait has passed,
     // and while the hero is close.
@@ -417,15 +417,15 @@ internal sealed class BoneCounter : Part<Kit>
         // height — or, without it, one box at his position.
         float h = Mathf.Abs(k.Self.transform.localScale.y);
         // At a height of 1 with the floor at 0, the chips centre at y 1.77.
-        Vector3 up = new Vector3(at.x, floor + ChipsUp * h, 0.002f);
+        Vector3 chipsAt = new Vector3(at.x, floor + ChipsUp * h, 0.002f);
         // The drawing shown at the moment of the hit is matched against the traced pose frames. If
         // nothing matches, the chips fill a BodySize box scaled by his height, 2.15 by 3.38 at
         // height 1.
         tk2dSpriteDefinition def = k.Self.GetComponent<tk2dSprite>()?.CurrentSprite;
         if (def != null && shapes.TryGetValue(def, out Silhouette shape))
-          Bones.CoverShape(chips, k.Self.transform, shape, up, ChipsCover, 0f, ChipsOut, ChipsRise);
+          Bones.CoverShape(chips, k.Self.transform, shape, chipsAt, ChipsCover, 0f, ChipsOut, ChipsRise);
         else
-          Bones.Cover(chips, up, BodySize * h, ChipsCover, 0f, ChipsOut, ChipsRise);
+          Bones.Cover(chips, chipsAt, BodySize * h, ChipsCover, 0f, ChipsOut, ChipsRise);
 
         // The grey dust burst, the crack and a small shake.
         Bones.Burst(dust, new Vector3(at.x, floor, 0.002f), DustSeconds, DustDensity, 0f);
@@ -455,9 +455,9 @@ internal sealed class BoneCounter : Part<Kit>
 
     // Both hit events lead to the shatter, so a hit that is blocked and one that deals damage end
     // the same way.
-    from.AddTransition("BLOCKED HIT", catchState.Name);
-    from.AddTransition("TOOK DAMAGE", catchState.Name); // either way: his guard broke under her hit
-    from.AddTransition("FINISHED", drop.Name);
+    poseState.AddTransition("BLOCKED HIT", catchState.Name);
+    poseState.AddTransition("TOOK DAMAGE", catchState.Name); // either way: his guard broke under her hit
+    poseState.AddTransition("FINISHED", drop.Name);
     catchState.AddTransition("FINISHED", emerged);
     drop.AddTransition("FINISHED", Choose);
 
