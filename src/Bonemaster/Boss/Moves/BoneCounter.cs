@@ -296,7 +296,7 @@ internal sealed class BoneCounter : Part<Kit>
       BonemasterPlugin.Log.LogWarning("bone counter: no corpse chunks on his body; he shatters into her chips alone");
 
     // Whether the answer is armed, and when his idle began.
-    bool willCounter = UnityEngine.Random.value < armChance.Value;
+    bool willCounter = Random.value < armChance.Value;
     // willCounter and idleAt are captured by the idle, move-end and pose closures and shared
     // between them. willCounter gets its own roll here, so the fight's first idle can be armed
     // too.
@@ -377,7 +377,7 @@ internal sealed class BoneCounter : Part<Kit>
     k.MoveEnd.AddAction(new Do
     {
       What = "",
-      Enter = () => { if (k.LastMove != Name) willCounter = UnityEngine.Random.value < armChance.Value; },
+      Enter = () => { if (k.LastMove != Name) willCounter = Random.value < armChance.Value; },
     });
 
     // The catch: his pose shatters into chips, chunks and dust, and the mud
@@ -504,7 +504,7 @@ internal sealed class BoneCounter : Part<Kit>
       // A random side is tried first. Example: hero at 10, beside 3.5, side +1 gives 13.5. If
       // InnerRight is 15 and the margin is 2.5, 13.5 > 12.5, so it flips to 6.5. The flipped side
       // is not checked again.
-      float side = UnityEngine.Random.value < 0.5f ? -1f : 1f;
+      float side = Random.value < 0.5f ? -1f : 1f;
       float x = heroX + side * beside.Value;
       Arena arena = k.Arena;
       if (arena != null
@@ -576,8 +576,8 @@ internal sealed class BoneCounter : Part<Kit>
       // Sideways speed is anywhere in ±outMost, and upward speed is 30% to 100% of upMost. For the
       // stance's dust (up 1), that gives 0.3 to 1, so every particle rises.
       p.velocity = new Vector3(
-          UnityEngine.Random.Range(-outMost, outMost),
-          UnityEngine.Random.Range(0.3f, 1.0f) * upMost, 0f);
+          Random.Range(-outMost, outMost),
+          Random.Range(0.3f, 1.0f) * upMost, 0f);
       ps.Emit(p, 1);
     }
     ps.Stop(true);
