@@ -148,7 +148,7 @@ internal sealed class Blind : Part<Kit>
                 spec.Swirl = spec.SpreadOut = 0f;
                 spec.Sink = GritSink;
                 spec.Tunnel = TunnelWindow;
-                spec.VeilOpacity = VeilOpacity;
+                spec.VeilOpacity = TunnelDark;
                 spec.ClearRadius = 0.24f;
                 spec.Puffs = TunnelSpecks;
                 spec.Size = TunnelSpeckSize;
@@ -164,7 +164,7 @@ internal sealed class Blind : Part<Kit>
                 spec.Spread = 0.3f;
                 spec.Falloff = 0.85f;
                 spec.PopFrom = 0.9f;
-                spec.Sink = 0.9f;
+                spec.Sink = ClodSlide;
                 spec.VeilOpacity = ClodVeil;
                 spec.SeeThrough = ClodSeeThrough;
                 spec.ClearRadius = CloudSink;
