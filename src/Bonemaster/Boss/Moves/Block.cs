@@ -56,7 +56,7 @@ internal sealed class Block : Part<Kit>
         float hitAt = 0f;
         // Does nothing when Health is null. Raising the guard also resets InvincibleFromDirection
         // to 0; lowering it leaves that value alone.
-        void Inv(bool up)
+        void Invincible(bool up)
         {
             if (k.Health == null) return;
             k.Health.IsInvincible = up;
@@ -92,7 +92,7 @@ internal sealed class Block : Part<Kit>
                     // A quick entry never guards and never calls the predicate. Otherwise the
                     // guard goes up when there is no predicate or the predicate returns true.
                     up = !quicked && (when == null || when());
-                    Inv(up);
+                    Invincible(up);
                 },
                 Update = () =>
                 {
@@ -100,9 +100,9 @@ internal sealed class Block : Part<Kit>
                     // With no seconds (Idle, Chase) the guard lasts until exit. With 0.1 it drops
                     // once the summed deltaTime reaches 0.1, and with 0 it drops on the first
                     // Update.
-                    if (up && seconds is float s && since >= s) { up = false; Inv(false); }
+                    if (up && seconds is float s && since >= s) { up = false; Invincible(false); }
                 },
-                Exit = () => { if (up) Inv(false); up = false; k.Replaying = false; },
+                Exit = () => { if (up) Invincible(false); up = false; k.Replaying = false; },
             });
             FsmUtil.AddTransition(own, "BLOCKED HIT", hit.Name);
         }
@@ -115,9 +115,9 @@ internal sealed class Block : Part<Kit>
         Guard("Idle", null, null, () => { guardThisIdle = !everyOther.Value || !guardThisIdle; return guardThisIdle; });
         if (chase.Value) Guard("Chase", null, null);
         Guard("T Slash Antic", slashGuard.Value,
-            k.QuickWindUps.TryGetValue("T Slash Antic", out string gq) ? gq : null);
+            k.QuickWindUps.TryGetValue("T Slash Antic", out string slashQuick) ? slashQuick : null);
         Guard("GDash Antic", lungeGuard.Value,
-            k.QuickWindUps.TryGetValue("GDash Antic", out string gd) ? gd : null);
+            k.QuickWindUps.TryGetValue("GDash Antic", out string lungeQuick) ? lungeQuick : null);
         // Block Hit's movement actions are switched off and its x velocity is zeroed on entry, so
         // he holds his ground while blocking.
         foreach (var a in hit.Actions)
@@ -132,12 +132,12 @@ internal sealed class Block : Part<Kit>
             hitAt = UnityEngine.Time.time;
             k.Began(Name);
             k.FaceHero();
-            Inv(true);
+            Invincible(true);
             if (k.Body != null) k.Body.linearVelocity = new UnityEngine.Vector2(0, k.Body.linearVelocity.y);
         },
 
         Update = () => { if (UnityEngine.Time.time - hitAt >= blockFor.Value) k.Fsm.SendEvent("FINISHED"); },
-        Exit = () => Inv(false),
+        Exit = () => Invincible(false),
         });
         FsmUtil.ChangeTransition(hit, "FINISHED", After);
         var resume = k.New(Name, After);
@@ -159,6 +159,6 @@ internal sealed class Block : Part<Kit>
             } });
         FsmUtil.AddTransition(resume, "CHOOSE", Choose);
         // A dropped chain: arms down, flags clear.
-        k.OnInterrupt(() => { quick = null; k.Replaying = false; Inv(false); });
+        k.OnInterrupt(() => { quick = null; k.Replaying = false; Invincible(false); });
     }
 }
