@@ -23,10 +23,10 @@ internal sealed class Entrance : Part<Kit>
 
     public override void Build(Kit k)
     {
-        // Ash writes a named bool on the boss's state machine when that variable exists. A missing
+        // SetFlag writes a named bool on the boss's state machine when that variable exists. A missing
         // name only logs a warning and the build carries on, so each of the calls below is
         // independent of the others.
-        void Ash(string name, bool value)
+        void SetFlag(string name, bool value)
         {
             var b = k.Fsm.FsmVariables.FindFsmBool(name);
             if (b is not null) { b.Value = value; return; }
@@ -36,26 +36,26 @@ internal sealed class Entrance : Part<Kit>
 
         // Of these flags only Battler is turned on. Each name that is absent from his machine
         // produces one warning.
-        Ash("Camping", false);
-        Ash("Ambusher", false);
-        Ash("Battler", true);
-        Ash("z Respawner", false);
-        Ash("Chieftain Battle", false);
+        SetFlag("Camping", false);
+        SetFlag("Ambusher", false);
+        SetFlag("Battler", true);
+        SetFlag("z Respawner", false);
+        SetFlag("Chieftain Battle", false);
 
         // Startle plays the startle sign back to front, when the side idle exists.
-        var to = Clips.Splice(k.Self, "Side Startle", 12, false,
+        var sideStartle = Clips.Splice(k.Self, "Side Startle", 12, false,
                               new Clips.Segment { Clip = "Startle Sign", Reverse = true });
         // The side pose is used only when there is an animator, the "Camp Idle Side" clip exists
         // and the spliced reversed startle was built. The same flag later picks the guard pose, so
         // the side idle and the reversed startle are always used together.
-        bool side = k.Anim != null && k.Anim.GetClipByName("Camp Idle Side") != null && to != null;
+        bool side = k.Anim != null && k.Anim.GetClipByName("Camp Idle Side") != null && sideStartle != null;
         if (side)
         {
             var wake = k.Fsm.Fsm.GetState("Startle");
             var play = wake?.GetFirstActionOfType<Tk2dPlayAnimationWithEvents>();
             // This points Startle's play action at the spliced clip. If the state or the action is
             // missing, Startle keeps its own clip.
-            if (play is not null) play.clipName.Value = to.name;
+            if (play is not null) play.clipName.Value = sideStartle.name;
         }
 
         var wait = k.New(Name, Guard);
