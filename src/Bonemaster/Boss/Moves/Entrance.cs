@@ -108,7 +108,7 @@ internal sealed class Entrance : Part<Kit>
             {
                 k.FaceHero();
                 if (k.Body != null) k.Body.linearVelocity = Vector2.zero;
-                if (raised) k.Play("Stamp Ready");
+                if (raised) k.Play(Stamp.Ready);
                 k.Say(k.Lines?.Large, 1f);
                 // The shake starts on entry and stops on exit, so it lasts exactly as long as the
                 // scream state.
@@ -118,9 +118,9 @@ internal sealed class Entrance : Part<Kit>
         });
         hold.AddAction(Steps.After(() => ScreamSeconds));
         var rest = k.New(Name, ScreamRest);
-        rest.AddAction(new Do { What = "", Enter = () => { if (raised) k.Play("Stamp Off"); } });
+        rest.AddAction(new Do { What = "", Enter = () => { if (raised) k.Play(Stamp.Off); } });
         // Without the stamp drawings the wait is zero, so the rest hands straight on to Idle.
-        rest.AddAction(Steps.After(() => raised ? 0.083333336f : 0f));
+        rest.AddAction(Steps.After(() => raised ? Stamp.Tick : 0f));
         // The chain is now Startle, then the scream, then its rest, then Idle, each step taken on
         // FINISHED.
         k.Fsm.ChangeTransition("Startle", "FINISHED", hold.Name);
