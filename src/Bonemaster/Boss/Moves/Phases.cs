@@ -358,7 +358,7 @@ internal sealed class Phases : Part<Kit>
                 k.RoarDue = 0;
                 k.FaceHero();
                 if (k.Body != null) k.Body.linearVelocity = Vector2.zero;
-                k.Play("Stamp Ready");
+                k.Play(Stamp.Ready);
                 var pos0 = k.Self.transform.position;
                 Picks.Say("roar-call", k.Voice(), pos0, 1,
                     "bone_hunter_call_04", 0.9f * k.PitchScale, k.Self);
@@ -395,13 +395,13 @@ internal sealed class Phases : Part<Kit>
         rest.AddAction(new Do
         {
             What = "",
-            Enter = () => { if (stamp) k.Play("Stamp Off"); },
+            Enter = () => { if (stamp) k.Play(Stamp.Off); },
         });
         // Without the stamp, Rest plays nothing and waits zero seconds.
-        rest.AddAction(Steps.After(() => stamp ? 0.0833333325f : 0));
+        rest.AddAction(Steps.After(() => stamp ? Stamp.Tick : 0));
         var open = k.New(Name, "Phase Opener?");
         // His opener after a phase change: Slam's antic, where the fight has it.
-        string opener = k.Fsm.Fsm.GetState("Slam Antic") is not null ? "Slam Antic" : null;
+        string opener = k.Fsm.Fsm.GetState(BoneSlam.FirstState) is not null ? BoneSlam.FirstState : null;
         open.AddAction(new Do
         {
             What = "",
