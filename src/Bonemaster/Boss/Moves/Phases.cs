@@ -150,8 +150,8 @@ internal sealed class Phases : Part<Kit>
         var her = Room.Her();
         if (her is not null)
             foreach (var fsm in her.GetComponents<PlayMakerFSM>())
-                if (fsm.FsmName == "Control" && fsm.Fsm.GetState(HerRoar) is { } to)
-                    if (to.GetFirstActionOfType<PlayAudioEvent>()?.audioClip?.Value is AudioClip clip)
+                if (fsm.FsmName == "Control" && fsm.Fsm.GetState(HerRoar) is { } roarState)
+                    if (roarState.GetFirstActionOfType<PlayAudioEvent>()?.audioClip?.Value is AudioClip clip)
                         roarSound = clip;
         if (roarSound == null)
             BonemasterPlugin.Log.LogWarning(
@@ -213,7 +213,7 @@ internal sealed class Phases : Part<Kit>
 
         // Turning it on also clears InvincibleFromDirection, while turning it off only clears
         // IsInvincible.
-        void FadeOut(bool on)
+        void Invincible(bool on)
         {
             if (k.Health == null) return;
             k.Health.IsInvincible = on;
@@ -249,11 +249,11 @@ internal sealed class Phases : Part<Kit>
                 k.Interrupt();
                 Prop.ClearAll(k.Self);
                 Shot.ClearAll(k.Self);
-                FadeOut(true);
+                Invincible(true);
                 var pos = k.Self.transform.position;
                 var vfx = Pool.Spawn(FinalHit, pos);
-                if (vfx == null && Borrow.Get<GameObject>(FinalHit) is { } frame)
-                    vfx = UnityEngine.Object.Instantiate(frame, pos, Quaternion.identity);
+                if (vfx == null && Borrow.Get<GameObject>(FinalHit) is { } prefab)
+                    vfx = UnityEngine.Object.Instantiate(prefab, pos, Quaternion.identity);
                 // Without the effect, the game's freeze stands in for it.
                 if (vfx == null && GameManager.instance != null)
                     GameManager.instance.FreezeMoment(GlobalEnums.FreezeMomentTypes.rageCocoon, null);
@@ -343,7 +343,7 @@ internal sealed class Phases : Part<Kit>
                 k.FaceHero();
                 k.Play(GetUp);
             },
-            Exit = () => FadeOut(false),
+            Exit = () => Invincible(false),
         });
         rise.AddAction(Steps.After(() => GetUpSeconds));
         var roar = k.New(Name, Roar);
@@ -359,20 +359,20 @@ internal sealed class Phases : Part<Kit>
                 k.FaceHero();
                 if (k.Body != null) k.Body.linearVelocity = Vector2.zero;
                 k.Play(Stamp.Ready);
-                var pos0 = k.Self.transform.position;
-                Picks.Say("roar-call", k.Voice(), pos0, 1,
+                var pos = k.Self.transform.position;
+                Picks.Say("roar-call", k.Voice(), pos, 1,
                     "bone_hunter_call_04", 0.9f * k.PitchScale, k.Self);
                 if (waves != null)
                 {
                     // The waves start where he stands.
-                    waves.transform.position = new Vector3(pos0.x, pos0.y, 0);
+                    waves.transform.position = new Vector3(pos.x, pos.y, 0);
                     FSMUtility.SendEventToGameObject(waves, "START");
                     wavesOn = true;
                 }
 
                 if (roarSound != null)
                 {
-                    Picks.Play("phase-roar", pos0, 1, roarSound.name, 1, k.Self);
+                    Picks.Play("phase-roar", pos, 1, roarSound.name, 1, k.Self);
                 }
                 if (rumble != null) Shake.Do(rumble, k.Self);
             },
