@@ -390,7 +390,7 @@ internal sealed class Phases : Part<Kit>
         roar.AddAction(Steps.After(() => roarFor.Value));
         // The plant state exists only with the stamp; it is null otherwise and the transitions
         // below skip it.
-        HutongGames.PlayMaker.FsmState plant = stamp ? Stamp.State(k, Name, Plant, "", () => Stamp.Plant(k, "AverageShakeQuick")) : null;
+        FsmState plant = stamp ? Stamp.State(k, Name, Plant, "", () => Stamp.Plant(k, "AverageShakeQuick")) : null;
         var rest = k.New(Name, Rest);
         rest.AddAction(new Do
         {
