@@ -321,7 +321,7 @@ internal sealed class Dive : Part<Kit>
                     down = true;
                     Shake.Do("EnemyKillShake", k.Self);
                     if (landDust != null) { landDust.Play(true); landDust.Emit(ImpactDust); }
-                    Picks.Play("dive-land", k.Self.transform.position, 1f, "bone_hunter_land", 0.8f * k.PitchScale, k.Self);
+                    Picks.Play("dive-land", k.Self.transform.position, 1f, "bone_hunter_land", ImpactPitch * k.PitchScale, k.Self);
                 }
             }
         });
