@@ -129,10 +129,10 @@ internal sealed class Dive : Part<Kit>
         // Every launch in the plunge uses the configured speed, from 30 to 80.
         foreach (var launch in plunge.GetActionsOfType<SetVelocityAsAngle>()) launch.speed.Value = speed.Value;
 
-        FsmState read = k.Fsm.MustGetState(First);
+        FsmState windUp = k.Fsm.MustGetState(First);
         float lockAt = 0f;
         bool pulled = false;
-        read.AddAction(new Do
+        windUp.AddAction(new Do
         {
             What = "",
             Enter = delegate
@@ -166,10 +166,10 @@ internal sealed class Dive : Part<Kit>
                 if (angle == null) return;
                 // Locks now if the wind-up ended before its lock time.
                 if (k.DiveAim == null) Lock(k);
-                float chip = k.DiveAim ?? angle.Value;
+                float aim = k.DiveAim ?? angle.Value;
                 k.DiveAim = null;
                 // A right-facing aim is above 270; an aim of exactly 270 counts as left.
-                bool right = chip > 270f;
+                bool right = aim > 270f;
 
                 // Face the way he is diving
                 if (right != k.FacingRight)
@@ -177,7 +177,7 @@ internal sealed class Dive : Part<Kit>
                     var scale = k.Self.transform.localScale;
                     k.Self.transform.localScale = new Vector3(-scale.x, scale.y, scale.z);
                 }
-                angle.Value = chip;
+                angle.Value = aim;
 
                 if (!turn.Value) return;
 
@@ -185,7 +185,7 @@ internal sealed class Dive : Part<Kit>
                 float baseline = right ? 327f : 213f;
                 // The tilt is the aim's offset from a fixed baseline, clamped to ±33°; 314.3
                 // against 327 gives -12.7°.
-                SetAngle(Mathf.Clamp(Mathf.DeltaAngle(baseline, chip), -DrawnDegrees, DrawnDegrees));
+                SetAngle(Mathf.Clamp(Mathf.DeltaAngle(baseline, aim), -DrawnDegrees, DrawnDegrees));
             }
         });
 
@@ -303,7 +303,7 @@ internal sealed class Dive : Part<Kit>
         var land = k.Fsm.MustGetState(PlainLand);
         // The copied landing's stock velocity actions are switched off, so only the brake below
         // sets his horizontal speed.
-        foreach (var ride in land.GetActionsOfType<SetVelocity2d>()) ride.Enabled = false;
+        foreach (var setVelocity in land.GetActionsOfType<SetVelocity2d>()) setVelocity.Enabled = false;
         var landDust = k.Child("Pt LandDust")?.GetComponent<ParticleSystem>();
         bool down = false;
         land.AddAction(new Do
@@ -327,10 +327,10 @@ internal sealed class Dive : Part<Kit>
         });
 
         // The plain landing's own clip
-        var cleared = new Segment { Drawings = new[] { "BH_jump0001", "BH_antic0002", "BH_antic0001", "BH_antic0000" }, Fps = 12f };
+        var landing = new Segment { Drawings = new[] { "BH_jump0001", "BH_antic0002", "BH_antic0001", "BH_antic0000" }, Fps = 12f };
         // Sets a hold on the second drawing of the landing clip.
-        cleared.Holds[1] = 2;
-        var landAnim = Clips.Splice(k.Self, PlainLand, 12f, false, cleared) != null
+        landing.Holds[1] = 2;
+        var landAnim = Clips.Splice(k.Self, PlainLand, 12f, false, landing) != null
             ? k.Fsm.MustGetState(PlainLand).GetFirstActionOfType<Tk2dPlayAnimationWithEvents>()
             : null;
         if (landAnim != null)
