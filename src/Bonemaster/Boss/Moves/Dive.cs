@@ -252,7 +252,7 @@ internal sealed class Dive : Part<Kit>
         float bodyHeight = 3.12f * Mathf.Abs(k.Self.transform.localScale.y);
 
         // On landing he slashes when the hero is close, else lands plainly
-        var route = BossKit.Fight.Route.After(k, Name, Branch, "Air Dive", "LAND")
+        var route = Route.After(k, Name, Branch, "Air Dive", "LAND")
             .When("SLASH", "Dive Slash 1", () => Mathf.Abs(k.DX) <= slashUnless.Value && k.DY < bodyHeight * 1.5f, "")
             .Continue(PlainLand, () => 1f);
         route.Build().Forced = Brain.Practice.RouteOutcome;
