@@ -275,7 +275,7 @@ internal sealed class TripleSlash : Move
 
     private bool CanRide()
     {
-        return Ride.Enabled && Ride.ClearOfWalls(this.k);
+        return Ride.Enabled && Ride.ClearOfWalls(k);
     }
 
     /// <summary>
@@ -331,11 +331,11 @@ internal sealed class TripleSlash : Move
     /// </summary>
     private void EditEndSlash(Kit k)
     {
-        BossKit.Fight.Route.Start(k, Name, CrossBranch)
+        Route.Start(k, Name, CrossBranch)
             .Roll("LUNGE", "Slash Lunge Antic", backWeight, 2, 3)
             .Roll("CLING", "Ride Antic", backCling, 2, 3)
             .Build().Forced = Brain.Practice.RouteOutcome;
-        BossKit.Fight.Route.After(k, Name, Branch, "End Slash?", new[] { "FINISHED", "CANCEL" })
+        Route.After(k, Name, Branch, "End Slash?", new[] { "FINISHED", "CANCEL" })
             .Gate("NO FLOOR", "Triple Slash Recover", backFloorGone)
             .When("CROSSED", CrossBranch, backGone)
             .When("CLING", "Ride Antic", backReady)
