@@ -170,7 +170,7 @@ internal sealed class TripleSlash : Move
         }
         else BonemasterPlugin.Log.LogWarning("triple slash: no Watcher clip; his stock re-cock after the first cut");
 
-        var hands = k.Child("Pt LandDust")?.GetComponent<ParticleSystem>();
+        var dust = k.Child("Pt LandDust")?.GetComponent<ParticleSystem>();
         var yelp = k.Fsm.MustGetState(First).GetFirstActionOfType<AudioPlayRandomVoiceFromTable>()?.audioClipTable;
         // The cut index 0, 1 or 2 comes from the state's position in this list and selects the
         // speed, the puff size and whether he speaks.
@@ -191,7 +191,7 @@ internal sealed class TripleSlash : Move
                 // The speed is negated. For example, the default entry 160 makes the drive speed
                 // -160, and an unparseable first entry falls back to 62.
                 drive.speed.Value = -Number(speeds, cut, StockSpeeds);
-                if (hands != null) { hands.Emit(cut == 2 ? ThirdPuff : CutPuff); hands.Simulate(PuffLead, true, false); hands.Play(); }
+                if (dust != null) { dust.Emit(cut == 2 ? ThirdPuff : CutPuff); dust.Simulate(PuffLead, true, false); dust.Play(); }
                 // The second cut stays silent. The others use the fight's quick line, or the
                 // wind-up's voice table when Lines or its Quick is null.
                 if (cut == 1) return;
@@ -214,9 +214,9 @@ internal sealed class TripleSlash : Move
         void Brake()
         {
             if (k.Body == null) return;
-            string body = k.Drawing;
-            int first = Array.IndexOf(FirstTrail, body);
-            int second = Array.IndexOf(SecondTrail, body);
+            string drawing = k.Drawing;
+            int first = Array.IndexOf(FirstTrail, drawing);
+            int second = Array.IndexOf(SecondTrail, drawing);
             // The first two cuts' trail drawings use PunchBrakes when it is not blank. The third
             // cut's drawings, or a null or blank PunchBrakes, use TrailBrakes.
             var table = Mathf.Max(first, second) < 2 && punchBrakes.Value?.Trim().Length > 0
@@ -226,8 +226,8 @@ internal sealed class TripleSlash : Move
             Vector2 v = k.Body.linearVelocity;
             // A newly shown drawing is braked twice. With 0.75 and v.x = 20, the first tick gives
             // 20 × 0.75 × 0.75 = 11.25 and the next gives 8.44.
-            float dx = v.x * brake * (body != shown ? brake : 1f);
-            shown = body;
+            float dx = v.x * brake * (drawing != shown ? brake : 1f);
+            shown = drawing;
             // Below 0.5 in either direction the speed snaps to 0, so repeated multiplying brings
             // him to rest instead of shrinking forever.
             k.Body.linearVelocity = new Vector2(Mathf.Abs(dx) < 0.5f ? 0f : dx, v.y);
@@ -239,7 +239,7 @@ internal sealed class TripleSlash : Move
         }
 
         // The floor check reuses the stock ray's distance from End Slash?. bodyHeight scales 3.12
-        // by the sprite's vertical scale for the height test in backReady.
+        // by the sprite's vertical scale for the height test in ClingReady.
         floorRay = k.Fsm.MustGetState("End Slash?").GetFirstActionOfType<RayCast2dV2>();
         rayPoint = k.Child("Ray Pt Slash");
         bodyHeight = 3.12f * Mathf.Abs(k.Self.transform.localScale.y);
@@ -263,12 +263,12 @@ internal sealed class TripleSlash : Move
     private float bodyHeight;
     private GameObject rayPoint;
 
-    private float baseWeight()
+    private float LungeWeight()
     {
         return lunge.Value;
     }
 
-    private float clingWeight()
+    private float ClingWeight()
     {
         return CanRide() ? cling.Value : 0f;
     }
@@ -289,22 +289,22 @@ internal sealed class TripleSlash : Move
     }
 
     private RayCast2dV2 floorRay;
-    private float backWeight()
+    private float BehindLungeWeight()
     {
         return behindLunge.Value;
     }
 
-    private float backCling()
+    private float BehindClingWeight()
     {
         return CanRide() ? behindCling.Value : 0f;
     }
 
-    private bool backFloorGone()
+    private bool NoFloor()
     {
         return !Floored();
     }
 
-    private bool backGone()
+    private bool Crossed()
     {
         return !k.HeroInFront;
     }
@@ -313,12 +313,12 @@ internal sealed class TripleSlash : Move
     /// Needs a clear ride and DY above half of bodyHeight; with a vertical scale of 1, DY must
     /// exceed 1.56.
     /// </summary>
-    private bool backReady()
+    private bool ClingReady()
     {
         return CanRide() && k.DY > bodyHeight * 0.5f;
     }
 
-    private float thirdWeight()
+    private float ThirdWeight()
     {
         return third.Value;
     }
@@ -332,16 +332,16 @@ internal sealed class TripleSlash : Move
     private void EditEndSlash(Kit k)
     {
         Route.Start(k, Name, CrossBranch)
-            .Roll("LUNGE", "Slash Lunge Antic", backWeight, 2, 3)
-            .Roll("CLING", "Ride Antic", backCling, 2, 3)
+            .Roll("LUNGE", "Slash Lunge Antic", BehindLungeWeight, 2, 3)
+            .Roll("CLING", "Ride Antic", BehindClingWeight, 2, 3)
             .Build().Forced = Brain.Practice.RouteOutcome;
         Route.After(k, Name, Branch, "End Slash?", new[] { "FINISHED", "CANCEL" })
-            .Gate("NO FLOOR", "Triple Slash Recover", backFloorGone)
-            .When("CROSSED", CrossBranch, backGone)
-            .When("CLING", "Ride Antic", backReady)
-            .Continue("Triple Slash 5", thirdWeight, 2, 4)
-            .Roll("LUNGE", "Slash Lunge Antic", baseWeight, 1, 5)
-            .Roll("CLING", "Ride Antic", clingWeight, 1, 5)
+            .Gate("NO FLOOR", "Triple Slash Recover", NoFloor)
+            .When("CROSSED", CrossBranch, Crossed)
+            .When("CLING", "Ride Antic", ClingReady)
+            .Continue("Triple Slash 5", ThirdWeight, 2, 4)
+            .Roll("LUNGE", "Slash Lunge Antic", LungeWeight, 1, 5)
+            .Roll("CLING", "Ride Antic", ClingWeight, 1, 5)
             .Roll("STOP", "Triple Slash Recover", () => stop.Value, 1, 8)
             .Build().Forced = Brain.Practice.RouteOutcome;
     }
