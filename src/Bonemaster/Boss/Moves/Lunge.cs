@@ -157,7 +157,7 @@ internal sealed class Lunge : Move {
         if (windUp <= 0f) BonemasterPlugin.Log.LogWarning(
             "lunge: no held wind-up clip; his stock 0.67 s wind-up");
         // The quick wind-up is 0.167 s shorter than the held one, e.g. 0.6 → 0.433 s.
-        k.QuickWindUp(FirstState, QuickClip, anticSeconds.Value - .167f, AnticDrawings);
+        k.QuickWindUp(FirstState, QuickClip, anticSeconds.Value - Block.QuickBy, AnticDrawings);
         // Both clips use skid and crux; the turn clip adds one turn drawing between them, giving 6
         // frames (0.5 s) against 5 for the reset clip.
         Clips.Segment skid = new() {Drawings = ["BH_skid_to_idle0000", "BH_skid_to_idle0001"], Fps = 12f},

@@ -139,7 +139,7 @@ internal sealed class TripleSlash : Move
         // WindUp reports the held length. The check !(held > 0f) also catches NaN.
         float held = k.WindUp(First, AnticClip, anticSeconds.Value, AnticDrawings);
         if (!(held > 0f)) BonemasterPlugin.Log.LogWarning("triple slash: no held wind-up clip; his stock 0.583 s wind-up");
-        k.QuickWindUp(First, QuickClip, anticSeconds.Value - 0.167f, QuickDrawings);
+        k.QuickWindUp(First, QuickClip, anticSeconds.Value - Block.QuickBy, QuickDrawings);
 
         // With soon = 1 the first segment ends at frame 2 and the second starts at 4, so frame 3
         // is skipped and the second cut lands one frame sooner. With 0 the first segment plays
@@ -332,7 +332,7 @@ internal sealed class TripleSlash : Move
     private void EditEndSlash(Kit k)
     {
         Route.Start(k, Name, CrossBranch)
-            .Roll("LUNGE", "Slash Lunge Antic", BehindLungeWeight, 2, 3)
+            .Roll("LUNGE", Lunge.ShortAntic, BehindLungeWeight, 2, 3)
             .Roll("CLING", "Ride Antic", BehindClingWeight, 2, 3)
             .Build().Forced = Brain.Practice.RouteOutcome;
         Route.After(k, Name, Branch, "End Slash?", new[] { "FINISHED", "CANCEL" })
@@ -340,7 +340,7 @@ internal sealed class TripleSlash : Move
             .When("CROSSED", CrossBranch, Crossed)
             .When("CLING", "Ride Antic", ClingReady)
             .Continue("Triple Slash 5", ThirdWeight, 2, 4)
-            .Roll("LUNGE", "Slash Lunge Antic", LungeWeight, 1, 5)
+            .Roll("LUNGE", Lunge.ShortAntic, LungeWeight, 1, 5)
             .Roll("CLING", "Ride Antic", ClingWeight, 1, 5)
             .Roll("STOP", "Triple Slash Recover", () => stop.Value, 1, 8)
             .Build().Forced = Brain.Practice.RouteOutcome;
