@@ -376,15 +376,15 @@ internal sealed class Lunge : Move {
             k.Fsm.MustGetState(running).AddTransition("WALL", WallHop);
         }
 
-        Prop.Spec wakeBone = Bones.Spear.With(map => {
-            map.Name = "Wake Bone";
-            map.Damage = wakeDamage.Value;
-            map.Scale = 1f;
-            map.StandAt = WakeStandAt;
-            map.Stand = WakeStand;
-            map.Quiet = true;
-            map.KeepShakes = false;
-            map.ChipsAtMost = WakeChips;
+        Prop.Spec wakeBone = Bones.Spear.With(b => {
+            b.Name = "Wake Bone";
+            b.Damage = wakeDamage.Value;
+            b.Scale = 1f;
+            b.StandAt = WakeStandAt;
+            b.Stand = WakeStand;
+            b.Quiet = true;
+            b.KeepShakes = false;
+            b.ChipsAtMost = WakeChips;
         });
         // Bumped on every GDash entry, even when no wake starts, so an older wake coroutine sees a
         // mismatch and stops when a new dash begins.
