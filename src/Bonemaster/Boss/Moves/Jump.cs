@@ -170,11 +170,11 @@ internal sealed class Jump : Move
                     // point is 7.5, and the target becomes 1.5 × (7.5 − 10) = −3.75, well inside
                     // ±15.
                     var landSide = x >= hx ? 1f : -1f;                // his own side of the hero
-                    var landAt = hx + landSide * this.landAt.Value;  // a little short of the hero
+                    var landX = hx + landSide * landAt.Value;  // a little short of the hero
                     // Keeps the landing point 1.5 units in from each inner edge, so a hero near a
                     // wall can't pull the landing outside the arena.
-                    if (k.Arena is { } arena) landAt = Mathf.Clamp(landAt, arena.InnerLeft + 1.5f, arena.InnerRight - 1.5f);
-                    jumpX.Value = Mathf.Clamp(1.5f * (landAt - x), -15f, 15f);
+                    if (k.Arena is { } arena) landX = Mathf.Clamp(landX, arena.InnerLeft + 1.5f, arena.InnerRight - 1.5f);
+                    jumpX.Value = Mathf.Clamp(1.5f * (landX - x), -15f, 15f);
                 } });
 
         // ADash? always dashes: its random and range picks are switched off.
@@ -221,8 +221,8 @@ internal sealed class Jump : Move
         else BonemasterPlugin.Log.LogWarning("jump: no SetVelocity2d in Wall Jump Launch; the jump to the wall keeps his jump's height");
 
         // A quick line as he takes off.
-        foreach (var col in new[] { "Jump Launch", "Wall Jump Launch" })
-            FsmUtil.InsertAction(FsmUtil.MustGetState(k.Fsm, col), 0, new Do { Enter = () => k.Say(k.Lines?.Quick, 1f) });
+        foreach (var launch in new[] { "Jump Launch", "Wall Jump Launch" })
+            FsmUtil.InsertAction(FsmUtil.MustGetState(k.Fsm, launch), 0, new Do { Enter = () => k.Say(k.Lines?.Quick, 1f) });
 
         // Held off the wall: he faces the hero and takes the stock jump instead.
         var push = k.New(Name, "Wall Jump Off");
@@ -329,11 +329,11 @@ internal sealed class Jump : Move
                 // RiseSeconds divides by twice the world gravity, so it matches only while this
                 // doubled scale holds.
                 k.Body.gravityScale = 2f;
-                var ahead = k.Self.transform.position.x;
-                // The ahead terms cancel, leaving DX plus or minus KickPast over the rise time.
+                var x = k.Self.transform.position.x;
+                // The x terms cancel, leaving DX plus or minus KickPast over the rise time.
                 // Example, with gravity at −9.81 and defaults: rise time 36 / 19.62 ≈ 1.83 s, so
                 // DX = 3 off a left wall gives 7 / 1.83 ≈ 3.8, well under KickMaxSpeed.
-                var vx = Mathf.Clamp((ahead + k.DX + (k.ClingLeft ? kickPast.Value : -kickPast.Value) - ahead) / RiseSeconds(),
+                var vx = Mathf.Clamp((x + k.DX + (k.ClingLeft ? kickPast.Value : -kickPast.Value) - x) / RiseSeconds(),
                                      -kickMax.Value, kickMax.Value);
                 k.Body.linearVelocity = new Vector2(vx, kickHeight.Value);
                 // Keeps the state machine's Y Velocity float equal to the body's launch speed.
