@@ -351,7 +351,7 @@ internal sealed class Jump : Move
             Update = () => { if (k.Body != null && k.Body.linearVelocity.y < 0f) k.Fsm.SendEvent("FINISHED"); },
         });
         // The kick always ends in Dive Antic, once its Update sees him start to fall.
-        FsmUtil.AddTransition(kick, "FINISHED", "Dive Antic");
+        FsmUtil.AddTransition(kick, "FINISHED", Dive.First);
 
         // The local functions below capture k, wallX and launchedAt along with the callbacks
         // above.
