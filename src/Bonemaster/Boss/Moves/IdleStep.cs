@@ -116,15 +116,15 @@ internal sealed class IdleStep : Part<Kit>
         // The plain "Idle" clip is appended after each drawn segment, so both step clips settle
         // back into the crouch.
         var crouch = new Clips.Segment { Clip = "Idle" };
-        bool ready = Clips.Splice(k.Self, InClip, 12, true, 4,
+        bool hasIn = Clips.Splice(k.Self, InClip, 12, true, 4,
             new Clips.Segment { Drawings = new[] { "BH_antic0000", "BH_run0000", "BH_run0001", "BH_antic0000" }, Fps = 12 },
                                          crouch) != null;
-        bool steps = Clips.Splice(k.Self, BackClip, 12, true, 4,
+        bool hasBack = Clips.Splice(k.Self, BackClip, 12, true, 4,
             new Clips.Segment { Drawings = new[] { "BH_antic0000", "BH_evade0000", "BH_antic0001", "BH_antic0000" }, Fps = 12 },
                                      crouch) != null;
         // If either splice failed, the method returns before any action is added, so his idles
         // simply stand.
-        if (!ready || !steps)
+        if (!hasIn || !hasBack)
         {
             BonemasterPlugin.Log.LogWarning(
                 "idle step: no crouch, run or hop drawings; his idles stand");
@@ -194,13 +194,13 @@ internal sealed class IdleStep : Part<Kit>
             // bounds, inclusive.
             if (label == "" && !(span < crowded.Value || span > far.Value))
             {
-                float iIn = last == "in" ? 0 : inWeight.Value;
-                float iBack = last == "back" | wall ? 0 : backWeight.Value;
-                // For example, with all weights at 1 and a last choice of "in", iIn is 0 and the
+                float inOdds = last == "in" ? 0 : inWeight.Value;
+                float backOdds = last == "back" | wall ? 0 : backWeight.Value;
+                // For example, with all weights at 1 and a last choice of "in", inOdds is 0 and the
                 // roll spans 0 to 2. A roll under 1 steps back and anything else stands still,
                 // which is even odds.
-                float roll = UnityEngine.Random.value * (iIn + iBack + stillWeight.Value);
-                label = roll < iIn ? "in" : roll < iIn + iBack ? "back" : "";
+                float roll = UnityEngine.Random.value * (inOdds + backOdds + stillWeight.Value);
+                label = roll < inOdds ? "in" : roll < inOdds + backOdds ? "back" : "";
             }
             // An empty label is also recorded, so after standing still both steps are open next
             // time.
