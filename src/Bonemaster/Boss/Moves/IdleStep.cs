@@ -199,7 +199,7 @@ internal sealed class IdleStep : Part<Kit>
                 // For example, with all weights at 1 and a last choice of "in", inOdds is 0 and the
                 // roll spans 0 to 2. A roll under 1 steps back and anything else stands still,
                 // which is even odds.
-                float roll = UnityEngine.Random.value * (inOdds + backOdds + stillWeight.Value);
+                float roll = Random.value * (inOdds + backOdds + stillWeight.Value);
                 label = roll < inOdds ? "in" : roll < inOdds + backOdds ? "back" : "";
             }
             // An empty label is also recorded, so after standing still both steps are open next

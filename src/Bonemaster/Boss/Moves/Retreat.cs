@@ -433,7 +433,7 @@ internal sealed class Retreat(): Part<Kit>
                     Transform mirror = dashBurst.transform;
                     // The copy is parented to him with local values, so the mirrored x offset and
                     // x scale follow his facing.
-                    GameObject fx = UnityEngine.Object.Instantiate(dashBurst, k.Self.transform, false);
+                    GameObject fx = Object.Instantiate(dashBurst, k.Self.transform, false);
                     fx.transform.localPosition = new Vector3(-mirror.localPosition.x, mirror.localPosition.y,
                         mirror.localPosition.z);
                     fx.transform.localRotation = mirror.localRotation;
@@ -442,7 +442,7 @@ internal sealed class Retreat(): Part<Kit>
                     fx.SetActive(true);
                     // The copy is destroyed after 0.5 s, so copies do not build up over repeated
                     // dashes.
-                    UnityEngine.Object.Destroy(fx, 0.5f);
+                    Object.Destroy(fx, 0.5f);
                 }
                 if (dashDust is not null) dashDust.Play();
                 Picks.Play("retreat-dash", k.Self.transform.position, 0.8f, "bone_hunter_dive",
