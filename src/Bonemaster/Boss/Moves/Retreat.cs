@@ -175,23 +175,23 @@ internal sealed class Retreat(): Part<Kit>
             || (look.Value == DashOrBurrow && k.RoomBehind() - WallMargin < length!.Value);
 
         // Picks the wall side to come up at and returns how far that is from where he is headed.
-        float SafeBurrow(out float too)
+        float SafeBurrow(out float spot)
         {
             // The two walls are measured from his current x: RoomTo(−1) toward negative x and
             // RoomTo(1) toward positive x, each pulled in by WallMargin.
             float at = k.Self.transform.position.x;
-            float seed = at + k.DX;
+            float heroX = at + k.DX;
             float backWall = at - (k.RoomTo(-1) - WallMargin);
             float forwardWall = at + (k.RoomTo(1) - WallMargin);
-            bool firstRight = k.DX > 0;
-            float backDepth = seed - backWall;
-            float forwardDepth = forwardWall - seed;
-            // The wall farther from seed wins. When the two depths are within Least, a positive DX
+            bool heroRight = k.DX > 0;
+            float backDepth = heroX - backWall;
+            float forwardDepth = forwardWall - heroX;
+            // The wall farther from heroX wins. When the two depths are within Least, a positive DX
             // picks the negative-x wall. Example: at 10, DX 2, rooms 6 and 4 give walls 4.5 and
             // 13.5 and depths 7.5 and 1.5, so 4.5 is picked and 7.5 is returned.
-            too = Mathf.Abs(backDepth - forwardDepth) < Least ? firstRight ? backWall : forwardWall
+            spot = Mathf.Abs(backDepth - forwardDepth) < Least ? heroRight ? backWall : forwardWall
                 : backDepth > forwardDepth ? backWall : forwardWall;
-            return Mathf.Abs(too - seed);
+            return Mathf.Abs(spot - heroX);
         }
 
         // Kinematic and unsmoothed while he is moved by hand, dynamic again after.
@@ -226,7 +226,7 @@ internal sealed class Retreat(): Part<Kit>
         }
 
         /// Turns him around.
-        void In() => k.Self.transform.localScale = k.Self.transform.localScale with { x = -k.Self.transform.localScale.x };
+        void TurnAround() => k.Self.transform.localScale = k.Self.transform.localScale with { x = -k.Self.transform.localScale.x };
 
         // Landing sound and dust at his feet.
         void Landed()
@@ -260,14 +260,14 @@ internal sealed class Retreat(): Part<Kit>
 
             if (BurrowAvailable())
             {
-                // The burrow is dropped unless the spot lies at least |DX| + Least from seed. For
+                // The burrow is dropped unless the spot lies at least |DX| + Least from heroX. For
                 // example, DX 2 needs 3.5 or more.
                 if (SafeBurrow(out upAt) < Mathf.Abs(k.DX) + Least)
                 {
                     k.Fsm.SendEvent("NONE");
                     return;
                 }
-                // dist is measured from his current x, not from seed.
+                // dist is measured from his current x, not from heroX.
                 dist = Mathf.Abs(upAt - from.x);
                 k.Fsm.SendEvent("BURROW");
                 return;
@@ -481,7 +481,7 @@ internal sealed class Retreat(): Part<Kit>
         {
             if (k.Body is not null) k.Body.linearVelocity = Vector2.zero;
             k.Play("Retreat Turn");
-        }, Exit = In });
+        }, Exit = TurnAround });
         // This is one frame of the 12 fps turn clip.
         turnAway.AddAction(After(() => 1f / 12f));
 
