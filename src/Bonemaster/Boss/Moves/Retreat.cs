@@ -21,7 +21,7 @@ namespace Bonemaster.Boss.Moves;
 /// "Dash or burrow" (burrows when the room behind him is shorter than his retreat length, else dashes)
 /// or "Evade or burrow". "Backdashes" turns retreats off.
 /// When it is over he goes on to RetreatThen, or back to his decision.
-internal sealed class Retreat(): Part<Kit>
+internal sealed class Retreat : Part<Kit>
 {
     public const string Backdashes = "Backdashes";           // off: he rolls his old distance
     public const string Backflip = "Backflip";
@@ -115,7 +115,7 @@ internal sealed class Retreat(): Part<Kit>
     public override void Build(Kit k)
     {
         // Whether a retreat gets him far enough away; null when retreats are off.
-        k.RetreatClears = far => !On ? (bool?)null
+        k.RetreatClears = far => !On ? null
             : Evades(k, far) || (BurrowAvailable()
                 ? SafeBurrow(out _) >= far
                 : Mathf.Min(k.RoomBehind() - WallMargin, length!.Value) >= far - Mathf.Abs(k.DX));
