@@ -144,7 +144,7 @@ namespace Bonemaster.Boss.Moves
                         // string. Min and Max make the order free, so "0.3, 0.2" still gives
                         // 0.2–0.3.
                         if (k.Phase < 2)        { lo = idleMin.Value; hi = idleMax.Value; }
-                        else                    { var (a, b) = Pair(idle2, 0.22f, 0.27f); lo = a; hi = b; }
+                        else                    { (lo, hi) = Pair(idle2, 0.22f, 0.27f); }
                         wait.timeMin.Value = Mathf.Min(lo, hi);
                         wait.timeMax.Value = Mathf.Max(lo, hi);
 
