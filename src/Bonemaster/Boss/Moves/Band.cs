@@ -67,7 +67,7 @@ namespace Bonemaster.Boss.Moves
                 },
             });
             b.AddTransition("DASHES", Antic(move));
-            b.AddTransition("RETREAT", "Retreat Way?");
+            b.AddTransition("RETREAT", Retreat.First);
             // Put first so that BandFrom holds the triggering distance before the antic's own
             // actions run.
             state(Antic(move)).InsertAction(0, new Do { What = "", Enter = () => k.BandFrom = inside() });

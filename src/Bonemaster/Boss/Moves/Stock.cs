@@ -240,7 +240,7 @@ namespace Bonemaster.Boss.Moves
                 k.Fsm.SendEvent("RETREAT");
             } });
             stand.AddTransition("DASHES", "Evade Antic");
-            stand.AddTransition("RETREAT", "Retreat Way?");
+            stand.AddTransition("RETREAT", Retreat.First);
 
             k.MarkBegin("Backstep", stand.Name);
 
