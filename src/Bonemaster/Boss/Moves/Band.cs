@@ -10,7 +10,6 @@ using BossKit.Fight;
 using HutongGames.PlayMaker;
 using Silksong.FsmUtil;
 using UnityEngine;
-using FsmFind = HutongGames.PlayMaker.Actions.FindChild;
 
 namespace Bonemaster.Boss.Moves
 {
