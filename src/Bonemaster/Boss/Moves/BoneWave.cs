@@ -158,9 +158,8 @@ internal sealed class BoneWave : Move
         // s.
         warn.AddAction(Steps.After(() => draw.frames.Length / draw.fps));
 
-        // This local shadows the config field, which is why the delegates below write this.charge.
-        FsmState charge = k.New(Name, "Wave Charge");
-        charge.AddAction(new Do
+        FsmState chargeState = k.New(Name, "Wave Charge");
+        chargeState.AddAction(new Do
         {
             What = "",
             Enter = delegate
@@ -177,7 +176,7 @@ internal sealed class BoneWave : Move
                 held += Time.deltaTime;
                 // The ping fires at most once per charge, on the first frame the held time reaches
                 // the configured charge.
-                if (pinged || held < this.charge.Value) return;
+                if (pinged || held < charge.Value) return;
 
                 pinged = true;
                 whine?.Stop();
@@ -194,7 +193,7 @@ internal sealed class BoneWave : Move
         });
         // The state outlasts the ping by AfterPing, so with the default 0.1 s charge he moves on
         // after 0.2 s.
-        charge.AddAction(Steps.After(() => this.charge.Value + AfterPing));
+        chargeState.AddAction(Steps.After(() => charge.Value + AfterPing));
 
         FsmState fire = k.New(Name, Release);
         fire.AddAction(new Do
@@ -229,8 +228,8 @@ internal sealed class BoneWave : Move
         // The spears rise on the cut's RELEASE frame
         FrameWatch.On(k.Self).Event(Release, _ => Raise(k, forward), "RELEASE");
 
-        warn.AddTransition("FINISHED", charge.Name);
-        charge.AddTransition("FINISHED", fire.Name);
+        warn.AddTransition("FINISHED", chargeState.Name);
+        chargeState.AddTransition("FINISHED", fire.Name);
         fire.AddTransition("FINISHED", k.MoveEnd.Name);
         // On interrupt the effects are stopped and the cut's hit child is switched off, so it
         // cannot stay live if he is cut off mid-window.
