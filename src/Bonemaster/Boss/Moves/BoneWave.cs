@@ -103,8 +103,8 @@ internal sealed class BoneWave : Move
         }
 
         // The frames his cut hurts over
-        GameObject low = k.Child(CutHit);
-        if (low != null)
+        GameObject hitChild = k.Child(CutHit);
+        if (hitChild != null)
         {
             // Finds the first and last frame of the cut clip whose drawing is the cut drawing, so
             // the hit child is live only over those frames; if none match, no window is set.
@@ -115,7 +115,7 @@ internal sealed class BoneWave : Move
                 if (from < 0) from = i;
                 to = i;
             }
-            if (from >= 0) FrameWatch.On(k.Self).Window(Release, from, to, low);
+            if (from >= 0) FrameWatch.On(k.Self).Window(Release, from, to, hitChild);
         }
         else BonemasterPlugin.Log.LogWarning("bone wave: no TripleSlashHit 2 on him; his cut itself won't hurt");
         // A fallback voice taken from the stock "T Slash Antic" state, used when the kit has no
@@ -239,7 +239,7 @@ internal sealed class BoneWave : Move
             glint = null;
             whine?.Stop();
             whine = null;
-            if (low != null) low.SetActive(false);
+            if (hitChild != null) hitChild.SetActive(false);
         });
         k.MarkBegin(Name, First);
         return true;
