@@ -120,7 +120,7 @@ internal sealed class BoneWave : Move
         else BonemasterPlugin.Log.LogWarning("bone wave: no TripleSlashHit 2 on him; his cut itself won't hurt");
         // A fallback voice taken from the stock "T Slash Antic" state, used when the kit has no
         // large line of its own.
-        RandomAudioClipTable yelp = k.Fsm.Fsm.GetState("T Slash Antic")?.GetFirstActionOfType<AudioPlayRandomVoiceFromTable>()?.audioClipTable;
+        RandomAudioClipTable yelp = k.Fsm.Fsm.GetState(TripleSlash.FirstState)?.GetFirstActionOfType<AudioPlayRandomVoiceFromTable>()?.audioClipTable;
         // These locals are shared by all three states and the interrupt hook, so each state must
         // clear what it stops to keep later Stop calls harmless.
         float forward = 1f;
