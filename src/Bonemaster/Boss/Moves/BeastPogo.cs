@@ -223,7 +223,7 @@ internal sealed class BeastPogo : Move
         { BonemasterPlugin.Log.LogWarning("beast pogo: Hornet's crest library or his jump drawings are missing; the move is off"); return false; }
         // His vertical scale. It turns world sizes into local ones and scales his standing height.
         var size = Mathf.Abs(k.Self.transform.localScale.y);
-        var slashAntic = k.Fsm.Fsm.GetState("T Slash Antic");
+        var slashAntic = k.Fsm.Fsm.GetState(TripleSlash.FirstState);
         // Voice table taken from an existing slash state's first random-voice action. The
         // null-conditional chain leaves it null if that state or action is absent.
         var yelp = slashAntic?.GetFirstActionOfType<AudioPlayRandomVoiceFromTable>()?.audioClipTable;
