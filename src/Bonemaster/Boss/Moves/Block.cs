@@ -114,10 +114,10 @@ internal sealed class Block : Part<Kit>
         // no guard, guard. With it off, every Idle guards.
         Guard("Idle", null, null, () => { guardThisIdle = !everyOther.Value || !guardThisIdle; return guardThisIdle; });
         if (chase.Value) Guard("Chase", null, null);
-        Guard("T Slash Antic", slashGuard.Value,
-            k.QuickWindUps.TryGetValue("T Slash Antic", out string slashQuick) ? slashQuick : null);
-        Guard("GDash Antic", lungeGuard.Value,
-            k.QuickWindUps.TryGetValue("GDash Antic", out string lungeQuick) ? lungeQuick : null);
+        Guard(TripleSlash.FirstState, slashGuard.Value,
+            k.QuickWindUps.TryGetValue(TripleSlash.FirstState, out string slashQuick) ? slashQuick : null);
+        Guard(Lunge.FirstState, lungeGuard.Value,
+            k.QuickWindUps.TryGetValue(Lunge.FirstState, out string lungeQuick) ? lungeQuick : null);
         // Block Hit's movement actions are switched off and its x velocity is zeroed on entry, so
         // he holds his ground while blocking.
         foreach (var a in hit.Actions)
@@ -145,7 +145,7 @@ internal sealed class Block : Part<Kit>
         // Coming out of his raised arms he may go straight back into the attack he was winding up
         // or hand the turn back through the range check.
         var replays = new System.Collections.Generic.List<string>();
-        foreach (string move in new[] { "T Slash Antic", "GDash Antic" })
+        foreach (string move in new[] { TripleSlash.FirstState, Lunge.FirstState })
             if (k.QuickWindUps.ContainsKey(move))
             { replays.Add(move); FsmUtil.AddTransition(resume, "QUICK " + move, move); }
         // Example: a hit lands during T Slash Antic, which has a quick clip, so from is T Slash
