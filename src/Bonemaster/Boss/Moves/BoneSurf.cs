@@ -160,10 +160,10 @@ internal sealed class BoneSurf : Move
         windState.AddTransition("FINISHED", "Air Dive");
 
         // Where he has a pogo reaction, a second route runs from the ride's end into the wind-up.
-        if (k.Fsm.Fsm.GetState("Pogo Air") != null)
+        if (k.Fsm.Fsm.GetState(BeastPogo.AirFirst) != null)
         {
             Route.After(k, Name, "Surf Down?", drop.Name, new[] { "FINISHED" })
-                .When("POGO", "Pogo Air", PogoReaches, "")
+                .When("POGO", BeastPogo.AirFirst, PogoReaches, "")
                 .Continue(windState.Name, () => 1f, 99, 99)
                 .Build()
                 .Forced = Brain.Practice.RouteOutcome;
