@@ -79,7 +79,7 @@ internal sealed class BoneBite : Move
         {
             k.FaceHero();
             if (k.Body != null) k.Body.linearVelocity = Vector2.zero;
-            k.Play("Stamp Ready");
+            k.Play(Stamp.Ready);
             Picks.Say("bite-call", k.Voice(),
                 k.Self.transform.position, 1f, "bone_hunter_call_04", k.PitchScale, k.Self);
         } });
@@ -91,12 +91,12 @@ internal sealed class BoneBite : Move
             Preview();
         });
         var planted = k.New(Name, "Bite Planted");
-        FsmUtil.AddAction(planted, new Do { What = "", Enter = () => k.Play("Stamp Planted") });
+        FsmUtil.AddAction(planted, new Do { What = "", Enter = () => k.Play(Stamp.Planted) });
         // Waits tell minus 1/6 s and never less than zero. With the default 0.38 that is about
         // 0.213 s.
         FsmUtil.AddAction(planted, Steps.After(() => Mathf.Max(0f, tell.Value - 1f / 6f)));
         var recovery = k.New(Name, "Bite Recover");
-        FsmUtil.AddAction(recovery, new Do { What = "", Enter = () => k.Play("Stamp Out") });
+        FsmUtil.AddAction(recovery, new Do { What = "", Enter = () => k.Play(Stamp.Out) });
         FsmUtil.AddAction(recovery, Steps.After(() => recover.Value));
         FsmUtil.AddTransition(start, "FINISHED", tap.Name);
         FsmUtil.AddTransition(tap, "FINISHED", planted.Name);
