@@ -116,7 +116,7 @@ internal sealed class BoneSurf : Move
         }
         // Length of the wind-up clip in seconds, and the wind state's duration; for example, 12
         // frames at 24 fps gives 0.5 s.
-        float windFor = wind.frames.Length / (float)wind.fps;
+        float windFor = wind.frames.Length / wind.fps;
 
         SharpDrawing.Prepare(Bones.Drawings, size.Value, size.Value);
         var streak = k.Child("ADash Effect");
