@@ -308,21 +308,21 @@ namespace BossKit.World
             var onTerrain = floorHit.collider != null;
 
             // the wave the fighter is put into, under the Battle Scene
-            var wall = new GameObject("Wave " + Kit.Tag);
+            var waveObject = new GameObject("Wave " + Kit.Tag);
             // With worldPositionStays false, the wave keeps a zero local position and sits on the
             // Battle Scene.
-            wall.transform.SetParent(battle.transform, false);
-            var waves = wall.AddComponent<BattleWave>();
-            waves.startDelay = 0f;
-            waves.remainingEnemyToEnd = 0;
+            waveObject.transform.SetParent(battle.transform, false);
+            var newWave = waveObject.AddComponent<BattleWave>();
+            newWave.startDelay = 0f;
+            newWave.remainingEnemyToEnd = 0;
             // The new wave starts without delay and activates its enemies on start.
-            waves.activateEnemiesOnStart = true;
+            newWave.activateEnemiesOnStart = true;
 
             // Added to the Battle Scene's own object, so the LockInBattle and WaveStarted patches
             // find it with GetComponent.
             var arena = battle.gameObject.AddComponent<Arena>();
             arena.Battle = battle;
-            arena.Wave = wall.transform;
+            arena.Wave = waveObject.transform;
             arena.Left = gateLeft;
             arena.Right = gateRight;
             // With no floor hit, the floor is taken as 3 below gate height.
@@ -389,23 +389,23 @@ namespace BossKit.World
                 {
                     arena.Floor = floorFor.point.y;
                     Kit.Info(
-                        $"battle room: {Room}: the demo's lock is wider than the room, so its floor is slid down under where he stands ({Jn(gateLeft)}..{Jn(gateRight)} -> {Jn(arena.Left)}..{Jn(arena.Right)}), and {StartTrigger} follows it");
+                        $"battle room: {Room}: the demo's lock is wider than the room, so its floor is slid down under where he stands ({ForLog(gateLeft)}..{ForLog(gateRight)} -> {ForLog(arena.Left)}..{ForLog(arena.Right)}), and {StartTrigger} follows it");
                     onTerrain = true;
                 }
             }
 
-            var langer = GameManager.instance;
-            var dir = langer != null && langer.entryGateName != null ? langer.entryGateName : "";
+            var manager = GameManager.instance;
+            var door = manager != null && manager.entryGateName != null ? manager.entryGateName : "";
             // The door's name decides first: a name starting with "right" means he came from the
             // right, one starting with "left" from the left. Any other name falls back to his
             // position against the centre, and with no hero at all he counts as from the right.
-            var fromGame = HeroController.instance;
+            var hero = HeroController.instance;
 
             // whence he walked in: told by the door's name, else by which side
             // of the arena he stands on
-            arena.FromRight = dir.StartsWith("right", StringComparison.Ordinal) || !dir.StartsWith("left", StringComparison.Ordinal) && (
-                fromGame == null
-                || fromGame.transform.position.x > arena.Centre);
+            arena.FromRight = door.StartsWith("right", StringComparison.Ordinal) || !door.StartsWith("left", StringComparison.Ordinal) && (
+                hero == null
+                || hero.transform.position.x > arena.Centre);
 
             // The walking bounds sit GateHalf inside each wall.
             arena.InnerLeft = arena.Left + Arena.GateHalf;
@@ -423,7 +423,7 @@ namespace BossKit.World
                 && Mathf.Abs(arena.Floor - (gateY + 2f)) < 0.01f;
 
             Kit.Info(
-                $"battle room: {Room}: looking at {BattleSceneName}: gates {Jn(gateLeft)} to {Jn(gateRight)}, gate height {Jn(gateY)}, floor {Jn(arena.Floor)}, the wall on the {(arena.FromRight ? "right" : "left")}, the wall margin {Jn(wallMargin)}, the place {Jn(arena.PlaceX)}, {(placed ? "on the level's floor" : "no floor found, so the level's own floor is going to be lent")}, camera {Jn(arena.CameraMinX)} to {Jn(arena.CameraMaxX)}");
+                $"battle room: {Room}: looking at {BattleSceneName}: gates {ForLog(gateLeft)} to {ForLog(gateRight)}, gate height {ForLog(gateY)}, floor {ForLog(arena.Floor)}, the wall on the {(arena.FromRight ? "right" : "left")}, the wall margin {ForLog(wallMargin)}, the place {ForLog(arena.PlaceX)}, {(placed ? "on the level's floor" : "no floor found, so the level's own floor is going to be lent")}, camera {ForLog(arena.CameraMinX)} to {ForLog(arena.CameraMaxX)}");
 
             // Spawn must put a HealthManager somewhere under the new wave. If none is found or
             // Spawn throws, both additions are destroyed, and the game's own waves have not yet
@@ -432,13 +432,13 @@ namespace BossKit.World
             try
             {
                 Spawn(arena);
-                fight = wall.GetComponentInChildren<HealthManager>(true);
+                fight = waveObject.GetComponentInChildren<HealthManager>(true);
                 if (fight == null)
                     throw new InvalidOperationException("nothing to fight was put in the room");
             }
             catch (Exception error)
             {
-                UnityEngine.Object.Destroy(wall);
+                UnityEngine.Object.Destroy(waveObject);
                 UnityEngine.Object.Destroy(arena);
                 Kit.Log.LogError(
                     $"battle room: the duel could not be set up, so {Room} keeps its battle: {error}");
@@ -466,7 +466,7 @@ namespace BossKit.World
             }
 
             // only the new wave is left for the Battle Scene to run
-            battle.waves = new List<BattleWave> { waves };
+            battle.waves = new List<BattleWave> { newWave };
 
             if (NoEndSlomo) battle.noEndSlomo = true;
 
@@ -488,7 +488,7 @@ namespace BossKit.World
             // found.
             if (!placed && !float.IsNaN(arena.PlaceFloor))
                 Kit.Info(
-                    $"battle room: {Room}: he is placed on the level's floor, {Jn(arena.PlaceFloor)}, {Mathf.Abs(arena.PlaceFloor - arena.Floor):0.00} from the floor under the Battle Scene's own trigger");
+                    $"battle room: {Room}: he is placed on the level's floor, {ForLog(arena.PlaceFloor)}, {Mathf.Abs(arena.PlaceFloor - arena.Floor):0.00} from the floor under the Battle Scene's own trigger");
         }
 
         /// <summary>
@@ -536,7 +536,7 @@ namespace BossKit.World
                     var underPlacer = FloorUnder(arena.PlaceX, arena.GateY + 2f);
                     if (!float.IsNaN(underPlacer) && !float.IsNaN(arena.PlaceFloor))
                         Kit.Info(
-                            $"battle room: {Room}: the floor under the fighter is {Jn(underPlacer)}, {(Mathf.Abs(underPlacer - arena.PlaceFloor) < 0.3f ? "the same as under him where he was put in" : $"{Mathf.Abs(underPlacer - arena.PlaceFloor):0.00} from where he was put in")}");
+                            $"battle room: {Room}: the floor under the fighter is {ForLog(underPlacer)}, {(Mathf.Abs(underPlacer - arena.PlaceFloor) < 0.3f ? "the same as under him where he was put in" : $"{Mathf.Abs(underPlacer - arena.PlaceFloor):0.00} from where he was put in")}");
                 }
 
                 // A fighter without an FSM of that name gets no event.
@@ -554,8 +554,8 @@ namespace BossKit.World
         {
             // Find takes a name or a path below the Battle Scene.
             var start = battle.transform.Find(StartTrigger);
-            var board = start != null ? start.GetComponent<BoxCollider2D>() : null;
-            if (board == null)
+            var box = start != null ? start.GetComponent<BoxCollider2D>() : null;
+            if (box == null)
             {
                 // no such box: the Battle Scene's own trigger, if it has one
                 var own = battle.GetComponent<BoxCollider2D>();
@@ -564,7 +564,7 @@ namespace BossKit.World
                 if (own != null && own.isTrigger)
                 {
                     start = battle.transform;
-                    board = own;
+                    box = own;
                 }
                 else
                 {
@@ -589,12 +589,12 @@ namespace BossKit.World
             lossy = Mathf.Abs(lossy) > 0.001f ? lossy : 1f;
 
             // the box's offset and size are local, so the scale is divided out
-            board.offset = new Vector2(
-                ((near + far) / 2f - frame.position.x) / lossy, board.offset.y);
+            box.offset = new Vector2(
+                ((near + far) / 2f - frame.position.x) / lossy, box.offset.y);
             // With the frame at x 20 and scale 2, the offset is (25.5-20)/2 = 2.75 and the size
             // 13/2 = 6.5. The offset keeps the scale's sign, so a mirrored frame still centres the
             // box; the size does not.
-            board.size = new Vector2((far - near) / Mathf.Abs(lossy), board.size.y);
+            box.size = new Vector2((far - near) / Mathf.Abs(lossy), box.size.y);
         }
 
         /// <summary>
@@ -638,18 +638,18 @@ namespace BossKit.World
                 strangers.ConvertAll(s => $"scene \"{s.scene}\" (its object \"{s.name}\")"));
             // With no match, Find gives the default tuple, whose name is null.
             var named = strangers.Find(s => s.name == BattleSceneName);
-            var was = named.name != null
+            var hint = named.name != null
                 ? $": \"{BattleSceneName}\" is the object's name; its scene is \"{named.scene}\""
                 : "";
 
             Kit.Log.LogWarning(
-                $"battle room: {Room} was to be staged, but no Battle Scene woke in scene \"{BattleSceneName}\" (its BattleSceneName); a Battle Scene woke in {heard}, and nothing was staged. BattleSceneName is the room's Unity scene name, e.g. Ant_05b, not the Battle Scene object's name{was}");
+                $"battle room: {Room} was to be staged, but no Battle Scene woke in scene \"{BattleSceneName}\" (its BattleSceneName); a Battle Scene woke in {heard}, and nothing was staged. BattleSceneName is the room's Unity scene name, e.g. Ant_05b, not the Battle Scene object's name{hint}");
         }
 
         /// <summary>
         /// A number for log lines; "none" where there is none.
         /// </summary>
-        internal static string Jn(float y) => float.IsNaN(y)
+        internal static string ForLog(float y) => float.IsNaN(y)
             ? "none"
             : y.ToString("0.00", CultureInfo.InvariantCulture);
 
