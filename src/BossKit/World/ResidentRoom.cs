@@ -461,9 +461,9 @@ private static void Loaded(Scene scene, LoadSceneMode mode) {
     /// events.
     /// </summary>
     private void SendBoss(Arena a, string evt) {
-        foreach (var control in a.Wave.GetComponentsInChildren<HealthManager>(true)) {
-            if (control.transform.parent != a.Wave) continue;
-            var fsm = PlayMakerFSM.FindFsmOnGameObject(control.gameObject, BossFsm);
+        foreach (var boss in a.Wave.GetComponentsInChildren<HealthManager>(true)) {
+            if (boss.transform.parent != a.Wave) continue;
+            var fsm = PlayMakerFSM.FindFsmOnGameObject(boss.gameObject, BossFsm);
             if (fsm != null) fsm.SendEvent(evt);
         }
     }
