@@ -45,7 +45,7 @@ internal sealed class ResidentRoom {
     /// <summary>
     /// Must run before the scene loads that should be staged.
     /// </summary>
-    public static void Init(HarmonyLib.Harmony harmony) {
+    public static void Init(Harmony harmony) {
         try {
             harmony.PatchAll(typeof(Patches));
             Kit.OnSceneLoaded(Loaded);
