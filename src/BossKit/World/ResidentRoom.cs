@@ -363,8 +363,7 @@ private static void Loaded(Scene scene, LoadSceneMode mode) {
     public void Leave(string scene, string door, float after, bool ownFade = false) {
         // The transition is dropped if this room is staged again before the wait ends, or if no
         // game manager exists then.
-        int thisVisit = visit;
-        Runner.Run(LeaveAfter(scene, door, after, ownFade, thisVisit));
+        Runner.Run(LeaveAfter(scene, door, after, ownFade, visit));
     }
 
     private IEnumerator LeaveAfter(string scene, string door, float after, bool ownFade, int thisVisit) {
