@@ -239,7 +239,7 @@ private static void Loaded(Scene scene, LoadSceneMode mode) {
         a.InnerLeft = InnerLeft; a.InnerRight = InnerRight;
         // Outer bounds lie 0.7 outside the inner faces; for example, inner 10 to 40 gives outer
         // 9.3 to 40.7.
-        a.Left = InnerLeft - 0.7f; a.Right = InnerRight + 0.7f;
+        a.Left = InnerLeft - Arena.GateHalf; a.Right = InnerRight + Arena.GateHalf;
         a.Roof = Roof; a.Floor = Floor; a.GateY = Floor + 2f;
         a.FromRight = EntersFromRight != null ? EntersFromRight() : EntryFromRight(scene, a.Centre);
         a.PlaceX = a.Along(PlaceAt());
