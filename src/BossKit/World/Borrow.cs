@@ -220,17 +220,17 @@ internal static class Borrow
             // skipped.
             if (bundle == null || bundle.isStreamedSceneAssetBundle || !indexedFiles.Add(bundle)) continue;
             // Each file is indexed once per scene, every name it ships filed under its name.
-            foreach (var shipping in bundle.GetAllAssetNames())
+            foreach (var assetName in bundle.GetAllAssetNames())
             {
                 // Example: "assets/sfx/roar.wav" gives the file "roar.wav" and the name "roar".
-                var file = shipping[(shipping.LastIndexOf('/') + 1)..];
+                var file = assetName[(assetName.LastIndexOf('/') + 1)..];
                 int dot = file.LastIndexOf('.');
                 // A name with no dot, or one starting with a dot, is skipped.
                 if (dot <= 0) continue; // not splittable, so there is no honest name for it here
                 var name = file[..dot];
                 if (!inFiles.TryGetValue(name, out var shippedIn))
                     inFiles[name] = shippedIn = new List<(AssetBundle, string)>();
-                shippedIn.Add((bundle, shipping));
+                shippedIn.Add((bundle, assetName));
             }
         }
     }
@@ -293,17 +293,17 @@ internal static class Borrow
                 if (asset != null) return asset;
                 Kit.Log.LogWarning($"borrow: {bundle.name} names {key} but loading it as {w.Kind.Name} gave nothing");
             }
-        foreach (var pool in opened)
+        foreach (var bundle in opened)
         {
-            if (pool == null || pool.isStreamedSceneAssetBundle) continue;
+            if (bundle == null || bundle.isStreamedSceneAssetBundle) continue;
             // Files opened here are also tried by the bare name, in case their asset names don't
             // index under it.
-            var direct = pool.LoadAsset(w.Name, w.Kind);
+            var direct = bundle.LoadAsset(w.Name, w.Kind);
             if (direct != null) return direct;
             // Only prefabs get the full scan. It loads every GameObject in the file and compares
             // object names.
             if (w.Kind != typeof(GameObject)) continue;
-            foreach (var o in pool.LoadAllAssets(w.Kind))
+            foreach (var o in bundle.LoadAllAssets(w.Kind))
                 if (o != null && o.name == w.Name) return o;
         }
         return null;
