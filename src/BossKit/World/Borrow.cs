@@ -111,7 +111,7 @@ internal static class Borrow
     }
 
     // Kept, so what was loaded by address is never released while it is lent.
-    private static readonly List<UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle> held = new();
+    private static readonly List<AsyncOperationHandle> held = new();
 
     private static IEnumerator LoadAtTitle()
     {
@@ -173,7 +173,7 @@ internal static class Borrow
         if (loadedByKind.TryGetValue(kind, out var done)) return done;
         var map = new Dictionary<string, Object>();
         // All objects of a type in memory; the first one of each name is kept.
-        using (global::BossKit.Core.Clock.Time("FindObjectsOfTypeAll"))
+        using (Clock.Time("FindObjectsOfTypeAll"))
             foreach (var o in Resources.FindObjectsOfTypeAll(kind))
                 if (o != null && !map.ContainsKey(o.name)) map[o.name] = o;
         loadedByKind[kind] = map;
@@ -254,7 +254,7 @@ internal static class Borrow
             foreach (var extra in w.Also)
                 if (openedNames.Add(extra)) yield return Open(extra);
             if (openedNames.Add(w.Bundle)) yield return Open(w.Bundle);
-            using (global::BossKit.Core.Clock.Time("Borrow.FindLoaded")) w.Got = FindLoaded(w);
+            using (Clock.Time("Borrow.FindLoaded")) w.Got = FindLoaded(w);
             // Not in any file opened or loaded: try the address the catalog lists it under.
             if (w.Got == null) yield return ByAddress(w);
             if (w.Got == null)
@@ -368,7 +368,7 @@ internal static class Borrow
         if (catalogKeys == null)
         {
             catalogKeys = new List<(IResourceLocator, string)>();
-            using (global::BossKit.Core.Clock.Time(""))
+            using (Clock.Time(""))
                 foreach (var locator in Addressables.ResourceLocators)
                     foreach (var k in locator.Keys)
                         if (k is string key) catalogKeys.Add((locator, key));
