@@ -253,6 +253,6 @@ internal static class LentPatches
     /// <summary>
     /// Both members of the game's serializer code are resolved once, when this class is first used.
     /// </summary>
-    private static readonly HarmonyLib.AccessTools.FieldRef<JsonSerializer> serializer = AccessTools.StaticFieldRefAccess<JsonSerializer>(AccessTools.Field(typeof(SaveDataUtility), "_serializer"));
+    private static readonly AccessTools.FieldRef<JsonSerializer> serializer = AccessTools.StaticFieldRefAccess<JsonSerializer>(AccessTools.Field(typeof(SaveDataUtility), "_serializer"));
     private static readonly MethodInfo create = AccessTools.Method(typeof(SaveDataUtility), "CreateJsonObjects");
 }
