@@ -93,8 +93,8 @@ internal sealed class Corpse
         var collection = sprite?.Collection;
         // GetSpriteIdByName gives -1 when the drawing is absent, so a missing boss, collection or
         // drawing logs a warning and yields no corpse.
-        var sprite4 = collection == null ? -1 : collection.GetSpriteIdByName(Seated);
-        if (boss == null || collection == null || sprite4 < 0)
+        var spriteId = collection == null ? -1 : collection.GetSpriteIdByName(Seated);
+        if (boss == null || collection == null || spriteId < 0)
         {
             BonemasterPlugin.Log.LogWarning("corpse: his body or its " + Seated + " drawing is not to hand; no corpse");
             return null;
@@ -103,7 +103,7 @@ internal sealed class Corpse
         // The body is moved into the loaded room so that it goes away with that room, not with
         // whichever scene is active.
         SceneManager.MoveGameObjectToScene(body, scene);
-        tk2dBaseSprite.AddComponent<tk2dSprite>(body, collection, sprite4);
+        tk2dBaseSprite.AddComponent<tk2dSprite>(body, collection, spriteId);
         var scale = Brain.Scale.K;
         body.transform.localScale = new Vector3(scale, scale, 1f);
         body.transform.position = new Vector3(LieX, Floor, LieZ);
@@ -120,7 +120,7 @@ internal sealed class Corpse
                 mesh.sortingOrder = bossMesh.sortingOrder;   // his layer and order.
             }
         }
-        Wither(body, collection.spriteDefinitions[sprite4]);
+        Wither(body, collection.spriteDefinitions[spriteId]);
         return body;
     }
 
@@ -195,8 +195,8 @@ internal sealed class Corpse
         Object.Destroy(holder);
         entry.SetActive(true);
         var memory = entry.transform.Find(Thread).gameObject;
-        var boss = PlayMakerFSM.FindFsmOnGameObject(memory, ThreadFsm);
-        if (boss == null)
+        var machine = PlayMakerFSM.FindFsmOnGameObject(memory, ThreadFsm);
+        if (machine == null)
         {
             BonemasterPlugin.Log.LogWarning("corpse: her thread's copy has no machine; it can't open his memory");
             Object.Destroy(entry);
@@ -204,9 +204,9 @@ internal sealed class Corpse
         }
         // This points the copy at his inscription cell. It can open the memory only if the player
         // holds the Elegy when the room loads.
-        boss.FsmVariables.FindFsmString("Song Cell").Value = SongCell;
-        boss.FsmVariables.FindFsmBool("Allow Memory Enter").Value = PlayerData.instance.GetBool(Elegy);
-        memory.AddComponent<Taking>().Set(boss, () => ByCorpse = true);
+        machine.FsmVariables.FindFsmString("Song Cell").Value = SongCell;
+        machine.FsmVariables.FindFsmBool("Allow Memory Enter").Value = PlayerData.instance.GetBool(Elegy);
+        memory.AddComponent<Taking>().Set(machine, () => ByCorpse = true);
         // Her entry point shown in place, its appear clip held at its end and its particles cleared.
         var door = entry.transform.Find(Appear);
         if (door != null)
