@@ -51,7 +51,7 @@ internal sealed class Corpse
     {
         // This registers the inscription line under SongCell in the Song sheet; the copied
         // thread's machine is later pointed at the same cell.
-        BossKit.World.Words.Set("Song", SongCell, Line);
+        Words.Set("Song", SongCell, Line);
         SceneManager.sceneLoaded += (scene, _) =>
         {
             if (scene.name != RealRoom)
@@ -151,7 +151,7 @@ internal sealed class Corpse
         // 2048-wide sheet give x0 = 512 - 2 = 510 and x1 = ceil(614.4) + 2 = 617.
         int x0 = Mathf.FloorToInt(left * sheetWidth) - Margin, x1 = Mathf.CeilToInt(right * sheetWidth) + Margin;
         int row0 = Mathf.FloorToInt(bottom * sheetHeight) - Margin, row1 = Mathf.CeilToInt(top * sheetHeight) + Margin;
-        var repaint = body.AddComponent<BossKit.Core.Repaint>();
+        var repaint = body.AddComponent<Repaint>();
         repaint.Look = Look;
         repaint.OnlyWorn = true;
         // The lambda captures the box, passes it to Withered.Paint and hands back the same pixel
@@ -270,7 +270,7 @@ internal sealed class Corpse
     /// It polls its machine every frame and fires the callback the first frame the active state is
     /// the entering state. marked stops it from firing again, and nothing fires before Set.
     /// </summary>
-    sealed class Taking : UnityEngine.MonoBehaviour
+    sealed class Taking : MonoBehaviour
     {
         PlayMakerFSM? fsm;
         System.Action? entered;
