@@ -56,8 +56,8 @@ namespace Bonemaster.World
             yield return new WaitForSeconds(openTime);
             foreach (var machine in her.GetComponentsInChildren<PlayMakerFSM>(true)) machine.enabled = false;
             foreach (var part in her.GetComponentsInChildren<Collider2D>(true)) part.enabled = false;
-            var deather = her.GetComponent<DamageHero>();
-            if (deather != null) deather.enabled = false;
+            var damage = her.GetComponent<DamageHero>();
+            if (damage != null) damage.enabled = false;
             her.transform.position = spot + Vector3.up * DropFrom;
             her.SetActive(true);
             foreach (var source in her.GetComponentsInChildren<AudioSource>(true)) source.Stop();
@@ -116,9 +116,9 @@ namespace Bonemaster.World
         /// </summary>
         static void Play(tk2dSpriteAnimator anim, string clip)
         {
-            var clipped = anim != null ? anim.GetClipByName(clip) : null;
-            if (clipped == null) { BonemasterPlugin.Log.LogWarning("stage: Karmelita has no " + clip); return; }
-            anim.Play(clipped);
+            var found = anim != null ? anim.GetClipByName(clip) : null;
+            if (found == null) { BonemasterPlugin.Log.LogWarning("stage: Karmelita has no " + clip); return; }
+            anim.Play(found);
             anim.PlayFromFrame(0);
         }
 
@@ -128,8 +128,8 @@ namespace Bonemaster.World
         /// </summary>
         static Transform Find(Transform root, string name)
         {
-            foreach (var all in root.GetComponentsInChildren<Transform>(true))
-                if (all.name == name) return all;
+            foreach (var t in root.GetComponentsInChildren<Transform>(true))
+                if (t.name == name) return t;
             return null;
         }
     }
