@@ -187,9 +187,9 @@ internal static class HeartDeath
         yield return new WaitForSeconds(Stagger);
 
         // When corpse returns null, the shake is given him instead and no flash plays.
-        var weight = corpse();
-        Shake.Do(GlobalSettings.Camera.BigShake, weight != null ? weight : him);
-        if (weight != null) weight.GetComponent<SpriteFlash>()?.FlashBossFinalHit();
+        var body = corpse();
+        Shake.Do(GlobalSettings.Camera.BigShake, body != null ? body : him);
+        if (body != null) body.GetComponent<SpriteFlash>()?.FlashBossFinalHit();
 
         // Zero seconds, so the music stops at once, while the ambience fades over AtmosFade.
         Mix(MusicMixer, Silent, 0f);
@@ -361,22 +361,22 @@ internal static class HeartDeath
 
         // The active render texture is swapped only for ReadPixels, and the previous one is
         // restored.
-        var on = RenderTexture.active;
+        var previous = RenderTexture.active;
         RenderTexture.active = target;
         var capture = new Texture2D(w, h, TextureFormat.RGBAHalf, false);
         capture.ReadPixels(new Rect(0, 0, w, h), 0, 0);
         capture.Apply();
-        RenderTexture.active = on;
+        RenderTexture.active = previous;
 
         // The half-float capture is copied into an RGBA32 texture, which the sprite keeps; the
         // capture is destroyed below.
-        var sprite = new Texture2D(w, h, TextureFormat.RGBA32, false)
+        var texture = new Texture2D(w, h, TextureFormat.RGBA32, false)
         {
             name = "Bonemaster figure",
             filterMode = FilterMode.Bilinear,
         };
-        sprite.SetPixels(capture.GetPixels());
-        sprite.Apply();
+        texture.SetPixels(capture.GetPixels());
+        texture.Apply();
 
         cam.targetTexture = null;
         Object.Destroy(capture);
@@ -394,7 +394,7 @@ internal static class HeartDeath
         // With a size of 2, pixels per unit become 32, so a drawing 164 pixels wide spans 5.125
         // units.
         return Sprite.Create(
-            sprite, new Rect(0, 0, w, h), pivot, DrawnPerUnit / size);
+            texture, new Rect(0, 0, w, h), pivot, DrawnPerUnit / size);
     }
 
     /// <summary>
