@@ -88,8 +88,8 @@ namespace Bonemaster.World
                     // variable. HeartDeath reads it through the lambda only when it needs it, so a
                     // corpse emitted after OnDeath fires can still be found.
                     GameObject fallen = null;
-                    var stone = him.GetComponent<EnemyDeathEffects>();
-                    if (stone != null) stone.CorpseEmitted += gameObject => fallen = gameObject;
+                    var deathEffects = him.GetComponent<EnemyDeathEffects>();
+                    if (deathEffects != null) deathEffects.CorpseEmitted += gameObject => fallen = gameObject;
                     him.OnDeath += () =>
                     {
                         Recording.Stop();
