@@ -36,10 +36,10 @@ namespace Bonemaster.World
 
         public static void Play()
         {
-            var parent = Room.InRoom(Singing);
+            var singing = Room.InRoom(Singing);
             // Both the object and a clip on its AudioSource are needed; without either, nothing is
             // copied or played.
-            if (parent == null || parent.GetComponent<AudioSource>()?.clip == null)
+            if (singing == null || singing.GetComponent<AudioSource>()?.clip == null)
             {
                 BonemasterPlugin.Log.LogWarning("recording: no \"" + Singing + "\" with a clip; he plays no recording");
                 return;
@@ -51,24 +51,24 @@ namespace Bonemaster.World
 
             // A copy of an inactive template starts inactive itself: its AudioSource cannot play
             // on awake, and its scripts never run before they are removed.
-            var was = parent.activeSelf;
-            parent.SetActive(false); // keep the template's own AudioSource from starting
-            var local = Object.Instantiate(parent, parent.transform.parent);
-            parent.SetActive(was);
-            local.name = Name;
+            var was = singing.activeSelf;
+            singing.SetActive(false); // keep the template's own AudioSource from starting
+            var copy = Object.Instantiate(singing, singing.transform.parent);
+            singing.SetActive(was);
+            copy.name = Name;
 
-            foreach (var behaviour in local.GetComponents<MonoBehaviour>())
+            foreach (var behaviour in copy.GetComponents<MonoBehaviour>())
                 Object.DestroyImmediate(behaviour); // the copy's own scripts
 
-            var source = local.GetComponent<AudioSource>();
+            var source = copy.GetComponent<AudioSource>();
             source.playOnAwake = false; // no sound until the needle is down
             source.loop = true;         // it plays on until stopped
             // Added while inactive, so the Cylinder's Awake runs at the SetActive below, after the
             // source has been configured.
-            local.AddComponent<Cylinder>();
-            local.SetActive(true);
+            copy.AddComponent<Cylinder>();
+            copy.SetActive(true);
 
-            Sound.Play(Sound.Pick(Needle, null), local.transform.position, 1f, 1f); // the needle drops
+            Sound.Play(Sound.Pick(Needle, null), copy.transform.position, 1f, 1f); // the needle drops
             source.PlayDelayed(NeedleTime);
         }
 
@@ -76,16 +76,16 @@ namespace Bonemaster.World
         // sound, for when a fresh record replaces this one.
         public static void Stop(bool quiet = false)
         {
-            var local = Room.InRoom("Boss Scene/" + Name);
-            if (local == null) return;
+            var copy = Room.InRoom("Boss Scene/" + Name);
+            if (copy == null) return;
 
-            var source = local.GetComponent<AudioSource>();
+            var source = copy.GetComponent<AudioSource>();
             if (source != null) source.Stop(); // off the record, and the script with it
-            if (!quiet) Sound.Play(Sound.Pick(Lift, null), local.transform.position, 1f, 1f);
+            if (!quiet) Sound.Play(Sound.Pick(Lift, null), copy.transform.position, 1f, 1f);
 
             // Object.Destroy takes effect at the end of the frame, when the Cylinder's OnDisable
             // drops its live flag.
-            Object.Destroy(local);
+            Object.Destroy(copy);
         }
     }
 
@@ -412,13 +412,13 @@ namespace Bonemaster.World
                 // the reads folds it back. For example, wowAt 50 with warp 192.3 gives lo = −143
                 // and slot 437 of 580.
                 double delayed = wowAt - warp; // how far behind its moment of playing this sound is played
-                int last = wowLine.Length;     // read between samples at the delayed position
+                int length = wowLine.Length;   // read between samples at the delayed position
                 var lo = (int)System.Math.Floor(delayed);
                 var f = (float)(delayed - lo);
                 // Linear interpolation between the two frames that straddle the delayed position,
                 // weighted by the fraction f.
-                var wobbled = wowLine[((lo % last) + last) % last] * (1 - f) + wowLine[(((lo + 1) % last) + last) % last] * f;
-                wowAt = (wowAt + 1) % last;
+                var wobbled = wowLine[((lo % length) + length) % length] * (1 - f) + wowLine[(((lo + 1) % length) + length) % length] * f;
+                wowAt = (wowAt + 1) % length;
 
                 // A feedback comb over the horn's round trip, returning 0.25 of each lap.
                 var resonance = wobbled + HornFeedback * horn[hornAt];
