@@ -228,9 +228,9 @@ namespace Bonemaster.World
             wowLine = new float[(int)(WowAbout * 3 * rate) + 4]; // out to 3·WowAbout, plus room for the interpolation
             // The horn's round trip, 1.2 m at 343 m/s, comes to 168 frames at 48 kHz, about 3.5
             // ms.
-            horn = new float[UnityEngine.Mathf.Max(1, UnityEngine.Mathf.RoundToInt(HornLength * 2 / SoundSpeed * (float)rate))];
-            for (int k = 0; k < echoes.Length; k++) echoes[k] = new float[UnityEngine.Mathf.Max(1, UnityEngine.Mathf.RoundToInt(EchoMs[k] * (float)rate / 1000f))];
-            smear = new float[UnityEngine.Mathf.Max(1, UnityEngine.Mathf.RoundToInt(SmearMs * (float)rate / 1000f))];
+            horn = new float[Mathf.Max(1, Mathf.RoundToInt(HornLength * 2 / SoundSpeed * (float)rate))];
+            for (int k = 0; k < echoes.Length; k++) echoes[k] = new float[Mathf.Max(1, Mathf.RoundToInt(EchoMs[k] * (float)rate / 1000f))];
+            smear = new float[Mathf.Max(1, Mathf.RoundToInt(SmearMs * (float)rate / 1000f))];
             // The per-sample factors are e^(−1/(time · rate)): about 0.99584 for attack and
             // 0.999826 for release at 48 kHz.
             squeezeAttack = System.Math.Exp(-1d / (SqueezeAttack * rate));
@@ -276,7 +276,7 @@ namespace Bonemaster.World
             // For example, rumble at −34 dB targets 0.02 RMS; if the filtered noise measures 0.01,
             // the gain is 2. A zero reading gives 0, silencing that layer instead of dividing by
             // zero.
-            return rms > 0f ? UnityEngine.Mathf.Pow(10f, db / 20f) / rms : 0f;
+            return rms > 0f ? Mathf.Pow(10f, db / 20f) / rms : 0f;
         }
 
         /// <summary>
@@ -314,7 +314,7 @@ namespace Bonemaster.World
             // told latches after TellAfter seconds of live play; after that, Update only refreshes
             // live.
             if (!live || told) return;
-            playing += UnityEngine.Time.deltaTime;
+            playing += Time.deltaTime;
             if (playing < TellAfter) return;
             told = true;
         }
@@ -449,11 +449,11 @@ namespace Bonemaster.World
                 if (clickLeft > 0) { r += click; click *= ClickTail; clickLeft--; }
                 else if ((Noise() + 1f) * .5f < clickChance)
                 {
-                    var a = UnityEngine.Mathf.Log(ClickLeast); // a loudness spread evenly
-                    var b = UnityEngine.Mathf.Log(ClickMost);  // on a log scale
+                    var a = Mathf.Log(ClickLeast); // a loudness spread evenly
+                    var b = Mathf.Log(ClickMost);  // on a log scale
                     // This is exp of a uniform point between ln 0.02 and ln 0.1, so every equal
                     // ratio of loudness is equally likely.
-                    click = UnityEngine.Mathf.Exp(a + (b - a) * (Noise() + 1f) * .5f) * (Noise() < 0f ? -1f : 1f);
+                    click = Mathf.Exp(a + (b - a) * (Noise() + 1f) * .5f) * (Noise() < 0f ? -1f : 1f);
                     clickLeft = 1 + (int)((Noise() + 1f) * 1.5f); // one to three samples
                 }
 
