@@ -102,9 +102,9 @@ internal sealed class Aura : MonoBehaviour
         else
         {
             // the first loaded material of that name
-            string name4 = haze ? "Sprites-Screen" : material;
+            string materialName = haze ? "Sprites-Screen" : material;
             foreach (var m in UnityEngine.Resources.FindObjectsOfTypeAll<UnityEngine.Material>())
-                if (m != null && m.name == name4) { draw = m; break; }
+                if (m != null && m.name == materialName) { draw = m; break; }
         }
         if (draw == null) { Kit.Log.LogWarning("aura: no material for " + (material ?? "haze") + "; " + name + " is left out"); return null; }
 
