@@ -56,11 +56,11 @@ internal sealed class Aura : MonoBehaviour
     /// Shared by every aura and null until UseHaze finds them; until then Make uses the light's
     /// picture.
     /// </summary>
-    private static UnityEngine.Sprite hazeSprite;          // the haze's picture and material
-    private static UnityEngine.Material hazeMaterial;
+    private static Sprite hazeSprite;          // the haze's picture and material
+    private static Material hazeMaterial;
 
     /// <summary>Takes the haze's picture and material.</summary>
-    public static void UseHaze(UnityEngine.Transform haze)
+    public static void UseHaze(Transform haze)
     {
         var hr = haze != null ? haze.GetComponent<SpriteRenderer>() : null;
         hazeSprite = hr != null ? hr.sprite : null;
@@ -96,14 +96,14 @@ internal sealed class Aura : MonoBehaviour
         // no haze sprite has been found.
         var picture = haze && hazeSprite != null ? hazeSprite : lightSprite;
         if (picture == null) { Kit.Log.LogWarning("aura: no glow picture found; " + name + " is left out"); return null; }
-        UnityEngine.Material draw = null;
+        Material draw = null;
         if (haze && hazeSprite != null) draw = hazeMaterial;
         else if (material == "light") draw = lightPic != null ? lightPic.sharedMaterial : null;
         else
         {
             // the first loaded material of that name
             string materialName = haze ? "Sprites-Screen" : material;
-            foreach (var m in UnityEngine.Resources.FindObjectsOfTypeAll<UnityEngine.Material>())
+            foreach (var m in Resources.FindObjectsOfTypeAll<Material>())
                 if (m != null && m.name == materialName) { draw = m; break; }
         }
         if (draw == null) { Kit.Log.LogWarning("aura: no material for " + (material ?? "haze") + "; " + name + " is left out"); return null; }
