@@ -201,8 +201,8 @@ internal static class Clips
         tk2dSpriteAnimation library = OwnLibrary(body);
         if (library == null) { Kit.Log.LogWarning($"clips: {body.name} has no animator to splice {name} for"); return null; }
 
-        tk2dSpriteAnimationClip made = library.GetClipByName(name);
-        if (made != null) return made;
+        tk2dSpriteAnimationClip existing = library.GetClipByName(name);
+        if (existing != null) return existing;
 
         List<tk2dSpriteAnimationFrame> frames = new List<tk2dSpriteAnimationFrame>();
 
