@@ -59,11 +59,11 @@ internal static class Clips
         Dictionary<string, tk2dSpriteAnimationFrame> drawings = new Dictionary<string, tk2dSpriteAnimationFrame>();
 
         foreach (tk2dSpriteAnimationClip clip in library.clips)
-            if (clip?.frames != null) foreach (tk2dSpriteAnimationFrame drawn in clip.frames)
-                if (drawn?.spriteCollection != null)
+            if (clip?.frames != null) foreach (tk2dSpriteAnimationFrame frame in clip.frames)
+                if (frame?.spriteCollection != null)
                 {
-                    tk2dSpriteDefinition[] defs = drawn.spriteCollection.spriteDefinitions;
-                    if (drawn.spriteId >= 0 && drawn.spriteId < defs.Length) drawings[defs[drawn.spriteId].name] = drawn;
+                    tk2dSpriteDefinition[] defs = frame.spriteCollection.spriteDefinitions;
+                    if (frame.spriteId >= 0 && frame.spriteId < defs.Length) drawings[defs[frame.spriteId].name] = frame;
                 }
 
         List<tk2dSpriteAnimationClip> clips = new List<tk2dSpriteAnimationClip>(library.clips);
@@ -330,13 +330,13 @@ internal static class Clips
         HashSet<tk2dSpriteCollectionData> sheets = new HashSet<tk2dSpriteCollectionData>();
 
         foreach (tk2dSpriteAnimationClip clip in library.clips)
-            if (clip?.frames != null) foreach (tk2dSpriteAnimationFrame drawn in clip.frames)
-                if (drawn?.spriteCollection != null)
+            if (clip?.frames != null) foreach (tk2dSpriteAnimationFrame frame in clip.frames)
+                if (frame?.spriteCollection != null)
                 {
-                    sheets.Add(drawn.spriteCollection);
-                    tk2dSpriteDefinition[] defs = drawn.spriteCollection.spriteDefinitions;
-                    if (drawn.spriteId >= 0 && drawn.spriteId < defs.Length && defs[drawn.spriteId].name == name)
-                        return new tk2dSpriteAnimationFrame { spriteCollection = drawn.spriteCollection, spriteId = drawn.spriteId };
+                    sheets.Add(frame.spriteCollection);
+                    tk2dSpriteDefinition[] defs = frame.spriteCollection.spriteDefinitions;
+                    if (frame.spriteId >= 0 && frame.spriteId < defs.Length && defs[frame.spriteId].name == name)
+                        return new tk2dSpriteAnimationFrame { spriteCollection = frame.spriteCollection, spriteId = frame.spriteId };
                 }
 
         tk2dBaseSprite sprite = body.GetComponent<tk2dBaseSprite>();
