@@ -208,8 +208,8 @@ internal static class Clips
 
         foreach (Segment run in runs)
         {
-            List<tk2dSpriteAnimationFrame> seen = RunFrames(body, library, run, out float fps, out string why);
-            if (seen == null) { Kit.Log.LogWarning($"clips: {name} not made: {why}"); return null; }
+            List<tk2dSpriteAnimationFrame> poses = RunFrames(body, library, run, out float fps, out string why);
+            if (poses == null) { Kit.Log.LogWarning($"clips: {name} not made: {why}"); return null; }
 
             // A run with no rate of its own (a drawings run without fps, or a source clip at 0
             // fps) plays one game frame per pose at the base rate.
@@ -221,7 +221,7 @@ internal static class Clips
             float step = baseFps / Mathf.Max(0.01f, fps);
             float carry = 0;
 
-            for (int i = 0; i < seen.Count; i++)
+            for (int i = 0; i < poses.Count; i++)
             {
                 // each pose is held base/run fps frames, the rounding carried so the holds spread evenly across the run
                 carry += step;
@@ -233,7 +233,7 @@ internal static class Clips
                 // add nothing.
                 if (run.Holds.TryGetValue(i, out int extra)) hold += Mathf.Max(0, extra);
 
-                tk2dSpriteAnimationFrame f = seen[i];
+                tk2dSpriteAnimationFrame f = poses[i];
 
                 for (int k = 0; k < hold; k++)
                 {
@@ -290,7 +290,7 @@ internal static class Clips
     private static List<tk2dSpriteAnimationFrame> RunFrames(GameObject body, tk2dSpriteAnimation library, Segment run, out float fps, out string why)
     {
         fps = run.Fps;
-        why = ""; List<tk2dSpriteAnimationFrame> seen = new List<tk2dSpriteAnimationFrame>();
+        why = ""; List<tk2dSpriteAnimationFrame> poses = new List<tk2dSpriteAnimationFrame>();
 
         // A RUN OF DRAWINGS: a body's drawings in sequence, one frame each
         if (run.Drawings != null)
@@ -299,9 +299,9 @@ internal static class Clips
             {
                 tk2dSpriteAnimationFrame f = FindDrawing(body, library, name);
                 if (f == null) { why = $"{body.name} has no drawing called {name}"; return null; }
-                seen.Add(f);
+                poses.Add(f);
             }
-            return seen;
+            return poses;
         }
 
         tk2dSpriteAnimationClip source = run.Clip != null ? library.GetClipByName(run.Clip) : null;
@@ -311,15 +311,15 @@ internal static class Clips
         // into 0..to, so a clip run always has at least one frame: with 10 frames, From 3 and To
         // -1 give frames 3 to 9, while From 12 with To 5 gives frame 5 alone.
         int to = run.To < 0 ? source.frames.Length - 1 : Mathf.Min(run.To, source.frames.Length - 1);
-        for (int f = Mathf.Clamp(run.From, 0, to); f <= to; f++) seen.Add(source.frames[f]);
+        for (int f = Mathf.Clamp(run.From, 0, to); f <= to; f++) poses.Add(source.frames[f]);
         // Reversing after the slice turns 3..9 into 9..3, and Holds and Events then index this
         // reversed order.
-        if (run.Reverse) seen.Reverse();
+        if (run.Reverse) poses.Reverse();
 
         // A clip run without a rate takes the source clip's rate.
         if (fps <= 0) fps = source.fps;
         else if (fps > source.fps + 0.01f) Kit.Log.LogWarning($"clips: a run of {source.name} at {fps} fps is faster than drawn ({source.fps}): Gate 6");
-        return seen;
+        return poses;
     }
 
     /// <summary>Where a named drawing's frame is held among a body's loaded sheets: ITS OWN FIRST, then any sheet the body carries.</summary>
