@@ -28,7 +28,7 @@ internal static class Cutout
     public static Sprite FromLibrary(string library, string drawing, Rect region, Keep keep, out string why)
     {
         why = "";
-        tk2dSpriteAnimation lib = Core.Library.Get(library);
+        tk2dSpriteAnimation lib = Library.Get(library);
         if (lib == null) { why = $"library {library} is not loaded"; return null; }
 
         // Uses the first sheet, in clip and frame order, that knows the drawing by name; the
