@@ -137,8 +137,8 @@ internal static class Cutout
 
                 // Brightness is the largest channel and saturation is the spread over it: (200,
                 // 190, 180) gives 0.78 and 0.1, which passes the default Keep fully.
-                float bright = Mathf.Max((int)c.r, Mathf.Max((int)c.g, (int)c.b)) / 255f;
-                float dull = Mathf.Min((int)c.r, Mathf.Min((int)c.g, (int)c.b)) / 255f;
+                float bright = Mathf.Max(c.r, Mathf.Max(c.g, c.b)) / 255f;
+                float dull = Mathf.Min(c.r, Mathf.Min(c.g, c.b)) / 255f;
                 float saturation = bright > 0 ? (bright - dull) / bright : 0f;
                 float alpha = c.a / 255f;
                 // Saturation is negated so lower saturation ramps toward keeping the pixel. The
