@@ -25,7 +25,7 @@ sealed class FrameWatch : MonoBehaviour
     sealed class Span { public string Clip = ""; public int From, To; public GameObject Box; public bool Open; }
     readonly List<Hook> hooks = new List<Hook>();
     readonly List<Span> spans = new List<Span>();
-    tk2dSpriteAnimator animr;
+    tk2dSpriteAnimator animator;
     tk2dSpriteAnimationClip clip, pre;   // this frame, and what was playing before an event cut playingClip
     int frame = -1;
     bool hooked;
@@ -65,17 +65,17 @@ sealed class FrameWatch : MonoBehaviour
     // Also called every Update, in case the animator was not there on enable.
     void Listen()
     {
-        if (animr == null) animr = GetComponent<tk2dSpriteAnimator>();
+        if (animator == null) animator = GetComponent<tk2dSpriteAnimator>();
         // hooked keeps the handler from being added twice.
-        if (animr == null || hooked) return;
-        animr.AnimationEventTriggeredEvent += OnEvent;
+        if (animator == null || hooked) return;
+        animator.AnimationEventTriggeredEvent += OnEvent;
         hooked = true;
     }
 
     void Update()
     {
         Listen();
-        if (animr != null) pre = animr.CurrentClip;
+        if (animator != null) pre = animator.CurrentClip;
     }
 
     void OnEvent(tk2dSpriteAnimator a, tk2dSpriteAnimationClip playing, int index)
@@ -102,10 +102,10 @@ sealed class FrameWatch : MonoBehaviour
 
     void LateUpdate()
     {
-        if (animr == null) animr = GetComponent<tk2dSpriteAnimator>();
-        if (animr == null) return;
-        var now = animr.CurrentClip;
-        int f = now != null ? animr.CurrentFrame : -1;
+        if (animator == null) animator = GetComponent<tk2dSpriteAnimator>();
+        if (animator == null) return;
+        var now = animator.CurrentClip;
+        int f = now != null ? animator.CurrentFrame : -1;
 
         // A new clip starts counting its frames from the beginning.
         if (now != clip) { clip = now; frame = -1; }
@@ -143,7 +143,7 @@ sealed class FrameWatch : MonoBehaviour
 
     void OnDisable()
     {
-        if (animr != null && hooked) animr.AnimationEventTriggeredEvent -= OnEvent;
+        if (animator != null && hooked) animator.AnimationEventTriggeredEvent -= OnEvent;
         hooked = false;
         foreach (var s in spans) if (s.Box != null) { s.Box.SetActive(false); s.Open = false; }
         // Reset so that on re-enable the current clip's frames are counted from its start.
