@@ -91,7 +91,7 @@ sealed class FrameWatch : MonoBehaviour
         var f = about.frames[index];
         foreach (var h in hooks)
         {
-            if (h.OnEvent == null || !(h.Clip == about.name)) continue;
+            if (h.OnEvent == null || h.Clip != about.name) continue;
             if (h.Info != null && h.Info != f.eventInfo) continue;
             if (h.Frame >= 0 && h.Frame != index) continue;
             // A throwing hook is logged and the remaining hooks still run.
