@@ -52,10 +52,10 @@ static class Library
     /// </summary>
     public static void Ask(string name)
     {
-        var roads = Bundles(name);
-        if (roads.Length == 0) { Kit.Log.LogWarning($"library: {name} is not in the manifest"); return; }
+        var bundles = Bundles(name);
+        if (bundles.Length == 0) { Kit.Log.LogWarning($"library: {name} is not in the manifest"); return; }
         // The first bundle is passed as the one holding the prefab, and the rest after it.
-        World.Borrow.Ask<GameObject>(name, roads[0], roads.Skip(1).ToArray());
+        World.Borrow.Ask<GameObject>(name, bundles[0], bundles.Skip(1).ToArray());
     }
 
     public static tk2dSpriteAnimation Get(string name)
