@@ -81,17 +81,17 @@ sealed class Marks : MonoBehaviour
         return Sprite.Create(t, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f), 2f);
     }
 
-    readonly Dictionary<string, (Vector3 at, float until, Transform tr)> shown = new();
+    readonly Dictionary<string, (Vector3 at, float reported, Transform tr)> shown = new();
 
     void LateUpdate()
     {
         foreach (var (at, t, tr) in shown.Values)
         {
             if (tr == null) continue;
-            bool b = Time.time - t < 0.4f;
-            if (tr.gameObject.activeSelf != b) tr.gameObject.SetActive(b);
+            bool visible = Time.time - t < 0.4f;
+            if (tr.gameObject.activeSelf != visible) tr.gameObject.SetActive(visible);
             // One unit nearer along z than the reported point.
-            if (b) tr.position = new Vector3(at.x, at.y, at.z - 1f);
+            if (visible) tr.position = new Vector3(at.x, at.y, at.z - 1f);
         }
     }
 }
