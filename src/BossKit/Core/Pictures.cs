@@ -5,6 +5,10 @@
  * table and the single plain material are shared by every picture, and a later call rebuilds them
  * after teardown.
  */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 namespace BossKit.Core
@@ -27,7 +31,7 @@ namespace BossKit.Core
             });
         }
 
-        static System.Collections.Generic.Dictionary<string, Sprite> sprites;
+        static Dictionary<string, Sprite> sprites;
         static Material plain;
 
         /// <summary>The loaded sprite of that name; otherwise null, with loaded names like it in why.</summary>
@@ -44,15 +48,14 @@ namespace BossKit.Core
             // Suggestions match on the first six characters, ignoring case, and stop at 24: asking
             // for "BossWingLeft" lists loaded names containing "bosswi".
             string key = name.Length > 6 ? name.Substring(0, 6) : name;
-            var close = System.Linq.Enumerable.Take(
-                System.Linq.Enumerable.Where(sprites.Keys, k => k.IndexOf(key, System.StringComparison.OrdinalIgnoreCase) >= 0), 24);
+            var close = sprites.Keys.Where(k => k.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0).Take(24);
             why = "no sprite " + name + "; loaded names like it: " + string.Join(", ", close);
             return null;
         }
 
         static void Rebuild()
         {
-            sprites = new System.Collections.Generic.Dictionary<string, Sprite>();
+            sprites = new Dictionary<string, Sprite>();
             // FindObjectsOfTypeAll also returns assets outside any scene; where names repeat, the
             // first one returned wins.
             foreach (var sprite in Resources.FindObjectsOfTypeAll<Sprite>())
@@ -77,8 +80,8 @@ namespace BossKit.Core
             // A "start:" value that does not parse as an invariant-culture number matches neither
             // edge below, so the sprite keeps its own pivot and gets no child.
             if (pivot != null && pivot.StartsWith("start:")
-                && float.TryParse(pivot.Substring(6), System.Globalization.NumberStyles.Float,
-                    System.Globalization.CultureInfo.InvariantCulture, out float at))
+                && float.TryParse(pivot.Substring(6), NumberStyles.Float,
+                    CultureInfo.InvariantCulture, out float at))
             {
                 pivotAt = Mathf.Clamp01(at);
                 pivot = "start";
