@@ -1,5 +1,5 @@
 /*
- * A component with no fields and an empty constructor; it holds no state.
+ * A component with no fields; it holds no state.
  */
 using UnityEngine;
 
@@ -7,7 +7,4 @@ namespace BossKit.Core;
 
 public sealed class Made : MonoBehaviour
 {
-    public Made()
-    {
-    }
 }
