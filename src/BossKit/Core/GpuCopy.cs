@@ -59,11 +59,11 @@ static class GpuCopy
     // Alpha is never encoded.
     public static Color32[] ToBytes(ushort[] halves, bool encode)
     {
-        var t = encode ? Srgb : Raw;
+        var table = encode ? Srgb : Raw;
         // Four halves per pixel in RGBA order; a trailing partial pixel is dropped.
         var px = new Color32[halves.Length / 4];
         for (int i = 0, p = 0; i < px.Length; i++, p += 4)
-            px[i] = new Color32(t[halves[p]], t[halves[p + 1]], t[halves[p + 2]], Raw[halves[p + 3]]);
+            px[i] = new Color32(table[halves[p]], table[halves[p + 1]], table[halves[p + 2]], Raw[halves[p + 3]]);
         return px;
     }
 
