@@ -123,7 +123,7 @@ namespace BossKit.Core
 					copies[(original, Key)] = copy;
 					made.Add(copy);
 					origins[copy] = original;
-					Recolour.Log("recolour: " + original.name + " (" + ((original.shader != null) ? original.shader.name : "no shader") + "): " + (keyword ? "its shader's desaturation" : ((copy.mainTexture != original.mainTexture) ? "a recoloured copy of its sheet" : "NOT recoloured (its sheet could not be copied)")));
+					Log("recolour: " + original.name + " (" + ((original.shader != null) ? original.shader.name : "no shader") + "): " + (keyword ? "its shader's desaturation" : ((copy.mainTexture != original.mainTexture) ? "a recoloured copy of its sheet" : "NOT recoloured (its sheet could not be copied)")));
 				}
 				else
 				{
@@ -161,14 +161,13 @@ namespace BossKit.Core
 			try
 			{
 				Color32[] pixels = GpuCopy.ReadNow(GpuCopy.Draw(source), GpuCopy.Encode(source));
-				Texture2D texture2D = new Texture2D(source.width, source.height, TextureFormat.RGBA32, false, false)
+				Texture2D recoloured = new Texture2D(source.width, source.height, TextureFormat.RGBA32, false, false)
 				{
 					name = source.name + " (recoloured)"
 				};
-				texture2D.filterMode = source.filterMode;
-				texture2D.wrapMode = source.wrapMode;
-				texture2D.anisoLevel = source.anisoLevel;
-				Texture2D recoloured = texture2D;
+				recoloured.filterMode = source.filterMode;
+				recoloured.wrapMode = source.wrapMode;
+				recoloured.anisoLevel = source.anisoLevel;
 				float amount = Mathf.Clamp01(Desaturation);
 				// Transparent pixels are left as they are. Luma uses the Rec. 601 weights: opaque
 				// red (255, 0, 0) with amount 1 and a white colour has luma 0.299 and becomes (76,
@@ -178,9 +177,9 @@ namespace BossKit.Core
 					Color32 px = pixels[i];
 					if (px.a != 0)
 					{
-						float r = (float)px.r / 255f;
-						float g = (float)px.g / 255f;
-						float b = (float)px.b / 255f;
+						float r = px.r / 255f;
+						float g = px.g / 255f;
+						float b = px.b / 255f;
 						float luma = 0.299f * r + 0.587f * g + 0.114f * b;
 						r = Mathf.Lerp(r, luma, amount) * Colour.r;
 						g = Mathf.Lerp(g, luma, amount) * Colour.g;
@@ -196,7 +195,7 @@ namespace BossKit.Core
 			}
 			catch (Exception e)
 			{
-				Recolour.Log("recolour: " + source.name + " could not be copied (" + e.Message + ")");
+				Log("recolour: " + source.name + " could not be copied (" + e.Message + ")");
 				return null;
 			}
 		}
