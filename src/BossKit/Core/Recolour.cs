@@ -37,7 +37,7 @@ namespace BossKit.Core
 		/// Tells whether the current copy uses the shader's desaturation. It is kept between frames
 		/// because it is only recomputed when a copy is found or made.
 		/// </summary>
-		private bool keyword;
+		private bool shaderDesaturates;
 
 		/// <summary>
 		/// Keyed by the source material and Key, so each colour setting gets its own copy of each
@@ -74,8 +74,8 @@ namespace BossKit.Core
 		{
 			Kit.OnTeardown("recoloured copies", () =>
 			{
-				foreach (Material made in copies.Values) Kit.DestroyMade(made);
-				foreach (Texture2D made in sheets.Values) Kit.DestroyMade(made);
+				foreach (Material copy in copies.Values) Kit.DestroyMade(copy);
+				foreach (Texture2D sheet in sheets.Values) Kit.DestroyMade(sheet);
 				copies.Clear();
 				made.Clear();
 				origins.Clear();
@@ -100,7 +100,7 @@ namespace BossKit.Core
 			{
 				if (!copies.TryGetValue((original, Key), out Material copy) || copy == null)
 				{
-					keyword = original.HasProperty(Desaturate);
+					shaderDesaturates = original.HasProperty(Desaturate);
 					copy = new Material(original)
 					{
 						name = original.name + " (recoloured)"
@@ -108,13 +108,13 @@ namespace BossKit.Core
 					// Shaders with the desaturation property do the work on the GPU. Otherwise the
 					// main texture is baked, and if baking fails the copy keeps the original
 					// sheet.
-					if (keyword)
+					if (shaderDesaturates)
 					{
 						copy.EnableKeyword("CAN_DESATURATE");
 					}
-					else if (original.mainTexture is Texture drawn)
+					else if (original.mainTexture is Texture sheet)
 					{
-						Texture2D recoloured = Baked(drawn);
+						Texture2D recoloured = Baked(sheet);
 						if (recoloured != null)
 						{
 							copy.mainTexture = recoloured;
@@ -123,16 +123,16 @@ namespace BossKit.Core
 					copies[(original, Key)] = copy;
 					made.Add(copy);
 					origins[copy] = original;
-					Log("recolour: " + original.name + " (" + ((original.shader != null) ? original.shader.name : "no shader") + "): " + (keyword ? "its shader's desaturation" : ((copy.mainTexture != original.mainTexture) ? "a recoloured copy of its sheet" : "NOT recoloured (its sheet could not be copied)")));
+					Log("recolour: " + original.name + " (" + ((original.shader != null) ? original.shader.name : "no shader") + "): " + (shaderDesaturates ? "its shader's desaturation" : ((copy.mainTexture != original.mainTexture) ? "a recoloured copy of its sheet" : "NOT recoloured (its sheet could not be copied)")));
 				}
 				else
 				{
 					// A cached copy shows which path it took by whether the keyword is on.
-					keyword = copy.IsKeywordEnabled("CAN_DESATURATE");
+					shaderDesaturates = copy.IsKeywordEnabled("CAN_DESATURATE");
 				}
 				drawn.sharedMaterial = copy;
 			}
-			if (keyword)
+			if (shaderDesaturates)
 			{
 				if (block == null)
 				{
