@@ -42,7 +42,7 @@ namespace BossKit.Core
 
 		private readonly Dictionary<Material, Material> copies = new Dictionary<Material, Material>();
 
-		private readonly Dictionary<Texture, Repaint.Job> jobs = new Dictionary<Texture, Repaint.Job>();
+		private readonly Dictionary<Texture, Job> jobs = new Dictionary<Texture, Job>();
 
 		private static readonly Dictionary<string, Texture2D> made = new Dictionary<string, Texture2D>();
 
@@ -78,7 +78,7 @@ namespace BossKit.Core
 			// is not tried again.
 			if (jobs.ContainsKey(sheet)) return;
 			int size = Scale >= 2 ? 2 : 1;
-			Repaint.Job job = new Repaint.Job
+			Job job = new Job
 			{
 				Source = sheet,
 				Size = size,
@@ -103,7 +103,7 @@ namespace BossKit.Core
 			}
 			catch (Exception e)
 			{
-				Kit.Log.LogWarning((object)("repaint: " + sheet.name + " could not be read back (" + e.Message + "); it keeps its colours"));
+				Kit.Log.LogWarning("repaint: " + sheet.name + " could not be read back (" + e.Message + "); it keeps its colours");
 				return;
 			}
 			// Copied to a local so that a later change to Paint does not reach a task that is
@@ -111,7 +111,7 @@ namespace BossKit.Core
 			Func<Color32[], int, int, Color32[]> paint = Paint;
 			job.Work = Task.Run(() =>
 			{
-				Color32[] paletted = ((paint != null) ? paint.Invoke(px, w, h) : px);
+				Color32[] paletted = paint != null ? paint(px, w, h) : px;
 				if (size != 2)
 				{
 					return paletted;
@@ -123,7 +123,7 @@ namespace BossKit.Core
 		private void LateUpdate()
 		{
 			// Jobs are finished first, so a sheet completed this frame can be swapped in below.
-			foreach (Repaint.Job job in jobs.Values) Finish(job);
+			foreach (Job job in jobs.Values) Finish(job);
 			if (drawn == null) drawn = GetComponent<Renderer>();
 			if (drawn == null)
 				return;
@@ -137,8 +137,7 @@ namespace BossKit.Core
 				{
 					name = original.name + " (" + Look + ")"
 				};
-				string[] keywords = Keywords;
-				foreach (string keyword in keywords)
+				foreach (string keyword in Keywords)
 				{
 					copy.EnableKeyword(keyword);
 				}
@@ -148,11 +147,11 @@ namespace BossKit.Core
 			}
 			// Once swapped, the copy's texture is the finished sheet, which is not a key in jobs,
 			// so this check stops matching.
-			if (copy.mainTexture != null && jobs.TryGetValue(copy.mainTexture, out Repaint.Job current) && current.Done != null) copy.mainTexture = current.Done;
+			if (copy.mainTexture != null && jobs.TryGetValue(copy.mainTexture, out Job current) && current.Done != null) copy.mainTexture = current.Done;
 			drawn.sharedMaterial = copy;
 		}
 
-		private void Finish(Repaint.Job job)
+		private void Finish(Job job)
 		{
 			if (job.Done != null || job.Work == null || !job.Work.IsCompleted) return;
 			Task<Color32[]> done = job.Work;
@@ -160,7 +159,7 @@ namespace BossKit.Core
 			job.Work = null;
 			if (done.IsFaulted || done.Result == null)
 			{
-				Kit.Log.LogWarning((object)("repaint: " + job.Source.name + " could not be painted (" + done.Exception?.GetBaseException().Message + "); it keeps its colours"));
+				Kit.Log.LogWarning("repaint: " + job.Source.name + " could not be painted (" + done.Exception?.GetBaseException().Message + "); it keeps its colours");
 				return;
 			}
 			// With Size 2 the texture is twice as wide and twice as high as the source, matching
@@ -179,7 +178,7 @@ namespace BossKit.Core
 			// Another instance may have finished the same key first; its sheet is kept and shared.
 			if (made.TryGetValue(job.Key, out Texture2D first) && first != null && first != sheet)
 			{
-				UnityEngine.Object.Destroy(sheet);
+				Destroy(sheet);
 				sheet = first;
 			}
 			job.Done = sheet;
@@ -198,7 +197,7 @@ namespace BossKit.Core
 		{
 			foreach (Material mat in copies.Values)
 			{
-				if (mat != null) UnityEngine.Object.Destroy(mat);
+				if (mat != null) Destroy(mat);
 			}
 		}
 
