@@ -151,8 +151,7 @@ namespace BossKit.Core
 				source.rolloffMode = like.rolloffMode;
 				source.minDistance = like.minDistance;
 				source.maxDistance = like.maxDistance;
-				AudioSourceCurveType[] curves = Curves;
-				foreach (AudioSourceCurveType curve in curves)
+				foreach (AudioSourceCurveType curve in Curves)
 				{
 					source.SetCustomCurve(curve, like.GetCustomCurve(curve));
 				}
@@ -174,12 +173,11 @@ namespace BossKit.Core
 			{
 				return actors;
 			}
-			AudioSource[] all = UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsInactive.Include, FindObjectsSortMode.None);
-			foreach (AudioSource source in all)
+			foreach (AudioSource source in UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsInactive.Include, FindObjectsSortMode.None))
 			{
 				// A match is cached. When nothing matches, nothing is cached and the next call
 				// searches again.
-				if (!(source == null) && !(source.outputAudioMixerGroup == null) && source.outputAudioMixerGroup.name == "Actors")
+				if (source != null && source.outputAudioMixerGroup != null && source.outputAudioMixerGroup.name == "Actors")
 				{
 					return actors = source;
 				}
@@ -229,8 +227,7 @@ namespace BossKit.Core
 			indexedAt = Time.realtimeSinceStartup;
 			loaded.Clear();
 			inMemory = new Dictionary<string, AudioClip>();
-			AudioClip[] clips = Resources.FindObjectsOfTypeAll<AudioClip>();
-			foreach (AudioClip clip in clips)
+			foreach (AudioClip clip in Resources.FindObjectsOfTypeAll<AudioClip>())
 			{
 				// When several clips share a name, the first one found is kept.
 				if (clip != null && !inMemory.ContainsKey(clip.name))
