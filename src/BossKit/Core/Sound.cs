@@ -245,28 +245,28 @@ namespace BossKit.Core
 
 		public static AudioClip Loaded(string name)
 		{
-			AudioClip ogg = InMemory(name);
+			AudioClip clip = InMemory(name);
 			// Each missing name is warned about only once.
-			if (ogg == null && warned.Add(name))
+			if (clip == null && warned.Add(name))
 			{
 				Kit.Log.LogWarning("sound: " + name + " is not in memory; left out");
 			}
-			return ogg;
+			return clip;
 		}
 
 		public static AudioClip Pick(string pick, string fallback = null)
 		{
 			// BossKit.World.Borrow is tried first, then the in-memory index without a warning.
 			// Only the fallback goes through Loaded and can log a warning.
-			AudioClip loaded = BossKit.World.Borrow.Get<AudioClip>(pick);
-			if (loaded != null)
+			AudioClip clip = BossKit.World.Borrow.Get<AudioClip>(pick);
+			if (clip != null)
 			{
-				return loaded;
+				return clip;
 			}
-			loaded = InMemory(pick);
-			if (loaded != null)
+			clip = InMemory(pick);
+			if (clip != null)
 			{
-				return loaded;
+				return clip;
 			}
 			if (fallback == null)
 			{
