@@ -41,7 +41,7 @@ namespace BossKit.Core
 			}
 			// A property of that name wins over a field. A member that is missing, or is not a
 			// profile, gives null.
-			object raw = typeof(GlobalSettings.Camera).GetProperty(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.GetValue(null) ?? typeof(GlobalSettings.Camera).GetField(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.GetValue(null);
+			object raw = typeof(GlobalSettings.Camera).GetProperty(name, BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null) ?? typeof(GlobalSettings.Camera).GetField(name, BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
 			return raw as CameraShakeProfile;
 		}
 
@@ -74,7 +74,7 @@ namespace BossKit.Core
 			{
 				return done;
 			}
-			FieldInfo length = typeof(CameraShakeProfile).GetField("duration", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+			FieldInfo length = typeof(CameraShakeProfile).GetField("duration", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			if (length == null || length.FieldType != typeof(float))
 			{
 				Kit.Log.LogWarning("shake: no duration field on a camera profile; " + name + " plays at its own length");
