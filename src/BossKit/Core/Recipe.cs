@@ -286,7 +286,7 @@ internal static class Recipe
             face = right ? 1f : -1f;
             // The first renderer on the anchor, or else in its children. Sort, glow, sprite and
             // particle layers take their sorting layer and order from it.
-            body = at.GetComponent<UnityEngine.Renderer>() ?? at.GetComponentInChildren<UnityEngine.Renderer>();
+            body = at.GetComponent<Renderer>() ?? at.GetComponentInChildren<Renderer>();
             animr = at.GetComponent<tk2dSpriteAnimator>();
             if (animr != null)
             {
@@ -521,7 +521,7 @@ internal static class Recipe
             catch (Exception e) { Kit.Log.LogWarning($"recipe: putting back {kind} failed: {e.Message}"); }
         }
 
-        private UnityEngine.Renderer body;
+        private Renderer body;
         private bool released;
         /// <summary>The caller taking the recipe back early, so the layers end now instead of at their last frame; sprays only stop emitting.</summary>
         public void Release()
@@ -924,17 +924,17 @@ internal static class Recipe
                     var t = Child(go, c);
                     // "sprites" and "unsprite" switch only the renderers on the named child
                     // itself, not its children.
-                    if (t != null) foreach (var r in t.GetComponents<UnityEngine.Renderer>()) r.enabled = true;
+                    if (t != null) foreach (var r in t.GetComponents<Renderer>()) r.enabled = true;
                 }
                 foreach (string c in (step["unsprite"] as JArray ?? new JArray()).Select(x => (string)x))
                 {
                     var t = Child(go, c);
-                    if (t != null) foreach (var r in t.GetComponents<UnityEngine.Renderer>()) r.enabled = false;
+                    if (t != null) foreach (var r in t.GetComponents<Renderer>()) r.enabled = false;
                 }
                 // The root GameObject's own drawing, switched without stopping its behaviours.
                 if (step["root"] != null)
                 {
-                    var UnityEngineRenderer = L.Go.GetComponent<UnityEngine.Renderer>();
+                    var UnityEngineRenderer = L.Go.GetComponent<Renderer>();
                     // "root" switches only the root object's renderer.
                     if (UnityEngineRenderer != null) UnityEngineRenderer.enabled = (bool)step["root"];
                 }
@@ -965,7 +965,7 @@ internal static class Recipe
             // gets 31401.
             int worder = behind ? SortBase - 200 + sorted : SortBase + sorted;
             sorted++;
-            foreach (var r in go.GetComponentsInChildren<UnityEngine.Renderer>(true))
+            foreach (var r in go.GetComponentsInChildren<Renderer>(true))
             {
                 r.sortingLayerID = SortLayer.Value;
                 // Each renderer's own order is added to the base, keeping a prefab's internal
@@ -1023,7 +1023,7 @@ internal static class Recipe
             // Does nothing when the anchor has no renderer. OntoStage, called after this,
             // overrides it when a SortLayer is set.
             if (body == null) return;
-            foreach (var r in go.GetComponentsInChildren<UnityEngine.Renderer>(true))
+            foreach (var r in go.GetComponentsInChildren<Renderer>(true))
             {
                 r.sortingLayerID = body.sortingLayerID;
                 r.sortingOrder = body.sortingOrder + (behind ? -1 : 1);
@@ -1247,7 +1247,7 @@ internal static class Recipe
                         if (on != null)
                         {
                             var host = layers.Find(x => (string)x.S["id"] == on);
-                            if (host != null && host.Go != null) over = host.Go.GetComponent<UnityEngine.Renderer>();
+                            if (host != null && host.Go != null) over = host.Go.GetComponent<Renderer>();
                         }
                         L.Spray = Spray.Make(go, L.S, face, layerId, order, over);
                         // When the spray cannot be made, the empty object is destroyed and the
@@ -1425,7 +1425,7 @@ internal static class Recipe
             public float T, Until;
             public GameObject Go;
             public tk2dBaseSprite Sprite;
-            public UnityEngine.SpriteRenderer Glow;
+            public SpriteRenderer Glow;
             /// <summary>
             /// The offset, velocity and scale from the spec. Scale stays 1 on both axes when not
             /// given.
