@@ -676,10 +676,10 @@ internal static class Recipe
                 // A layer whose `follow` names another layer hangs off that one instead.
                 if (L.FollowId != null)
                 {
-                    var line = layers.Find(x => (string)x.S["id"] == L.FollowId);
+                    var host = layers.Find(x => (string)x.S["id"] == L.FollowId);
                     // The host's current position is used, so a host later in the list has not
                     // moved yet this tick and gives last tick's place.
-                    if (line != null && line.Go != null) L.Go.transform.position = line.Go.transform.position + new Vector3(L.At.x * face, L.At.y, -0.01f);
+                    if (host != null && host.Go != null) L.Go.transform.position = host.Go.transform.position + new Vector3(L.At.x * face, L.At.y, -0.01f);
                 }
 
                 // Rotation adds the start angle, the spin over time and the keyed turn. The sum is
@@ -899,13 +899,13 @@ internal static class Recipe
                 string clip = (string)step["clip"];
                 if (clip != null)
                 {
-                    var sapp = L.Go.GetComponent<tk2dSpriteAnimator>();
-                    if (sapp != null && sapp.Library != null)
+                    var animator = L.Go.GetComponent<tk2dSpriteAnimator>();
+                    if (animator != null && animator.Library != null)
                     {
-                        var ok = sapp.Library.GetClipByName(clip);
+                        var found = animator.Library.GetClipByName(clip);
                         // A "from" time is passed along, 0 by default, and the clip's own fps is
                         // used.
-                        if (ok != null) sapp.Play(ok, (float?)step["from"] ?? 0f, ok.fps);
+                        if (found != null) animator.Play(found, (float?)step["from"] ?? 0f, found.fps);
                         else Kit.Log.LogWarning($"recipe: timeline: no clip {clip} on {L.Go.name}");
                     }
                 }
@@ -934,9 +934,9 @@ internal static class Recipe
                 // The root GameObject's own drawing, switched without stopping its behaviours.
                 if (step["root"] != null)
                 {
-                    var UnityEngineRenderer = L.Go.GetComponent<Renderer>();
+                    var rootRenderer = L.Go.GetComponent<Renderer>();
                     // "root" switches only the root object's renderer.
-                    if (UnityEngineRenderer != null) UnityEngineRenderer.enabled = (bool)step["root"];
+                    if (rootRenderer != null) rootRenderer.enabled = (bool)step["root"];
                 }
             }
         }
@@ -963,14 +963,14 @@ internal static class Recipe
             if (SortLayer == null) return;                  // without a SortLayer the recipe moves nothing onto it
             // With SortBase 31600, the first object in front gets 31600. A second one, behind,
             // gets 31401.
-            int worder = behind ? SortBase - 200 + sorted : SortBase + sorted;
+            int order = behind ? SortBase - 200 + sorted : SortBase + sorted;
             sorted++;
             foreach (var r in go.GetComponentsInChildren<Renderer>(true))
             {
                 r.sortingLayerID = SortLayer.Value;
                 // Each renderer's own order is added to the base, keeping a prefab's internal
                 // stacking. The result is clamped between SortBase - 400 and 32700.
-                r.sortingOrder = Mathf.Clamp(worder + r.sortingOrder, SortBase - 400, 32700);
+                r.sortingOrder = Mathf.Clamp(order + r.sortingOrder, SortBase - 400, 32700);
             }
         }
 
