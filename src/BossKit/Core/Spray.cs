@@ -515,11 +515,11 @@ namespace BossKit.Core
             var emit = new ParticleSystem.EmitParams();
             for (int i = 0; i < count; i++)
             {
-                var from_ = all[rng.Next(0, all.Count)];
+                var start = all[rng.Next(0, all.Count)];
                 float life = Mathf.Max(0.05f, R(arrive.x, arrive.y));
-                var aim = new Vector3(target.x - from_.x, target.y - from_.y, 0f);
+                var aim = new Vector3(target.x - start.x, target.y - start.y, 0f);
                 // Keeps this spray's z so the streamed particles sort with its own particles.
-                emit.position = new Vector3(from_.x, from_.y, transform.position.z);
+                emit.position = new Vector3(start.x, start.y, transform.position.z);
                 emit.velocity = aim / life; // arrives when the lifetime ends
                 if (local)
                 {
@@ -701,7 +701,7 @@ namespace BossKit.Core
             float tight = (float?) spec["tight"] ?? -1f;
             Vector3? middle = shape == "body" && tight >= 0f ? BodyMiddle(outline, front) : null;
             // "nudge" shifts the cluster centre, with x mirrored by facing.
-            if (middle != null && spec["nudge"] is JArray shoulders && shoulders.Count >= 2) middle += new Vector3((float) shoulders[0] * forward, (float) shoulders[1], 0f);
+            if (middle != null && spec["nudge"] is JArray nudge && nudge.Count >= 2) middle += new Vector3((float) nudge[0] * forward, (float) nudge[1], 0f);
             // Emitting along a move spreads the tight cluster from the last middle to this one.
             var sweep = middle != null && from != null && lastTight != null ? lastTight : middle;
             lastTight = middle;
@@ -775,19 +775,19 @@ namespace BossKit.Core
                             {
                                 // With edge normals: set in along the normal, and pushed out along it.
                                 var scale = bodySprite != null ? bodySprite.scale : Vector3.one;
-                                var up_ = body.transform.TransformDirection(Vector3.Scale(lastNormals[index], scale));
-                                up_.z = 0f;
+                                var normal = body.transform.TransformDirection(Vector3.Scale(lastNormals[index], scale));
+                                normal.z = 0f;
                                 // A direction that collapses to nothing after flattening falls
                                 // back to straight up.
-                                up_ = up_.sqrMagnitude > 1e-9f ? up_.normalized : Vector3.up;
-                                float set = ((float?) spec["inset"]) ?? 0f;
+                                normal = normal.sqrMagnitude > 1e-9f ? normal.normalized : Vector3.up;
+                                float inset = ((float?) spec["inset"]) ?? 0f;
                                 // A positive "inset" moves the start point inward, against the
                                 // normal.
-                                pos = body.transform.TransformPoint(Vector3.Scale(sample, scale)) - up_ * set;
+                                pos = body.transform.TransformPoint(Vector3.Scale(sample, scale)) - normal * inset;
                                 var outward = Range(spec["outward"], Vector2.zero);
                                 // Each particle gets its own outward push, drawn from the
                                 // "outward" range, which defaults to none.
-                                edgePush = up_ * R(outward.x, outward.y);
+                                edgePush = normal * R(outward.x, outward.y);
                                 break;
                             }
                             var ls = bodySprite != null ? bodySprite.scale : Vector3.one;
@@ -795,11 +795,11 @@ namespace BossKit.Core
                             // front: skip points behind the middle.
                             if (spec["outer"] != null || front)
                             {
-                                float lo = float.MaxValue, hi2 = float.MinValue;
-                                foreach (var q in outline) { if (q.x < lo) lo = q.x; if (q.x > hi2) hi2 = q.x; }
-                                float mid = (lo + hi2) * 0.5f;
-                                float aim = (hi2 - lo) * 0.5f;
-                                float edge = aim * ((float?) spec["outer"] ?? 0f);
+                                float lo = float.MaxValue, hi = float.MinValue;
+                                foreach (var q in outline) { if (q.x < lo) lo = q.x; if (q.x > hi) hi = q.x; }
+                                float mid = (lo + hi) * 0.5f;
+                                float half = (hi - lo) * 0.5f;
+                                float edge = half * ((float?) spec["outer"] ?? 0f);
                                 float hereX = body.transform.TransformPoint(Vector3.Scale(new Vector3(mid, 0f, 0f), ls)).x;
                                 float there = body.transform.TransformPoint(Vector3.Scale(new Vector3(mid + 1f, 0f, 0f), ls)).x;
                                 // Finds whether mesh +x points the way the spray faces in world
@@ -822,12 +822,12 @@ namespace BossKit.Core
                 float a = (angle + R(-spread, spread)) * Mathf.Deg2Rad;
                 // Depth always comes from the spray's transform, flattening mesh and path z.
                 emit.position = new Vector3(pos.x, pos.y, transform.position.z);
-                var sideways = new Vector3(Mathf.Cos(a) * forward, Mathf.Sin(a), 0f);
+                var heading = new Vector3(Mathf.Cos(a) * forward, Mathf.Sin(a), 0f);
                 if (face != null)
                 {
                     // flow: aimed along the curve rather than at the fixed angle.
                     float along = Mathf.Atan2(face.Value.y, face.Value.x) + R(-spread, spread) * Mathf.Deg2Rad;
-                    sideways = new Vector3(Mathf.Cos(along), Mathf.Sin(along), 0f);
+                    heading = new Vector3(Mathf.Cos(along), Mathf.Sin(along), 0f);
                 }
                 // "radial" replaces the direction with the line from the spray's centre through
                 // the start point, reversed for "in". "swirl" then rotates it by that many
@@ -840,14 +840,14 @@ namespace BossKit.Core
                     if (outward.sqrMagnitude > 1e-4f)
                     {
                         var toward = radial == "in" ? -outward : outward;
-                        sideways = toward.normalized;
+                        heading = toward.normalized;
                     }
                     float swirl = (float?) spec["swirl"] ?? 0f;
-                    if (swirl != 0f) sideways = Quaternion.Euler(0f, 0f, swirl * forward) * sideways;
+                    if (swirl != 0f) heading = Quaternion.Euler(0f, 0f, swirl * forward) * heading;
                 }
                 // The final velocity is the aimed speed plus the mirrored drift, the inherited
                 // body velocity and any edge push.
-                emit.velocity = sideways * R(speed.x, speed.y) + (Vector3) drift + velocity + edgePush;
+                emit.velocity = heading * R(speed.x, speed.y) + (Vector3) drift + velocity + edgePush;
                 if (local)
                 {
                     var space = system.transform;
@@ -866,10 +866,10 @@ namespace BossKit.Core
         {
             if (points.Length == 0 || body == null) return null;
             var ls = bodySprite != null ? bodySprite.scale : Vector3.one;
-            float lo = float.MaxValue, hi2 = float.MinValue;
-            foreach (var q in points) { if (q.x < lo) lo = q.x; if (q.x > hi2) hi2 = q.x; }
-            float mid = (lo + hi2) * 0.5f;
-            float edge = (hi2 - lo) * 0.5f * (((float?) spec["outer"]) ?? 0f);
+            float lo = float.MaxValue, hi = float.MinValue;
+            foreach (var q in points) { if (q.x < lo) lo = q.x; if (q.x > hi) hi = q.x; }
+            float mid = (lo + hi) * 0.5f;
+            float edge = (hi - lo) * 0.5f * (((float?) spec["outer"]) ?? 0f);
             float hereX = body.transform.TransformPoint(Vector3.Scale(new Vector3(mid, 0f, 0f), ls)).x;
             float there = body.transform.TransformPoint(Vector3.Scale(new Vector3(mid + 1f, 0f, 0f), ls)).x;
             float fwd = (there - hereX) * forward >= 0f ? 1f : -1f;
@@ -954,7 +954,7 @@ namespace BossKit.Core
             if (def == null) return Array.Empty<Vector3>();
             if (solid.TryGetValue(def, out var ready))
             {
-                lastNormals = normals.TryGetValue(def, out var ready_) ? ready_ : Array.Empty<Vector3>();
+                lastNormals = normals.TryGetValue(def, out var readyNormals) ? readyNormals : Array.Empty<Vector3>();
                 return ready;
             }
             using var clock = Clock.Time("");
