@@ -1039,7 +1039,7 @@ namespace BossKit.Core
                         Graphics.Blit(texture, tmp, span, low);
                         RenderTexture.active = tmp;
                         var sheet = new Texture2D(look, look, TextureFormat.RGBA32, false);
-                        sheet.ReadPixels(new Rect(0, 0, 128, 128), 0, 0);
+                        sheet.ReadPixels(new Rect(0, 0, look, look), 0, 0);
                         sheet.Apply(false);
                         RenderTexture.active = prev;
                         RenderTexture.ReleaseTemporary(tmp);
