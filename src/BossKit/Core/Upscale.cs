@@ -112,11 +112,11 @@ namespace BossKit.Core
             float Fine(float[] a, int Y, int X)
             {
                 float S(int yy, int xx) { return a[Mathf.Clamp(yy, 0, h - 1) * w + Mathf.Clamp(xx, 0, w - 1)]; }
-                float bp = (X + .5f) / 4f - .5f, dx = (Y + .5f) / 4f - .5f;
-                int by = Mathf.FloorToInt(bp), db = Mathf.FloorToInt(dx);
-                float bo = bp - by, dt = dx - db;
-                return Mathf.Lerp(Mathf.Lerp(S(db, by), S(db, by + 1), bo),
-                                  Mathf.Lerp(S(db + 1, by), S(db + 1, by + 1), bo), dt);
+                float cx = (X + .5f) / 4f - .5f, cy = (Y + .5f) / 4f - .5f;
+                int x0 = Mathf.FloorToInt(cx), y0 = Mathf.FloorToInt(cy);
+                float fx = cx - x0, fy = cy - y0;
+                return Mathf.Lerp(Mathf.Lerp(S(y0, x0), S(y0, x0 + 1), fx),
+                                  Mathf.Lerp(S(y0 + 1, x0), S(y0 + 1, x0 + 1), fx), fy);
             }
             // A reads source alpha and Up reads 4x alpha, both scaled to [0, 1], with coordinates
             // clamped to their own image.
@@ -251,18 +251,18 @@ namespace BossKit.Core
                     int k = y * w + x;
                     for (int c = 0; c < 4; ++c)
                     {
-                        float lo_ = float.MaxValue, hi_ = float.MinValue;
+                        float low = float.MaxValue, high = float.MinValue;
                         for (int i = -r; i <= r; ++i)
                         {
                             int j = ((Mathf.Clamp(y + i, 0, h - 1)) * w + x) * 4 + c;
-                            if (lo[j] < lo_) lo_ = lo[j];
-                            if (hi[j] > hi_) hi_ = hi[j];
+                            if (lo[j] < low) low = lo[j];
+                            if (hi[j] > high) high = hi[j];
                         }
                         // With an amount of 1, u = src + (src - blur). Example: src 0.6 and blur
                         // 0.5 give 0.7; if the window's max is 0.65, the result is 0.65, so
                         // sharpening never overshoots nearby values.
                         float u = 2f * src[4 * k + c] - tmp[4 * k + c];
-                        q[c] = u < lo_ ? lo_ : (u > hi_ ? hi_ : u);
+                        q[c] = u < low ? low : (u > high ? high : u);
                     }
                     float a = Mathf.Clamp01(q[3]);
                     // Alpha that would round to byte 0 keeps the original color bytes with alpha
@@ -376,14 +376,14 @@ namespace BossKit.Core
                 // r skips the doubled upper margin. With s0 = 64 and fm = 54, r = 20 and count =
                 // 128, so band rows 20 to 147 go to output rows 128 to 255.
                 int count = 2 * (s1 - s0);
-                for (int rr_ = r; rr_ < r + count; ++rr_)
+                for (int row = r; row < r + count; ++row)
                 {
                     // Each band writes only its own output rows, so bands on different tasks never
                     // write the same element.
-                    int o = (2 * fm + rr_) * dw;
+                    int o = (2 * fm + row) * dw;
                     for (j = 0; j < dw; ++j)
                     {
-                        int q = (rr_ * dw + j) * 4;
+                        int q = (row * dw + j) * 4;
                         output[o + j] = new Color32(Byte(b[q]), Byte(b[q + 1]), Byte(b[q + 2]), Byte(b[q + 3]));
                     }
                 }
@@ -429,12 +429,12 @@ namespace BossKit.Core
                         z++;
                     }
                 }
-                // v0, the center, v1r and v2 run down the main diagonal at -1, 0, 1 and 2. v3 to
+                // v0, the center, v1 and v2 run down the main diagonal at -1, 0, 1 and 2. v3 to
                 // v6 run up the anti-diagonal from (2, -1) to (-1, 2). The cubic midpoint of
                 // either line lands on the center of the source 2x2 block, which is the odd-odd
                 // position being filled.
                 int v0 = Off(w, -1, -1);
-                int v1r = Off(w, 1, 1);
+                int v1 = Off(w, 1, 1);
                 int v2 = Off(w, 2, 2);
                 int v3 = Off(w, 2, -1);
                 int v4 = Off(w, 1, 0);
@@ -462,7 +462,7 @@ namespace BossKit.Core
                             }
                             // The gradient sums are scaled by 255, putting them on an 8-bit scale
                             // before Choose raises them to the fifth power.
-                            Choose(d, o, 255 * (double)a1, 255 * (double)b1, cr + v0, cr, cr + v1r, cr + v2, cr + v3, cr + v4, cr + v5, cr + v6, src);
+                            Choose(d, o, 255 * (double)a1, 255 * (double)b1, cr + v0, cr, cr + v1, cr + v2, cr + v3, cr + v4, cr + v5, cr + v6, src);
                         }
                         else
                         {
