@@ -1044,7 +1044,7 @@ namespace BossKit.Core
                         RenderTexture.active = prev;
                         RenderTexture.ReleaseTemporary(tmp);
                         var pixels = sheet.GetPixels();
-                        UnityEngine.Object.Destroy(sheet);
+                        Destroy(sheet);
                         // Up to the cap, triangles picked by area.
                         int triangles = indices.Length / 3;
                         var weights = new float[triangles];
