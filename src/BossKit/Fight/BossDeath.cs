@@ -112,7 +112,7 @@ internal sealed class BossDeath(string section, BossDeath.Spec spec) : Part
     /// <summary>
     /// Assigned in Bind and read by Build and Sequence, so they stay null until Bind has run.
     /// </summary>
-    private ConfigEntry<float> steam, screamPitch, screamVolume;
+    private ConfigEntry<float> holdSeconds, screamPitch, screamVolume;
 
     // Set before a death to drop the next corpse quietly instead: held still for QuietFor
     // seconds and then removed, or removed at once.
@@ -126,7 +126,7 @@ internal sealed class BossDeath(string section, BossDeath.Spec spec) : Part
     public override void Bind(ConfigFile config)
     {
         // The hold is read at each death, so a changed value applies to the next corpse.
-        steam = config.Bind(section, "SteamSeconds", spec.DefaultHoldSeconds,
+        holdSeconds = config.Bind(section, "SteamSeconds", spec.DefaultHoldSeconds,
             "How long the death scream holds the boss on the screen, in seconds: the scream for"
                 + " bosses whose sung scream outlasts it (Trobbio), the animation's length for ones"
                 + " that do not (Skarrsinger)");
@@ -214,11 +214,11 @@ internal sealed class BossDeath(string section, BossDeath.Spec spec) : Part
 
             // The full time from the first hit to the blow, for example 0.2 + 3.25 = 3.45 seconds
             // with the defaults.
-            float total = spec.HitSeconds + steam.Value;
-            var corpseRig = corpse.GetComponent<CorpseRegular>();
+            float total = spec.HitSeconds + holdSeconds.Value;
+            var regularCorpse = corpse.GetComponent<CorpseRegular>();
             // True only when the corpse's stun could be stretched over the hold; its own stun then
             // keeps it up, and the Sequence leaves the body alone.
-            bool holdAir = corpseRig != null && HoldFor(corpseRig, total);
+            bool holdAir = regularCorpse != null && HoldFor(regularCorpse, total);
 
             // Start is not called during AddComponent, so the fields set below are in place before
             // the sequence begins.
@@ -264,11 +264,11 @@ internal sealed class BossDeath(string section, BossDeath.Spec spec) : Part
     {
         if (p == null) return "none";
         var spawns = new List<string>();
-        var xs = SpawnsField?.GetValue(p) as GameObject[];
-        if (xs != null) foreach (var e in xs) spawns.Add(e != null ? e.name : "-");
+        var prefabs = SpawnsField?.GetValue(p) as GameObject[];
+        if (prefabs != null) foreach (var e in prefabs) spawns.Add(e != null ? e.name : "-");
         var sounds = new List<string>();
-        var ss = SoundsField?.GetValue(p) as AudioEvent[];
-        if (ss != null) foreach (var s in ss) sounds.Add(s.Clip != null ? s.Clip.name : "-");
+        var deathSounds = SoundsField?.GetValue(p) as AudioEvent[];
+        if (deathSounds != null) foreach (var s in deathSounds) sounds.Add(s.Clip != null ? s.Clip.name : "-");
         var blood = BloodField?.GetValue(p) as Array;
         var flings = FlingsField?.GetValue(p) as Array;
         return $"{p.name} (spawns [{string.Join(", ", spawns)}], sounds [{string.Join(", ", sounds)}], blood {blood?.Length ?? -1}, flings {flings?.Length ?? -1})";
