@@ -313,7 +313,7 @@ internal sealed class BossDeath(string section, BossDeath.Spec spec) : Part
         /// Set by Build before Start runs; S and the config values are read through it.
         /// </summary>
         public BossDeath Owner;
-        private BossDeath.Spec S => Owner.spec;
+        private Spec S => Owner.spec;
         public AudioMixerGroup Route;
 
         /// <summary>
