@@ -69,7 +69,7 @@ namespace BossKit.Fight
             /// × frame time) of the gap, about 18% at 12 and 60 frames a second.
             /// </summary>
             public float CentreFollow = 12f;
-            public UnityEngine.Color GrimeTint = new UnityEngine.Color(0.55f, 0.38f, 0.22f, 1f);
+            public Color GrimeTint = new Color(0.55f, 0.38f, 0.22f, 1f);
             /// <summary>
             /// Multiplies the grime's alpha, which otherwise follows the cloud's presence from 0 to
             /// 1.
@@ -289,7 +289,7 @@ namespace BossKit.Fight
         {
             // Null means no grime; a name with no texture logs a warning and makes nothing.
             if (S.Grime == null) return;
-            var texture = S.Grime == SpeckleLook ? Speckle() : BossKit.Core.Spray.FindMaterial(S.Grime)?.mainTexture;
+            var texture = S.Grime == SpeckleLook ? Speckle() : Spray.FindMaterial(S.Grime)?.mainTexture;
             var shader = Shader.Find("Sprites/Default");
             if (texture == null || shader == null)
             {
@@ -480,7 +480,7 @@ namespace BossKit.Fight
             // The null test makes a cached material that has since been destroyed get rebuilt,
             // since Unity's destroyed objects compare equal to null.
             if (looks.TryGetValue(name, out var found) && found != null) return found;
-            var texture = name == GritLook ? Grain() : BossKit.Core.Spray.FindMaterial(name)?.mainTexture;
+            var texture = name == GritLook ? Grain() : Spray.FindMaterial(name)?.mainTexture;
             var shader = Shader.Find("Sprites/Default");
             // Nothing is cached on failure, so a later call tries again.
             if (texture == null || shader == null) return null;
