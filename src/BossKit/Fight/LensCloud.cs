@@ -542,14 +542,14 @@ namespace BossKit.Fight
                 int centreX = (int)(x * W), centreY = (int)(y * H);
                 // A disc of radius 1 to 4 pixels and alpha 150 to 254; later specks overwrite
                 // earlier ones.
-                int diameter = 1 + r.Next(4);
+                int radius = 1 + r.Next(4);
                 byte alpha = (byte)(150 + r.Next(105));
-                for (int dy = -diameter; dy <= diameter; dy++)
-                    for (int dx = -diameter; dx <= diameter; dx++)
+                for (int dy = -radius; dy <= radius; dy++)
+                    for (int dx = -radius; dx <= radius; dx++)
                     {
                         // Dropping a random rim pixel now and then keeps the discs from being
                         // perfectly round.
-                        if (dx * dx + dy * dy > diameter * diameter - r.Next(2)) continue;
+                        if (dx * dx + dy * dy > radius * radius - r.Next(2)) continue;
                         int px = centreX + dx, py = centreY + dy;
                         // Parts of a speck past the texture's edges are clipped.
                         if (px < 0 || px >= W || py < 0 || py >= H) continue;
