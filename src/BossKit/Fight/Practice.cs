@@ -152,7 +152,7 @@ internal sealed class Practice(string section, params (string name, string move)
             if (into.Count > 0) targetOf[m.move] = into.OrderByDescending(kv => kv.Value).First().Key;
             else Kit.Log.LogWarning($"{r.Self.name}: practice: {m.name}'s event {m.move} leads nowhere in its machine; give Rig.Entry[\"{m.move}\"] the move's first state");
         }
-        var painted = new List<string>();
+        var hooked = new List<string>();
         foreach (var hook in list)
         {
             var state = r.Fsm.Fsm.GetState(hook);
@@ -189,9 +189,9 @@ internal sealed class Practice(string section, params (string name, string move)
                     r.Fsm.SendEvent(evt);
                 }
             });
-            painted.Add(hook);
+            hooked.Add(hook);
         }
-        return painted;
+        return hooked;
     }
     /// <summary>The spammed move's event, or null when SpamMove is off or the move may
     /// not be sent now.</summary>
