@@ -163,9 +163,9 @@ internal sealed class Practice(string section, params (string name, string move)
                 // For this state the order is: its own transition for the event, then a global
                 // one, then an added transition to the computed target. A move whose target is
                 // this very state gets no way here.
-                var own = System.Array.Find(state.Transitions, t => t.EventName == evt);
+                var own = Array.Find(state.Transitions, t => t.EventName == evt);
                 if (own != null) ways[evt] = own.ToState;
-                else if (global.Contains(evt)) ways[evt] = System.Array.Find(r.Fsm.Fsm.GlobalTransitions, t => t.EventName == evt).ToState;
+                else if (global.Contains(evt)) ways[evt] = Array.Find(r.Fsm.Fsm.GlobalTransitions, t => t.EventName == evt).ToState;
                 else if (targetOf.TryGetValue(evt, out var target) && target != hook)
                 { state.AddTransition(evt, target); ways[evt] = target; }
             }
