@@ -169,7 +169,6 @@ internal sealed class Practice(string section, params (string name, string move)
                 else if (targetOf.TryGetValue(evt, out var target) && target != hook)
                 { state.AddTransition(evt, target); ways[evt] = target; }
             }
-            var here = hook;
             // Inserted at index 0 so it runs before the state's other actions.
             state.InsertAction(0, new Do
             {
@@ -182,10 +181,10 @@ internal sealed class Practice(string section, params (string name, string move)
                     // stops a chain of hooked states entered in one frame from each forcing a
                     // move.
                     if (Pick() is not { } evt || !ways.TryGetValue(evt, out var to)
-                        || to == here || Time.frameCount == sentFrame) return;
+                        || to == hook || Time.frameCount == sentFrame) return;
                     // Forced feeds the status line's pick count; notedIn records which states have
                     // sent a move.
-                    sentFrame = Time.frameCount; Forced++; notedIn.Add(here);
+                    sentFrame = Time.frameCount; Forced++; notedIn.Add(hook);
                     r.Fsm.SendEvent(evt);
                 }
             });
