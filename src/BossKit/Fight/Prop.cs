@@ -132,9 +132,9 @@ internal sealed class Prop : MonoBehaviour
         {
             // The clone is shallow, so Files, TellData, BreakData and the copy objects are still
             // shared with the original.
-            Spec the = (Spec)MemberwiseClone();
-            change(the);
-            return the;
+            Spec copy = (Spec)MemberwiseClone();
+            change(copy);
+            return copy;
         }
     }
 
@@ -203,7 +203,7 @@ internal sealed class Prop : MonoBehaviour
         if (s.ScaleParticles && !Mathf.Approximately(scale, 1f))
             Scaling.Particles(go, scale);
         // the dust and the chips it throws are told where the floor line is
-        SizedAsHers(s, t, new Vector2(x, floor), floor + sunk, scale);
+        LayDustAndChips(s, t, new Vector2(x, floor), floor + sunk, scale);
         // An explicit Pitch wins; otherwise the pitch is derived from the scale, and a result of
         // about 1 leaves the sounds untouched.
         float pitch = s.Pitch > 0f ? s.Pitch : Scaling.PitchFor(scale);
@@ -494,7 +494,7 @@ internal sealed class Prop : MonoBehaviour
             {
                 slideStart = -1f;
                 groundAt += (Vector2)slideBy;
-                SizedAsHers(S, transform, groundAt, floorLine, Mathf.Abs(transform.lossyScale.y));
+                LayDustAndChips(S, transform, groundAt, floorLine, Mathf.Abs(transform.lossyScale.y));
             }
         }
         if (pushStart >= 0f)
@@ -507,7 +507,7 @@ internal sealed class Prop : MonoBehaviour
                 Vector3 gone = transform.position - pushFrom;
                 pushStart = -1f;
                 groundAt += (Vector2)gone;
-                SizedAsHers(S, transform, groundAt, floorLine, Mathf.Abs(transform.lossyScale.y));
+                LayDustAndChips(S, transform, groundAt, floorLine, Mathf.Abs(transform.lossyScale.y));
             }
         }
         if (turnStart >= 0f)
@@ -675,7 +675,7 @@ internal sealed class Prop : MonoBehaviour
                 transform.position = have;
                 groundAt += (Vector2)(have - pushFrom);
                 pushStart = -1f;
-                SizedAsHers(S, transform, groundAt, floorLine, Mathf.Abs(transform.lossyScale.y));
+                LayDustAndChips(S, transform, groundAt, floorLine, Mathf.Abs(transform.lossyScale.y));
             }
             if (fling && rider != null)
             {
@@ -1180,7 +1180,7 @@ internal sealed class Prop : MonoBehaviour
     /// Tell its floor dust where the floor line is, and lay its bone chips along the part of it
     /// that stands above the floor; says what it did.
     /// </summary>
-    private static string SizedAsHers(Spec s, Transform t, Vector2 ground, float floorLine, float scale)
+    private static string LayDustAndChips(Spec s, Transform t, Vector2 ground, float floorLine, float scale)
     {
         // The foot is where the piece's axis crosses the floor line; rise, floored at 0.2, keeps a
         // nearly flat piece from sending it far off.
