@@ -88,7 +88,7 @@ internal sealed class Prop : MonoBehaviour
         public float Tell;
         public string? TellRecipe, TellSound;
         public JObject? TellData;
-        public UnityEngine.GameObject? TellCopy;
+        public GameObject? TellCopy;
         public string? TellRumble;
         public float TellDensity = 1f;
         public bool GrowCopies;
@@ -115,7 +115,7 @@ internal sealed class Prop : MonoBehaviour
         public string? BreakShake;
         public string RumbleShake = "SmallRumble";
         public JObject? BreakData;
-        public UnityEngine.GameObject? BreakCopy;
+        public GameObject? BreakCopy;
         public float Rumble;
         public string? RumbleChild;
         public float RumbleRange = 0.15f;
@@ -165,7 +165,7 @@ internal sealed class Prop : MonoBehaviour
         if (string.IsNullOrEmpty(s.Prefab) || s.Files.Length == 0) return;
         string[] extra = new string[s.Files.Length - 1];
         Array.Copy(s.Files, 1, extra, 0, extra.Length);
-        Borrow.Ask<UnityEngine.GameObject>(s.Prefab, s.Files[0], extra);
+        Borrow.Ask<GameObject>(s.Prefab, s.Files[0], extra);
     }
 
     /// <summary>The props in play.</summary>
@@ -587,7 +587,7 @@ internal sealed class Prop : MonoBehaviour
         // Picks.Play gets the sound's name as its fourth argument only when Picks does not have
         // it.
         if (!string.IsNullOrEmpty(S.TellSound) && !S.Quiet)
-            Picks.Play(S.TellSound!, at, 1f, BossKit.Core.Picks.Has(S.TellSound!) ? null : S.TellSound, 1f, Owner);
+            Picks.Play(S.TellSound!, at, 1f, Picks.Has(S.TellSound!) ? null : S.TellSound, 1f, Owner);
         CameraShakeProfile? rumble = Shake.Profile(S.TellRumble);
         if (rumble != null) Shake.Do(rumble, this);
         // The wait ends early when the piece is destroyed or ended, for example by its owner's
@@ -641,12 +641,12 @@ internal sealed class Prop : MonoBehaviour
         risenAt = Time.time;
         Note($"risen: {S.Name}" + (anim != null ? $", clip {(anim.runtimeAnimatorController != null ? anim.runtimeAnimatorController.name : "?")}" : "") + $", at scale {transform.localScale.y:0.000}, at y {transform.position.y:0.00}, solid: {S.Solid != null} (prefab has one: {GetComponentInChildren<Collider2D>(true) != null}), breaks on hits: {S.Hits}");
         // its rise beat where one's named and there, else its rise sound
-        string? upward = !string.IsNullOrEmpty(S.RiseBeat) && BossKit.Core.Picks.Has(S.RiseBeat!) ? S.RiseBeat : S.RiseSound;
+        string? upward = !string.IsNullOrEmpty(S.RiseBeat) && Picks.Has(S.RiseBeat!) ? S.RiseBeat : S.RiseSound;
         if (!string.IsNullOrEmpty(upward) && !S.Quiet)
         {
             // The pitch follows the world scale at waking, unless Pitch is set.
             float pitch = S.Pitch > 0f ? S.Pitch : Scaling.PitchFor(Mathf.Abs(transform.lossyScale.y));
-            Picks.Play(upward!, transform.position, S.RiseSoundVolume, BossKit.Core.Picks.Has(upward!) ? null : upward, pitch, Owner);
+            Picks.Play(upward!, transform.position, S.RiseSoundVolume, Picks.Has(upward!) ? null : upward, pitch, Owner);
         }
     }
 
@@ -771,7 +771,7 @@ internal sealed class Prop : MonoBehaviour
         if (jittered != null) jitterHome = jittered.localPosition;
         rumbleProfile = Shake.Profile(S.RumbleShake);
         if (rumbleProfile != null) Shake.Do(rumbleProfile, this);
-        if (!string.IsNullOrEmpty(S.RumbleSound) && !S.Quiet) Picks.Play(S.RumbleSound!, transform.position, 1f, BossKit.Core.Picks.Has(S.RumbleSound!) ? null : S.RumbleSound, 1f, Owner);
+        if (!string.IsNullOrEmpty(S.RumbleSound) && !S.Quiet) Picks.Play(S.RumbleSound!, transform.position, 1f, Picks.Has(S.RumbleSound!) ? null : S.RumbleSound, 1f, Owner);
         Note($"rumbling from {revealDue - Time.time:0.00} s before it will break");
     }
 
@@ -826,7 +826,7 @@ internal sealed class Prop : MonoBehaviour
         shatter.z = S.Z;
         GameObject? fx = PlayAt(S.BreakRecipe, S.BreakData, S.BreakCopy, shatter, S.Name + " break");
         if (fx != null) UnityEngine.Object.Destroy(fx, 4f);
-        if (!string.IsNullOrEmpty(S.BreakSound) && !S.Quiet) Picks.Play(S.BreakSound!, at, 1f, BossKit.Core.Picks.Has(S.BreakSound!) ? null : S.BreakSound, 1f, Owner);
+        if (!string.IsNullOrEmpty(S.BreakSound) && !S.Quiet) Picks.Play(S.BreakSound!, at, 1f, Picks.Has(S.BreakSound!) ? null : S.BreakSound, 1f, Owner);
         Shake.Do(S.BreakShake, this);
         Note($"broke ({why}, at {Mathf.Max(0f, Clock):0.00} s of its clip)");
         float length;
@@ -984,7 +984,7 @@ internal sealed class Prop : MonoBehaviour
                     fx.transform.localScale = new Vector3(Mathf.Abs(s.x) * (towardHero ? 1f : -1f), s.y, s.z);
                 }
             }
-        if (!string.IsNullOrEmpty(S.HitSound) && !S.Quiet) Picks.Play(S.HitSound!, at, S.HitSoundVolume, BossKit.Core.Picks.Has(S.HitSound!) ? null : S.HitSound, 1f, Owner);
+        if (!string.IsNullOrEmpty(S.HitSound) && !S.Quiet) Picks.Play(S.HitSound!, at, S.HitSoundVolume, Picks.Has(S.HitSound!) ? null : S.HitSound, 1f, Owner);
         Shake.Do(S.HitShake, this);
         if (S.HitRecipe != null)
         {
@@ -1295,5 +1295,5 @@ internal sealed class Prop : MonoBehaviour
     /// <summary>
     /// Forwards to Added.FillNulls and returns its result.
     /// </summary>
-    internal static int FillNulls(Component c) => BossKit.Core.Added.FillNulls(c);
+    internal static int FillNulls(Component c) => Added.FillNulls(c);
 }
