@@ -766,7 +766,7 @@ internal sealed class Prop : MonoBehaviour
         rumbling = true;
         // The named child jitters, or else the first sprite renderer's object; its local position
         // is saved so StopRumble can put it back.
-        Component? picked = S.RumbleChild != null ? (Component?)Find(transform, S.RumbleChild) : GetComponentInChildren<SpriteRenderer>(true)?.transform;
+        Component? picked = S.RumbleChild != null ? Find(transform, S.RumbleChild) : GetComponentInChildren<SpriteRenderer>(true)?.transform;
         jittered = picked != null ? picked.transform : null;
         if (jittered != null) jitterHome = jittered.localPosition;
         rumbleProfile = Shake.Profile(S.RumbleShake);
@@ -829,11 +829,10 @@ internal sealed class Prop : MonoBehaviour
         if (!string.IsNullOrEmpty(S.BreakSound) && !S.Quiet) Picks.Play(S.BreakSound!, at, 1f, Picks.Has(S.BreakSound!) ? null : S.BreakSound, 1f, Owner);
         Shake.Do(S.BreakShake, this);
         Note($"broke ({why}, at {Mathf.Max(0f, Clock):0.00} s of its clip)");
-        float length;
         // A throwing Broke listener is logged so goneAt is still set.
         try { Broke?.Invoke(this, why); }
         catch (Exception e) { Kit.Log.LogError($"prop: {S.Name}: its break threw: {e}"); }
-        length = S.Length > 0f ? S.Length : ClipLength();
+        float length = S.Length > 0f ? S.Length : ClipLength();
         // Removal waits for the rest of the clip plus 0.5: a 1.6 s clip broken at 0.8 goes after
         // 1.3 s; with no clip it goes after 1.5 s.
         goneAt = Time.time + Mathf.Max(0.5f, (length > 0f && S.BreakAt >= 0f ? length - S.BreakAt : 1f) + 0.5f);
@@ -1155,8 +1154,7 @@ internal sealed class Prop : MonoBehaviour
         PropRow.StopAll(owner);
         // The sweep runs on a copy because breaking can raise, end or remove pieces through
         // listeners.
-        Prop[] snap = live.ToArray();
-        foreach (Prop p in snap)
+        foreach (Prop p in live.ToArray())
         {
             if (p == null || p.Owner != owner || p.ended) continue;
             // Marking it revealed and clearing any scheduled break makes it break now, without
