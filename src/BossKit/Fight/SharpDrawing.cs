@@ -29,7 +29,7 @@ internal sealed class SharpDrawing : MonoBehaviour
     /// started again.
     /// </summary>
     private static readonly Dictionary<string, Sprite> made = new();
-    private static readonly Dictionary<string, (Sprite src, Task<Color32[]> decode, Stopwatch since)> making = new();
+    private static readonly Dictionary<string, (Sprite src, Task<Color32[]> upscale, Stopwatch since)> making = new();
     private static readonly HashSet<Sprite> sharp = new();
 
     static SharpDrawing() => Kit.OnTeardown("sharp drawings", () =>
@@ -83,7 +83,7 @@ internal sealed class SharpDrawing : MonoBehaviour
             Vector3 sc = r.transform.lossyScale;
             // Absolute scale lets mirrored renderers with negative scale share one key.
             string key = $"{s.name} {Mathf.Abs(sc.x):0.00}x{Mathf.Abs(sc.y):0.00}";
-            if (made.TryGetValue(key, out Sprite S)) { if (S != null) r.sprite = S; }
+            if (made.TryGetValue(key, out Sprite copy)) { if (copy != null) r.sprite = copy; }
             else Begin(key, s, Mathf.Abs(sc.x), Mathf.Abs(sc.y));
         }
     }
@@ -116,14 +116,14 @@ internal sealed class SharpDrawing : MonoBehaviour
     {
         if (making.Count == 0) return;
         List<string> done = null;
-        foreach (KeyValuePair<string, (Sprite src, Task<Color32[]> decode, Stopwatch since)> kv in making)
+        foreach (KeyValuePair<string, (Sprite src, Task<Color32[]> upscale, Stopwatch since)> kv in making)
         {
-            if (!kv.Value.decode.IsCompleted) continue;
+            if (!kv.Value.upscale.IsCompleted) continue;
             (done ??= new List<string>()).Add(kv.Key);
-            (Sprite s, Task<Color32[]> decode, _) = kv.Value;
-            if (decode.IsFaulted)
+            (Sprite s, Task<Color32[]> upscale, _) = kv.Value;
+            if (upscale.IsFaulted)
             {
-                Kit.Log.LogWarning($"sharp drawing: {s.name} could not be made ({decode.Exception?.GetBaseException().Message}); it stays as drawn");
+                Kit.Log.LogWarning($"sharp drawing: {s.name} could not be made ({upscale.Exception?.GetBaseException().Message}); it stays as drawn");
                 continue;
             }
             Rect box = s.textureRect;
@@ -135,7 +135,7 @@ internal sealed class SharpDrawing : MonoBehaviour
                 name = s.name + " (sharp)", filterMode = FilterMode.Bilinear,
                 wrapMode = TextureWrapMode.Clamp, hideFlags = HideFlags.DontUnloadUnusedAsset,
             };
-            tex.SetPixelData(decode.Result, 0);
+            tex.SetPixelData(upscale.Result, 0);
             tex.Apply(false, true);
             Vector2 pivotNorm = new(s.pivot.x / s.rect.width, s.pivot.y / s.rect.height);
             // Normalising the pivot keeps it at the same relative spot. Four times the pixels per
