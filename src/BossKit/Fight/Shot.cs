@@ -611,7 +611,7 @@ internal sealed class Shot : MonoBehaviour
     private static Shot Make(Spec s, Vector3 from, Vector2 velocity, GameObject owner, float delay)
     {
         // The shot starts on a fixed layer; Build may move it to HittableLayer.
-        var g = new GameObject(s.Name) { layer = 22 };
+        var g = new GameObject(s.Name) { layer = Hurt.Layer };
         // A Spec.Z replaces only the depth, keeping the given x and y.
         g.transform.position = s.Z is { } z ? new Vector3(from.x, from.y, z) : from;
         var shot = g.AddComponent<Shot>();
