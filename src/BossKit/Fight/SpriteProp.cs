@@ -193,7 +193,7 @@ namespace BossKit.Fight
         {
             // Without an atlas, the key is just "/" followed by the name.
             string key = s.Atlas + "/" + name;
-            if (sprites.TryGetValue(key, out Sprite s0) && s0 != null) return s0;
+            if (sprites.TryGetValue(key, out Sprite cached) && cached != null) return cached;
             Sprite sp = null;
             if (s.Atlas != null)
             {
@@ -434,18 +434,18 @@ namespace BossKit.Fight
         void Place()
         {
             // A lean of 10 plus a turn of 5 on a right-facing prop gives -15 degrees.
-            float level = (lean + Turned) * side;
-            transform.rotation = Quaternion.Euler(0f, 0f, level);
+            float angle = (lean + Turned) * side;
+            transform.rotation = Quaternion.Euler(0f, 0f, angle);
             body.position = drawing.transform.position;
             body.rotation = drawing.transform.eulerAngles.z;
         }
 
-        void Show(Sprite folder)
+        void Show(Sprite frame)
         {
-            if (folder == null) return;
-            drawing.sprite = folder;
+            if (frame == null) return;
+            drawing.sprite = frame;
             // The hull is computed once per sprite and reused.
-            if (!outlines.TryGetValue(folder, out Vector2[] hull)) outlines[folder] = hull = Outline(folder, S.HurtInset);
+            if (!outlines.TryGetValue(frame, out Vector2[] hull)) outlines[frame] = hull = Outline(frame, S.HurtInset);
             // Both outlines take exactly one path, the current frame's hull.
             box.pathCount = 1;
             box.SetPath(0, hull);
