@@ -180,7 +180,7 @@ internal sealed class Stagger : Part
         // STUN is registered below as a global event to goDown, so it can enter the stagger from
         // any state of the machine.
         var goDown = k.New(Name, "Stun Start");
-        var standing = k.New(Name, "Stunned");
+        var stunned = k.New(Name, "Stunned");
         var damage = k.New(Name, "Stun Damage");
         var rise = k.New(Name, "Stun Recover");
 
@@ -211,8 +211,8 @@ internal sealed class Stagger : Part
             Enter = () => landing = 0,
             Update = () =>
             {
-                descend();
-                counterfall();
+                stopDrift();
+                playLanding();
 
                 landing += Time.deltaTime;
 
@@ -247,12 +247,12 @@ internal sealed class Stagger : Part
                     string from = look.Land ?? look.Down;
                     k.Play(from);
 
-                    var anim = k.Anim.GetClipByName(from);
+                    var clip = k.Anim.GetClipByName(from);
                     // The landing clip's length is its frame count over its fps: for example, 6
                     // frames at 12 fps hold the state for 0.5 seconds. A missing clip or a zero
                     // fps falls back to 0.2 seconds.
-                    landFor = anim != null && anim.fps > 0
-                        ? anim.frames.Length / anim.fps
+                    landFor = clip != null && clip.fps > 0
+                        ? clip.frames.Length / clip.fps
                         : 0.2f;
 
                     // The timer is restarted here, so from this point it measures the landing clip
@@ -269,15 +269,15 @@ internal sealed class Stagger : Part
             },
         });
 
-        goDown.AddTransition("FINISHED", standing.Name);
+        goDown.AddTransition("FINISHED", stunned.Name);
 
-        standing.AddAction(new Do
+        stunned.AddAction(new Do
         {
             What = "",
             Update = () =>
             {
-                descend();
-                counterfall();
+                stopDrift();
+                playLanding();
 
                 var name = k.Anim.CurrentClip?.name;
 
@@ -306,8 +306,8 @@ internal sealed class Stagger : Part
             },
         });
 
-        standing.AddTransition("FINISHED", rise.Name);
-        standing.AddTransition("TOOK DAMAGE", damage.Name);
+        stunned.AddTransition("FINISHED", rise.Name);
+        stunned.AddTransition("TOOK DAMAGE", damage.Name);
 
         // Each hit while down cuts the stagger short and, where there is a
         // hit clip, plays it from its start.
@@ -326,7 +326,7 @@ internal sealed class Stagger : Part
             },
         });
 
-        damage.AddTransition("FINISHED", standing.Name);
+        damage.AddTransition("FINISHED", stunned.Name);
 
         rise.AddAction(new Do
         {
@@ -401,7 +401,7 @@ internal sealed class Stagger : Part
 
         void start()
         {
-            // Resetting both flags lets counterfall play the landing once in each stagger.
+            // Resetting both flags lets playLanding play the landing once in each stagger.
             fell = landed = false;
 
             k.Interrupt();
@@ -432,7 +432,7 @@ internal sealed class Stagger : Part
                 // Without a fall clip, the drift runs for 2 × KnockUp ÷ (60 × KnockGravity), with
                 // KnockGravity held to at least 0.1. With the defaults this is 2 × 11 ÷ 60, about
                 // 0.37 seconds; a KnockGravity of 0.05 counts as 0.1, which gives about 3.7
-                // seconds. With a fall clip it is infinite, because descend never counts it down
+                // seconds. With a fall clip it is infinite, because stopDrift never counts it down
                 // then.
                 knockLeft = look.Air != null
                     ? float.PositiveInfinity
@@ -457,9 +457,9 @@ internal sealed class Stagger : Part
 
             // When the pool has the stun effect, it is spawned at the boss; only when it does not
             // is the game's stun freeze used, and then only if a GameManager exists.
-            if (Pool.Find("Stun Effect") is { } insert)
+            if (Pool.Find("Stun Effect") is { } stunEffect)
             {
-                ObjectPool.Spawn(insert, k.Self.transform.position);
+                ObjectPool.Spawn(stunEffect, k.Self.transform.position);
             }
             else if (GameManager.instance != null)
             {
@@ -467,12 +467,12 @@ internal sealed class Stagger : Part
             }
 
             // The dazed effect, only while the boss is down.
-            if (Pool.Find("Dazed Effect") is { } marked)
+            if (Pool.Find("Dazed Effect") is { } dazedEffect)
             {
                 // The effect is given the marker's world scale and then parented with
                 // worldPositionStays, so it keeps the spot and size it was spawned with and moves
                 // with the boss afterwards.
-                dazed = ObjectPool.Spawn(marked, marker.position);
+                dazed = ObjectPool.Spawn(dazedEffect, marker.position);
                 dazed.transform.localScale = marker.lossyScale;
                 dazed.transform.SetParent(k.Self.transform, worldPositionStays: true);
             }
@@ -480,7 +480,7 @@ internal sealed class Stagger : Part
 
         // A boss with a fall clip slides to a halt once it is down; one
         // without has its sideways drift stopped when the knockback ends.
-        void descend()
+        void stopDrift()
         {
             if (k.Body == null)
             {
@@ -518,9 +518,9 @@ internal sealed class Stagger : Part
         }
 
         // Plays the landing once the boss has fallen and come to rest.
-        void counterfall()
+        void playLanding()
         {
-            // counterfall runs in both Stun Start and Stunned. landed keeps the landing to one
+            // playLanding runs in both Stun Start and Stunned. landed keeps the landing to one
             // play until start clears it.
             if (landed || k.Body == null)
             {
@@ -938,16 +938,16 @@ internal static class Title
 
             // The flash state's music cue and audio snapshot are switched off,
             // so the card leaves the room's music alone.
-            foreach (var name in fsm.Fsm.States)
+            foreach (var state in fsm.Fsm.States)
             {
                 // Only actions in the Flash Effect state are switched off; the rest of the machine
                 // runs as it is.
-                if (name.Name != BigFlash)
+                if (state.Name != BigFlash)
                 {
                     continue;
                 }
 
-                foreach (var action in name.Actions)
+                foreach (var action in state.Actions)
                 {
                     if (action is HutongGames.PlayMaker.Actions.ApplyMusicCue
                         or HutongGames.PlayMaker.Actions.TransitionToAudioSnapshot)
