@@ -123,8 +123,8 @@ internal sealed class Stagger : Part
         bodyDown = config.Bind<bool>(s, "BodyHurtsWhileDown", DefaultBodyHurtsWhileDown, "");
         standingLand = config.Bind<bool>(s, "StandingLand", DefaultStandingLand, "");
         // Asked for in the world, not carried.
-        World.Borrow.Ask<AudioClip>(Release, "sfxstatic_assets_shared");
-        World.Borrow.Ask<AudioClip>(FeetLand, "herosfxstatic_assets_all");
+        Borrow.Ask<AudioClip>(Release, "sfxstatic_assets_shared");
+        Borrow.Ask<AudioClip>(FeetLand, "herosfxstatic_assets_all");
     }
 
     private const string FeetLand = "hornet_ground_land";
@@ -342,7 +342,7 @@ internal sealed class Stagger : Part
                 StunCounter.Reset(k.Self);
                 StunCounter.Start(k.Self);
 
-                Sound.Play(World.Borrow.Get<AudioClip>(Release), k.Self.transform.position);
+                Sound.Play(Borrow.Get<AudioClip>(Release), k.Self.transform.position);
             },
 
             Exit = () =>
@@ -957,7 +957,7 @@ internal static class Title
 
             // The card is started through World.Runner, because this static class has no object of
             // its own to run a coroutine.
-            World.Runner.Run(Up(fsm, card));
+            Runner.Run(Up(fsm, card));
             return true;
         }
         catch (Exception e)
@@ -972,7 +972,7 @@ internal static class Title
     /// The card is never shown in the same frame it is made: TITLE UP is sent two frames later, and
     /// the card is destroyed BigSeconds, five seconds, after that.
     /// </summary>
-    private static System.Collections.IEnumerator Up(PlayMakerFSM fsm, GameObject card)
+    private static IEnumerator Up(PlayMakerFSM fsm, GameObject card)
     {
         // Let the machine come up before the event is sent.
         yield return null;
