@@ -285,21 +285,23 @@ public sealed class WorldTests : IDisposable
             Assert.True(Recipe.Has("bonemaster." + built));
 
         File.WriteAllText(Path.Combine(dir, "recipes", "probe.json"), "{ \"name\": \"probe\", \"layers\": [] }");
-        for (var waited = 0; waited < 5000 && !Recipe.Has("probe"); waited += 20)
-        {
-            Thread.Sleep(20);
-            Recipe.Tick();
-        }
+        TickUntil(() => Recipe.Has("probe"));
         Assert.True(Recipe.Has("probe"));
 
         // A deleted file takes its recipe out of the book.
         File.Delete(Path.Combine(dir, "recipes", "probe.json"));
-        for (var waited = 0; waited < 5000 && Recipe.Has("probe"); waited += 20)
-        {
-            Thread.Sleep(20);
-            Recipe.Tick();
-        }
+        TickUntil(() => !Recipe.Has("probe"));
         Assert.False(Recipe.Has("probe"));
+
+        // The book ticked until the watcher's news is read, for at most five seconds.
+        static void TickUntil(Func<bool> done)
+        {
+            for (var waited = 0; waited < 5000 && !done(); waited += 20)
+            {
+                Thread.Sleep(20);
+                Recipe.Tick();
+            }
+        }
     }
 
     [Fact]

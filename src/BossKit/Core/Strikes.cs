@@ -1,6 +1,7 @@
 /*
  * Keeps a fixed ring of copies of a slam effect and reuses them in turn. Each use plays a named
- * clip at a chosen place, angle, scale and flip. Copies are made once in the constructor. Play
+ * clip at a chosen place, angle, scale and flip. Copies are made in the constructor, and one lost
+ * with a parent that carried it is made again. Play
  * takes the next copy, places it, starts the clip from its first frame, and may hand it to a
  * moving parent.
  */
@@ -30,18 +31,21 @@ internal sealed class Strikes {
         this.parent = parent;
         source = slamEffect;
         if (source == null) return;
+        for (int i = 0; i < size; i++) pool.Add(Copy());
+    }
+
+    /// <summary>A copy of the effect, switched off under parent.</summary>
+    private GameObject Copy() {
         // Copies made under an inactive holder start inactive, so none runs its enabling code
         // before being switched off and moved under parent.
         GameObject holder = new("Strikes (building)");
         holder.SetActive(false);
-        for (int i = 0; i < size; i++) {
-            GameObject g = Object.Instantiate(source, holder.transform);
-            g.name = "Strike (ours)";
-            g.SetActive(false);
-            g.transform.SetParent(parent, false);
-            pool.Add(g);
-        }
+        GameObject g = Object.Instantiate(source, holder.transform);
+        g.name = "Strike (ours)";
+        g.SetActive(false);
+        g.transform.SetParent(parent, false);
         Object.Destroy(holder);
+        return g;
     }
 
     /// <summary>Puts one strike up at <paramref name="at"/>, parented to <paramref name="carry"/> if given.</summary>
@@ -52,17 +56,8 @@ internal sealed class Strikes {
         // short.
         int slot = next++ % pool.Count;
         GameObject g = pool[slot];
-        if (g == null) {
-            // The copy went down with a parent it was carried by; make a new one in its place.
-            GameObject holder = new("Strikes (building)");
-            holder.SetActive(false);
-            g = Object.Instantiate(source, holder.transform);
-            g.name = "Strike (ours)";
-            g.SetActive(false);
-            g.transform.SetParent(parent, false);
-            Object.Destroy(holder);
-            pool[slot] = g;
-        }
+        // A copy that went down with a parent it was carried by is made again in its place.
+        if (g == null) pool[slot] = g = Copy();
         g.SetActive(false);
         g.transform.SetParent(parent, false);
         g.transform.position = at;
