@@ -2,7 +2,7 @@
  * Jobs 12 and 13: the practice tools and the tuner window, set in the tuning file of the plug-in
  * as the loader starts it, with his "Control" machine built when it starts. Practice spams a move
  * from his menus, locks the phase and either health, plays a recipe and says so on the status
- * line; the DEBUG keys F7/F8/F9 cycle them. A hooked state lacking the move's way gets one to where
+ * line; the keys F7/F8/F9 cycle them. A hooked state lacking the move's way gets one to where
  * the move's event mostly leads, sends once a frame, and a forced route must be one he can take.
  * The tuner opens by TunerOpen or its key, offers a tab per tuned section and one under Other…,
  * edits entries in place and puts the cursor back when it closes.

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using BepInEx.Configuration;
 using BossKit.Core;
@@ -230,9 +229,7 @@ internal sealed class Practice(string section, params (string name, string move)
             maxHp = Mathf.Max(1, Rig.Health != null ? Rig.Health.hp : 1);
         }
 
-        // Debug: the in game hotkeys are for developing a boss (F7/8/9): release builds
-        // drop them so a player's own key binds are never taken from under them.
-        [Conditional("DEBUG")]
+        // The in game hotkeys (F7/8/9 unless rebound in the settings), in every build.
         private static void Keys(Practice t)
         {
             var n = t.Gates?.Count ?? 3;

@@ -8,7 +8,6 @@
  * slider move or a reset clears it.
  */
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using BepInEx.Configuration;
 using UnityEngine;
@@ -96,12 +95,9 @@ internal sealed class Tuner : Part
             Key();
         }
 
-        /// <summary>Debug only: the key toggles the window.</summary>
-        [Conditional("DEBUG")]
+        /// <summary>The key toggles the window.</summary>
         private void Key()
         {
-            // Under [Conditional("DEBUG")] the call in Update is dropped from other builds, and
-            // there the window only opens through TunerOpen.
             if (Tool.key != null && Tool.key.Value.IsDown()) Open(!open);
         }
 
